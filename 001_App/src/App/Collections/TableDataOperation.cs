@@ -1,0 +1,387 @@
+using System;
+using MelmeTro;
+using WELRERIO.Common;
+
+namespace App.Collections
+{
+	/// <summary>
+	/// Reads table rows through the read-table function and cuts each fixed-width data line into
+	/// columns by the returned offsets and lengths.
+	/// </summary>
+	internal class TableDataOperation: SapConnectionOperationBase , IOperation
+	{
+		public string GetDescription()
+		{
+			string n = "<rsb:info desc='Get columns and data from a table.'>" + gym.h + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/></rsb:info>";
+			return n;
+		}
+		public void FetchTableRows(IOperationContext input)
+		{
+			bool noData = false;
+			try
+			{
+				bool flag = !StringHelpers.es(input.cA("ConnectionGuid")) && SapConnectionOperationBase.H.ContainsKey(input.cA("ConnectionGuid"));
+				if (flag)
+				{
+					this.x = (SapConnection)SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"));
+					bool flag2 = !this.x.W();
+					if (flag2)
+					{
+						this.x.Y();
+					}
+					for (int i = 0; i < this.x.b(); i++)
+					{
+						this.x.Cy(i);
+						bool flag3 = this.x.t().ToLower().Equals("data");
+						if (flag3)
+						{
+							this.x.P(0);
+							break;
+						}
+					}
+				}
+				else
+				{
+					this.q(input);
+					string grt = "RFC_READ_TABLE";
+					bool flag4 = !StringHelpers.es(input.cA("ReadTableFunction"));
+					if (flag4)
+					{
+						grt = input.cA("ReadTableFunction");
+					}
+					this.x.q(grt);
+					this.c = false;
+					this.x.k();
+					this.c = false;
+					string[] validColumns = this.ParseColumnList(input, "Cols");
+					bool flag5 = validColumns != null && validColumns.Length == 1 && validColumns[0].Equals("*");
+					if (flag5)
+					{
+						validColumns = null;
+					}
+					string query = input.cA("Query");
+					for (int paramIndex = 0; paramIndex < this.x.b(); paramIndex++)
+					{
+						this.x.Cy(paramIndex);
+						bool flag6 = this.x.t().ToLower().Equals("fields");
+						if (flag6)
+						{
+							bool flag7 = validColumns != null && validColumns.Length > 0;
+							if (flag7)
+							{
+								this.x.P(validColumns.Length);
+								for (int tableIndex = 0; tableIndex < validColumns.Length; tableIndex++)
+								{
+									this.x.W(tableIndex);
+									for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
+									{
+										bool flag8 = this.x.M(rowIndex).ToLower().Equals("fieldname");
+										if (flag8)
+										{
+											this.x.i(rowIndex, validColumns[tableIndex]);
+										}
+									}
+								}
+							}
+						}
+						else
+						{
+							bool flag9 = this.x.t().ToLower().Equals("options");
+							if (flag9)
+							{
+								bool flag10 = query != null && query.Length > 0;
+								if (flag10)
+								{
+									bool more = true;
+									vj conditionsList = new vj();
+									while (more)
+									{
+										string condition = query.ToUpper();
+										int indexOfAND = condition.IndexOf(" ");
+										bool flag11 = indexOfAND > 0;
+										if (flag11)
+										{
+											conditionsList.Add(ss.J(query, 0, indexOfAND + 1));
+											query = ss.v(query, indexOfAND + 1);
+										}
+										else
+										{
+											more = false;
+										}
+									}
+									conditionsList.Add(query);
+									this.x.P(conditionsList.i());
+									for (int conditionsIndex = 0; conditionsIndex < conditionsList.i(); conditionsIndex++)
+									{
+										this.x.W(conditionsIndex);
+										for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
+										{
+											bool flag12 = this.x.M(rowIndex).ToLower().Equals("text");
+											if (flag12)
+											{
+												this.c = true;
+												this.M = string.Concat(new object[]
+												{
+													"Failed on condition \"",
+													conditionsList.P(conditionsIndex),
+													"\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: ",
+													this.x.C(0),
+													", the entered length is: ",
+													StringHelpers.pb(query).Length,
+													"."
+												});
+												this.bcp = 500;
+												this.x.i(rowIndex, (string)conditionsList.P(conditionsIndex));
+												this.c = false;
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+					// The table name is upper-cased here, unlike in the row-count operation.
+					this.x.j("QUERY_TABLE", input.cA("Table").ToUpper());
+					noData = StringHelpers.o(input.cA("NoData"), false);
+					bool flag13 = noData;
+					if (flag13)
+					{
+						this.x.j("NO_DATA", input.cA("NoData"));
+					}
+					bool flag14 = !StringHelpers.es(input.cA("ConnectionGuid"));
+					if (flag14)
+					{
+						SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"), this.x);
+					}
+				}
+				bool buffer = !StringHelpers.es(input.cA("RowCount"));
+				if (buffer)
+				{
+					this.x.j("ROWCOUNT", input.cA("RowCount"));
+				}
+				bool flag15 = !StringHelpers.es(input.cA("RowIndex"));
+				if (flag15)
+				{
+					this.x.j("ROWSKIPS", input.cA("RowIndex"));
+				}
+				// As in set-up, c stays false around the main call so only condition-writing
+				// failures use the coded error.
+				this.c = false;
+				this.x.G();
+				this.c = false;
+			}
+			catch (System.Exception e)
+			{
+				string message = e.Message;
+				bool flag16 = message.IndexOf("DATA_BUFFER_EXCEEDED") != -1;
+				if(flag16)
+				{
+					message += " You may only select limited columns at a time to avoid exceeding the SAP row buffer. Please select fewer columns and try again.";
+				}
+				bool flag17 = this.c && !StringHelpers.es(input.cA("RFCUrl"));
+				if (flag17)
+				{
+					string q = "GetTable";
+					string r = "ERROR: {0}. Message: {1}";
+					object[] args = new object[]
+					{
+						this.bcp,
+						this.M
+					};
+					throw Messages.CreateError(q, r, args);
+				}
+				throw new jE(message);
+			}
+			finally
+			{
+				this.x.U();
+			}
+			// Builds the column layout from the FIELDS table: name, offset and length for each
+			// row, decoded with bcq when it is set.
+			vj fields = new vj();
+			int[] fieldOffsets = new int[0];
+			int[] lengths = new int[0];
+			string fieldName = "";
+			for (int i = 0; i < this.x.b(); i++)
+			{
+				this.x.Cy(i);
+				bool flag18 = this.x.t().ToLower().Equals("fields");
+				if (flag18)
+				{
+					fieldOffsets = new int[this.x.a()];
+					lengths = new int[this.x.a()];
+					for (int j = 0; j < this.x.a(); j++)
+					{
+						this.x.W(j);
+						for (int k = 0; k < this.x.P(); k++)
+						{
+							fieldName = this.x.M(k).ToLower();
+							bool flag19 = fieldName.Equals("fieldname");
+							if (flag19)
+							{
+								bool flag20 = !StringHelpers.es(this.bcq);
+								if (flag20)
+								{
+									fields.Add(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
+								}
+								else
+								{
+									fields.Add(StringHelpers.em(this.x.j(k)).Trim());
+								}
+							}
+							else
+							{
+								bool flag21 = fieldName.Equals("length");
+								if (flag21)
+								{
+									bool flag22 = !StringHelpers.es(this.bcq);
+									if (flag22)
+									{
+										// int.Parse throws on a length or offset that is not
+										// numeric; this happens after the connection is released
+										// and outside the catch.
+										lengths[j] = int.Parse(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
+									}
+									else
+									{
+										lengths[j] = int.Parse(StringHelpers.em(this.x.j(k)).Trim());
+									}
+								}
+								else
+								{
+									bool flag23 = fieldName.Equals("offset");
+									if (flag23)
+									{
+										bool flag24 = !StringHelpers.es(this.bcq);
+										if (flag24)
+										{
+											fieldOffsets[j] = int.Parse(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
+										}
+										else
+										{
+											fieldOffsets[j] = int.Parse(StringHelpers.em(this.x.j(k)).Trim());
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+			ColumnDescriptor actualoutput = input.BO();
+			sU fieldCache = new sU();
+			// Column names are registered once with an empty cache and again after the first row
+			// fills the cache.
+			actualoutput.By(true);
+			actualoutput.Bd(fieldCache);
+			bool flag25 = noData;
+			if (!flag25)
+			{
+				for (int i = 0; i < this.x.b(); i++)
+				{
+					this.x.Cy(i);
+					bool flag26 = this.x.t().ToLower().Equals("data");
+					if (flag26)
+					{
+						for (int j = 0; j < this.x.a(); j++)
+						{
+							vj row = new vj(fields.i());
+							this.x.W(j);
+							for (int k = 0; k < fields.i(); k++)
+							{
+								// Each value is cut from the data line at the field's offset. A
+								// line long enough for offset+length gives the full slice; a
+								// shorter line gives what is left after the offset; a line ending
+								// at or before the offset gives "". For example, offset 10 and
+								// length 5 on a 12-character line gives 2 characters.
+								int offset = fieldOffsets[k];
+								int currentLength = lengths[k];
+								string value = "";
+								// This uses a strict greater-than, so a line exactly offset+length
+								// long falls to the second branch, which returns the same full
+								// slice.
+								bool flag27 = this.x.j(0).Length > offset + currentLength;
+								if (flag27)
+								{
+									bool flag28 = !StringHelpers.es(this.bcq);
+									if (flag28)
+									{
+										value = StringHelpers.R(this.x.j(0), offset, currentLength, this.bcq);
+									}
+									else
+									{
+										value = StringHelpers.M(this.x.j(0), offset, currentLength);
+									}
+								}
+								else
+								{
+									bool flag29 = this.x.j(0).Length > offset;
+									if (flag29)
+									{
+										bool flag30 = !StringHelpers.es(this.bcq);
+										if (flag30)
+										{
+											value = StringHelpers.R(this.x.j(0), offset, -offset + this.x.j(0).Length, this.bcq);
+										}
+										else
+										{
+											value = StringHelpers.M(this.x.j(0), offset, -offset + this.x.j(0).Length);
+										}
+									}
+								}
+								row.Add(value);
+								bool flag31 = j == 0;
+								if (flag31)
+								{
+									// The name-to-position cache is filled only while the first
+									// row is read.
+									fieldCache.a(fields.s(k), k);
+								}
+							}
+							bool flag32 = j == 0;
+							if (flag32)
+							{
+								actualoutput.Bd(fieldCache);
+							}
+							actualoutput.BI(row);
+							input.BK();
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Same parsing as in the row-count operation: null or empty gives an empty array,
+		/// otherwise names are split on commas and trimmed.
+		/// </summary>
+		protected internal string[] ParseColumnList(IOperationContext pInput, string pProp)
+		{
+			string s = pInput.cA(pProp);
+			bool flag = s == null;
+			string[] result;
+			if (flag)
+			{
+				result = new string[0];
+			}
+			else
+			{
+				bool flag2 = "".Equals(s);
+				if (flag2)
+				{
+					result = new string[0];
+				}
+				else
+				{
+					string[] cols = StringHelpers.SG(s, ",");
+					string[] newCols = new string[cols.Length];
+					for (int i = 0; i < cols.Length; i++)
+					{
+						newCols[i] = cols[i].Trim();
+					}
+					result = newCols;
+				}
+			}
+			return result;
+		}
+	}
+}

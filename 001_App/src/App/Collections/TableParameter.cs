@@ -1,0 +1,1989 @@
+using System;
+
+namespace App.Collections
+{
+	// Internal table object
+	
+    sealed internal class TableParameter : ParameterBase
+	{
+        //--------------------------------------------------------------------------------
+		// 
+		// Initalize.
+		// 
+        //--------------------------------------------------------------------------------
+       
+		// Default constructor.
+		public TableParameter()
+		{
+			this.Reset();
+		}
+
+		// Translate a type character to the column type code.
+		public static int ToTypeCode(char cType)
+		{
+			// An unknown type character gives -1.
+			int nType = -1;
+
+			switch ( cType )
+			{
+				case 'C':
+					nType = TypeChar;
+					break;
+
+				case 'D':
+					nType = TypeDate;
+					break;
+
+				case 'P':
+					nType = TypePacked;
+					break;
+
+				case 'T':
+					nType = TypeTime;
+					break;
+
+				case 'X':
+					nType = TypeByte;
+					break;
+
+				case 'h':
+					nType = TypeTable;
+					break;
+
+				case 'N':
+					nType = TypeNumChar;
+					break;
+
+				case 'F':
+					nType = TypeFloat;
+					break;
+
+				case 'I':
+					nType = TypeInt4;
+					break;
+
+				case 's':
+					nType = TypeInt2;
+					break;
+
+				case 'b':
+					nType = TypeInt1;
+					break;
+
+				// Both 'u' and 'v' map to a structure.
+				case 'u':
+				case 'v':
+					nType = TypeStructure;
+					break;
+
+				case 'g':
+					nType = TypeString;
+					break;
+
+				case 'y':
+					nType = TypeXString;
+					break;
+
+				default:
+					nType = -1;
+					break;
+			}
+
+			return nType;
+		}
+        
+        //--------------------------------------------------------------------------------
+		// 
+		// Table operator functions.
+		// 
+        //--------------------------------------------------------------------------------
+
+		// Reset.
+		public int Reset()
+		{
+			this.lineLength = 0;
+			this.rows.Clear();
+			this.columnNames.o();
+			this.columnOffsets.o();
+			this.columnLengths.o();
+			this.columnTypes.o();
+			this.precision = 0;
+			this.centerPadding = false;
+			this.bufferedRows.Clear();
+			this.tableName = "";
+			this.typeName = "";
+
+			return 0;
+		}
+
+		// Set buffered row mode.
+		public int SetBufferedMode(bool bIsBuffered)
+		{
+			this.isBuffered = bIsBuffered;
+
+			return 0;
+		}
+
+		// Set table line length.
+		public int SetLineLength(int nLineLength)
+		{
+			// Zero is allowed, and a line length of zero adds no trailing padding in GetRowData.
+			if ( nLineLength < 0 )
+				throw (new DbException(-1, "Invalid table line length."));
+
+			this.lineLength = nLineLength;
+
+			return 0;
+		}
+
+		// Set the table name.
+		public int SetTableName(string TableName)
+		{
+			this.tableName = TableName;
+
+			return 0;
+		}
+
+		// Get the table line length.
+		public int GetLineLength()
+		{
+			int LineLength = this.lineLength;
+
+			return LineLength;
+		}
+
+		// Get the table name.
+		public string GetTableName()
+		{
+			string TableName = this.tableName;
+
+			return TableName;
+		}
+
+		// Get the table type name.
+		public string GetTypeName()
+		{
+			string TableTypeName = this.typeName;
+
+			return TableTypeName;
+		}
+
+		// Set the table type name.
+		public int SetTypeName(string TableTypeName)
+		{
+			this.typeName = TableTypeName;
+
+			return 0;
+		}
+
+		// Get the table handler.
+		public IntPtr GetTableHandle()
+		{
+			IntPtr TableHandle = this.pTableHandle;
+
+			return TableHandle;
+		}
+
+		// Set the table handler.
+		public int SetTableHandle(IntPtr TableHandle)
+		{
+			this.pTableHandle = TableHandle;
+
+			return 0;
+		}
+
+		// Preset table column information.
+		public int AddColumn(string ColumnName, int nColumnLength, int Scale, char Type)
+		{
+			// Plain columns have precision 0 and no internal table name.
+			int iRet = this.AddColumnWithType(ColumnName, nColumnLength, Scale, 0, Type, "");
+
+			return iRet;
+		}
+
+		// Preset table column information.
+		public int AddColumnWithType(string ColumnName, int nColumnLength, int Scale, int nPrecision, char Type, string IntTableName)
+		{
+			int iRet = this.AddColumnDefinition(ColumnName, nColumnLength, Scale, nPrecision, ToTypeCode(Type), IntTableName);
+
+			return iRet;
+		}
+
+		// Preset table column information.
+		public int AddColumnDefinition(string ColumnName, int nColumnLength, int Scale, int nPrecision, int Type, string IntTableName)
+		{
+			int iRet = 0;
+
+			// All column lists are appended together, so index n refers to the same column in each
+			// list.
+			this.columnNames.C(ColumnName);
+			this.columnOffsets.o(nColumnLength);
+			this.columnLengths.o(Scale);
+			this.columnTypes.o(Type);
+			this.columnPrecisions.o(nPrecision);
+			this.columnTableNames.C(IntTableName);
+
+			return iRet;
+		}
+
+		// Get column name.
+		public string GetColumnName(int nIndex)
+		{
+			string sRet = this.columnNames.a(nIndex);
+
+			return sRet;
+		}
+
+		// Get column offset.
+		public int GetColumnLength(int nIndex)
+		{
+			int iRet = this.columnOffsets.W(nIndex);
+
+			return iRet;
+		}
+
+		// Get column length.
+		public int GetColumnPrecision(int nIndex)
+		{
+			int iRet = this.columnLengths.W(nIndex);
+
+			return iRet;
+		}
+
+		// Get column type.
+		public int GetColumnTypeCode(int nIndex)
+		{
+			int iRet = this.columnTypes.W(nIndex);
+
+			return iRet;
+		}
+
+		// Get column precision.
+		public int GetColumnFlags(int nIndex)
+		{
+			int iRet = this.columnPrecisions.W(nIndex);
+
+			return iRet;
+		}
+
+		// Get second level table name.
+		public string GetColumnDefault(int nIndex)
+		{
+			string sName = this.columnTableNames.a(nIndex);
+
+			return sName;
+		}
+
+		// Get index of second level table.
+		public int GetColumnDefaultLength(int nIndex)
+		{
+			int iRet = this.columnTableNames.M(nIndex);
+
+			return iRet;
+		}
+
+		// The length of the preset table cell.
+		public int GetColumnCount()
+		{
+			int nCount = this.columnNames.a();
+
+			return nCount;
+		}
+
+		// Start row of record.
+		public int FlushRows()
+		{
+			int iRet = 0;
+
+			// In buffered mode a row is just an empty byte buffer, and no column cells are
+			// created.
+			if ( this.isBuffered == true )
+			{
+				this.bufferedRows.Add(new ByteBuffer());
+
+				return iRet;
+			}
+
+			// Add row data.
+			TableRow Row = new TableRow();
+			Row.U(this.centerPadding);
+			Row.E(this.precision);
+
+			// Each new row gets one cell for every defined column, so columns must be added before
+			// rows.
+			for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
+			{
+				Row.H(this.GetColumnName(nColIndex), this.GetColumnPrecision(nColIndex), this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex));
+			}
+
+			this.rows.q(Row);
+
+			return iRet;
+		}
+		
+		// Set row data for parameter from input row buffer.
+		public int ReadRows(byte[] vBuffer, CallContext tSqlLibrary)
+		{
+			int iRet = this.ReadRowsInternal(vBuffer, tSqlLibrary, true);
+
+			return iRet;
+		}
+
+		// Set row data for parameter from input row buffer.
+		public int ReadRowsInternal(byte[] vBuffer, CallContext tSqlLibrary, bool bIncomplete)
+		{
+			int iRet = 0;
+
+			// Start new row.
+			this.FlushRows();
+
+			// Set data.
+			this.SetRowData(this.GetRowCount() - 1, vBuffer, tSqlLibrary, bIncomplete);
+
+			return iRet;
+		}
+
+		// Get rows count in this table.
+		internal int GetRowCount()
+		{
+			int Count = 0;
+
+			if ( this.isBuffered == true )
+			{
+				Count = this.bufferedRows.E();
+			}
+			else
+			{
+				Count = this.rows.E();
+			}
+
+			return Count;
+		}
+
+		// Set row count of this table.
+		internal int EnsureRowCount(int RowCount)
+		{
+			int iRet = 0;
+
+			if ( this.isBuffered == false )
+			{
+				// Shrinks the row list to RowCount, or appends rows until it reaches RowCount. The
+				// list that changes is the one matching the current mode.
+				if ( RowCount <= this.rows.E() )
+				{
+					this.rows.i(RowCount);
+				}
+				else
+				{
+					while ( this.rows.E() < RowCount )
+					{
+						this.FlushRows();
+					}
+				}
+			}
+			else
+			{
+				if ( RowCount <= this.bufferedRows.E() )
+				{
+					this.bufferedRows.i(RowCount);
+				}
+				else
+				{
+					while ( this.bufferedRows.E() < RowCount )
+					{
+						this.FlushRows();
+					}
+				}
+			}
+
+			return iRet;
+		}
+
+		// Set precision.
+		internal int SetPrecision(int RowLine)
+		{
+			this.precision = RowLine;
+
+			return 0;
+		}
+
+		// Set center padding mode.
+		internal int SetCenterPadding(bool bMode)
+		{
+			this.centerPadding = bMode;
+
+			return 0;
+		}
+
+		// Check row index.
+		internal int ValidateRowIndex(int RowIndex)
+		{
+			// Valid indices run from 0 to GetRowCount() - 1 in the current mode.
+			if ( RowIndex < 0 || RowIndex >= this.GetRowCount() )
+				throw new DbException(432, "Invalid Row Index.");
+
+			return 0;
+		}
+
+		// Set row data from input row buffer.
+		public int SetRowData(int nRowIndex, byte[] vBuffer, CallContext tSqlLibrary, bool bIncomplete)
+		{
+			int iRet = 0;
+			
+			if ( this.isBuffered == true )
+			{
+				iRet = this.SetBufferedRowData(nRowIndex, vBuffer);
+			}
+			else
+			{
+				// Static buffer.
+				gdy bufTemp = new gdy();
+	
+				// Move to row insert position.
+				this.ValidateRowIndex(nRowIndex);
+
+				// Set buffer.
+				bufTemp.W(vBuffer);
+
+				// Begin row.
+				TableRow Row = (TableRow)this.rows.Y(nRowIndex);
+
+				// An empty input buffer resets the row and leaves its columns unset.
+				if ( bufTemp.N() == 0 )
+				{
+					Row.U();
+
+					return 0;
+				}
+
+				Row.j();
+
+				// A non-empty buffer cannot be split without column definitions, so this throws.
+				if ( this.GetColumnCount() == 0 )
+					throw (new DbException(508, "Internal error: Missing column information."));
+
+				// Get buffer for every columns.
+				for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
+				{
+					// Static buffer.
+					gdy bufCol = new gdy();
+
+					// Get column cell value from row total buffer.
+					int nBegin = this.GetColumnLength(nColIndex);
+					int nLen = this.GetColumnPrecision(nColIndex);
+
+					// Get column total buffer.
+					if ( bufTemp.N() >= nBegin + nLen )
+					{
+						bufCol.b(bufTemp.Y(nBegin), nLen);
+					}
+					else
+					{
+						if ( bufTemp.N() > nBegin )
+						{
+							bufCol.b(bufTemp.Y(nBegin), bufTemp.N() - nBegin);
+						}
+						else
+						{
+							bufCol.q();
+						}
+					}
+
+					// Set into row.
+					Row.K(this.GetColumnName(nColIndex), nLen, this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex), bufCol.b(), tSqlLibrary, bIncomplete);
+				}
+
+				iRet = 0;
+			}
+
+			return iRet;
+		}
+
+		// Get row data line buffer.
+		public int AppendRowTo(int nRowIndex, TextBuilder strText, CallContext tSqlLibrary)
+		{
+			int iRet = strText.G(this.GetRowData(nRowIndex, tSqlLibrary));
+
+			return iRet;
+		}
+
+		// Get row data from record.
+		public byte[] GetRowData(int nRowIndex, CallContext tSqlLibrary)
+		{
+			if ( this.isBuffered == true )
+			{
+				return (this.GetBufferedRowData(nRowIndex));
+			}
+
+			// Static buffer.
+			ByteBuffer bufRow = new ByteBuffer();
+
+			// Move to row insert position.
+			this.ValidateRowIndex(nRowIndex);
+
+			// Get row buffer for columns
+			TableRow Row = (TableRow)this.rows.Y(nRowIndex);
+
+			if ( Row == null )
+				throw (new DbException(508, "Error indexing row in GetRowData."));
+
+			// Static buffer.
+			gdy bufTemp = new gdy();
+
+			// Set row buffer.
+			for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
+			{
+				// Get column
+				TableColumn Col = (TableColumn)Row.R().Y(nColIndex);
+
+				if ( Col == null )
+					throw (new DbException(508, "Error building row from column data."));
+
+				// Set column value.
+				bufTemp.W(Col.bwe);
+
+				// Pad the row buffer up to the column offset.
+				while ( bufRow.j() < Col.v() )
+				{
+					bufRow.P(0);
+				}
+
+				// Set column data.
+				switch ( this.GetColumnTypeCode(nColIndex) )
+				{
+					case TypeInt4:		// 4 byte int
+						bufRow.t(ValueConverter.W(bufTemp.j(), this.precision, this.centerPadding));
+
+						break;
+
+					case TypeInt2:		// 2 byte int
+						bufRow.t(ValueConverter.j((short)bufTemp.j(), this.precision, this.centerPadding));
+
+						break;
+
+					case TypeInt1:		// 1 byte int
+						byte[] vInt1 = new byte[1];
+						vInt1[0] = (byte)(bufTemp.j());
+
+						bufRow.t(vInt1);
+
+						break;
+
+					case TypeFloat:		// float
+						double dFloat = 0.0;
+						
+						try
+						{
+							// Text that does not parse as a number is written as 0.0.
+							dFloat = double.Parse(bufTemp.a());
+						}
+						catch (System.Exception)
+						{
+						}
+
+						bufRow.t(ValueConverter.x(dFloat));
+
+						break;
+
+					case TypeDate:		// date
+					case TypeTime:		// time
+						// Convert in center padding mode.
+						if ( this.centerPadding == true )
+						{
+							bufTemp.C(NumberFormatter.q(bufTemp.b()));
+							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+						}
+
+						// Trim buffer length if it is too long.
+						if ( bufTemp.N() > this.GetColumnPrecision(nColIndex) )
+						{
+							bufTemp.D(this.GetColumnPrecision(nColIndex));
+						}
+
+						// Padded with zeros.
+						while ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						{
+							bufTemp.a(ValueConverter.j("0", this.centerPadding));
+						}
+
+						bufRow.t(bufTemp.b());
+
+						break;
+				
+					case TypeNumChar:		// Num char
+						// Convert in center padding mode.
+						if ( this.centerPadding == true )
+						{
+							bufTemp.C(NumberFormatter.q(bufTemp.b()));
+							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+						}
+
+						// Check data length.
+						if ( bufTemp.N() > this.GetColumnPrecision(nColIndex) )
+						{
+							// Trim if it is too longer.
+							bufTemp.D(this.GetColumnPrecision(nColIndex));
+						}
+
+						// Align to right.
+						if ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						{
+							// Numeric text is right-aligned. Without center padding, the gap is
+							// filled with '0'. With center padding, half the gap is filled, for
+							// example length 10 and text length 4 gives 3 padded zeros.
+							TextBuilder strAlign = new TextBuilder();
+
+							if ( this.centerPadding == false )
+							{
+								strAlign.H(this.GetColumnPrecision(nColIndex) - bufTemp.N(), '0');
+							}
+							else
+							{
+								int nAlignBlankCount = (this.GetColumnPrecision(nColIndex) - bufTemp.N()) / 2;
+
+								for ( int i = 0; i < nAlignBlankCount; ++i )
+								{
+									strAlign.o(ValueConverter.j("0", true));
+								}
+							}
+
+							strAlign.a(bufTemp.a());
+
+							bufTemp.s(strAlign);
+						}
+									
+						bufRow.t(bufTemp.b());
+
+						break;
+
+					case TypeChar:		// char
+					case TypeXml:		// xml data
+					case TypeString:	// string
+						// Convert in center padding mode.
+						if ( this.centerPadding == true )
+						{
+							bufTemp.C(NumberFormatter.q(bufTemp.b()));
+							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+						}
+
+						// Check data length.
+						if ( bufTemp.N() > this.GetColumnPrecision(nColIndex) )
+						{
+							// Trim if it is too longer.
+							bufTemp.D(this.GetColumnPrecision(nColIndex));
+						}
+
+						// Paded by space
+						while ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						{
+							bufTemp.a(ValueConverter.j(" ", this.centerPadding));
+						}
+
+						bufRow.t(bufTemp.b());
+						
+						break;
+
+					case TypePacked:		// Packed num.
+						// Set '0' if it is empty.
+						if ( bufTemp.N() == 0 )
+							(bufTemp).C("0");
+						
+						// Convert in center padding mode.
+						if ( this.centerPadding == true )
+						{
+							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+						}
+
+						// The packed output is sized from the column. tSqlLibrary.Q converts the
+						// text into exactly that many bytes.
+						byte[] bufPack = new byte[Col.o()];
+						tSqlLibrary.Q(bufTemp.b(), bufTemp.N(), ref Col.y, bufPack, bufPack.Length);
+						bufRow.t(bufPack);
+
+						break;
+
+					default:
+						// Other types are padded with NUL characters to the column length.
+						while ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						{
+							bufTemp.M((char)(0));
+						}
+
+
+						bufRow.t(bufTemp.b());
+						
+						break;
+				}
+			}
+
+			// Align end boundary of row.
+			while ( bufRow.j() < this.GetLineLength() )
+			{
+				bufRow.P(0x20);
+			}
+
+			return (bufRow.W());
+		}
+
+		// Get buffered row data.
+		public byte[] GetBufferedRowData(int nRowIndex)
+		{
+			// Check row count.
+			if ( nRowIndex >= this.bufferedRows.E() )
+				throw (new DbException(508, "Error indexing row in GetRowData."));
+
+			// Move to insert row.
+			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.H(nRowIndex);
+
+			// Get row buffer.
+			byte[] vBufferRow = bufRowTemp.W();
+
+			// Build buffer array.
+			return (vBufferRow);
+		}
+
+		// Set buffered row data.
+		public int SetBufferedRowData(int nRowIndex, byte[] vBufferRow)
+		{
+			// Check row count.
+			if ( nRowIndex >= this.bufferedRows.E() )
+				throw (new DbException(508, "Error indexing row in GetRowData."));
+
+			// Move to insert row.
+			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.H(nRowIndex);
+
+			// Set row buffer.
+			bufRowTemp.C(vBufferRow);
+
+			return 0;
+		}
+
+
+		
+		// Set parameter value with type pcTable.
+		public void BindTableParameter(string sApiName, string sApiParamName, NativeConnection tDataAccess, IntPtr nTableType, bool bUseDefaultBind, string sTableName, bool bIsInParam)
+		{
+			// Table handle.
+			IntPtr pTable = System.IntPtr.Zero;
+			CallContext.ReturnStatus sqlRet = 0;
+			ErrorStructs.ErrorDetail sqlErrorInfo = new ErrorStructs.ErrorDetail();
+
+			// Get table handle.
+			if ( bUseDefaultBind == false )
+			{
+				if ( bIsInParam == true )
+				{
+					// Get table handle from specific api.
+					sqlRet = tDataAccess.t(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+
+					// A non-zero return, error detail set, or a null handle each count as failure.
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't get table parameter handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+				else
+				{
+					// Get table handle from specific api.
+					sqlRet = tDataAccess.a(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't get structure parameter handle, structure name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+
+				// Set table handle as cell member.
+				this.pTableHandle = pTable;
+			}
+			else
+			{
+				// Get table name from registered struct.
+				if ( sTableName == null || sTableName.Length == 0 )
+					throw (new DbException(802, "Please set table name so that the table could be set as a table cell value or a parameter value, table type: " + this.typeName + "."));
+
+				// Set table name.
+				this.tableName = sTableName;
+
+				// Get table parameter type.
+				IntPtr pDataType = tDataAccess.Mv(sApiName, tDataAccess.bqg, this.typeName, ref sqlErrorInfo);
+
+				if ( sqlErrorInfo.f != 0 || pDataType == System.IntPtr.Zero )
+				{
+					throw (tDataAccess.Z(808, "Can't get table parameter type, data type: " + this.typeName + ".", ref sqlErrorInfo));
+				}
+
+				// Check bind method.
+				if ( bIsInParam == true )
+				{
+					// Create table handler.
+					this.pTableHandle = tDataAccess.pj(pDataType, ref sqlErrorInfo);
+
+					if ( sqlErrorInfo.f != 0 || this.pTableHandle == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't create table handler, table type: " + this.typeName + ".", ref sqlErrorInfo));
+					}
+
+					// The new handle is attached to the parameter before rows are written into it.
+					pTable = this.pTableHandle;
+					sqlRet = tDataAccess.Q(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, pTable, ref sqlErrorInfo);
+
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+					{
+						throw (tDataAccess.Z(802, "Error when setting table handler, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+				else
+				{
+					// Create structure handler.
+					this.pTableHandle = tDataAccess.pk(pDataType, ref sqlErrorInfo);
+
+					if ( sqlErrorInfo.f != 0 || this.pTableHandle == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't create structure handler, data type: " + this.typeName + ".", ref sqlErrorInfo));
+					}
+
+					// Set structure handler.
+					pTable = this.pTableHandle;
+					sqlRet = tDataAccess.Y(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, pTable, ref sqlErrorInfo);
+
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+					{
+						throw (tDataAccess.Z(802, "Error when setting structure handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+			}
+
+			// Check bind method.
+			if ( bIsInParam == true )
+			{
+				// Delete all.
+				sqlRet = tDataAccess.MG(sApiName, this.tableName, pTable, ref sqlErrorInfo);
+
+				if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+				{
+					throw (tDataAccess.Z(802, "Error when deleting data in table parameter, table name: " + this.tableName + ".", ref sqlErrorInfo));
+				}
+
+				// Exactly one native row is created for each local row, in the same order.
+				for ( int i = 0; i < this.rows.E(); ++i )
+				{
+					// Create new row data.
+					IntPtr pRowOfTable = tDataAccess.MP(sApiName, this.tableName, pTable, ref sqlErrorInfo);
+
+					if ( pRowOfTable == System.IntPtr.Zero || sqlErrorInfo.f != 0 )
+					{
+						throw (tDataAccess.Z(808, "Error creating row in table type parameter, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+
+					TableRow tRow = (TableRow)this.rows.Y(i);
+
+					this.SetStructureValues(sApiName, i, tDataAccess, tRow, pRowOfTable);
+				}
+			}
+			else
+			{
+				// Move to first row.
+				TableRow tRow = (TableRow)this.rows.Y(0);
+
+				this.SetStructureValues(sApiName, 0, tDataAccess, tRow, this.pTableHandle);
+			}
+		}
+
+		// Set parameter value with type pcStructure.
+		private void SetStructureValues(string sApiName, int iRowIndex, NativeConnection tDataAccess, TableRow tRow, IntPtr pStruct)
+		{
+			CallContext.ReturnStatus sqlRet = 0;
+			ErrorStructs.ErrorDetail sqlErrorInfo = new ErrorStructs.ErrorDetail();
+
+			// Set column parameter value.
+			string sParamName = this.tableName + "_" + iRowIndex;
+
+			for ( int j = 0; j < tRow.b(); ++j )
+			{
+				string sColumnName = tRow.j(j);
+				int nColumnTypeNum = tRow.R(j);
+				gdy bufCell = new gdy();
+				bufCell.W(tRow.b(j));
+
+				switch ( nColumnTypeNum )
+				{
+					case TypeInt2:
+						sqlRet = tDataAccess.F(sApiName, sParamName, pStruct, sColumnName, (short)bufCell.j(), ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+
+					case TypeInt1:
+						sqlRet = tDataAccess.p(sApiName, sParamName, pStruct, sColumnName, (byte)bufCell.j(), ref sqlErrorInfo);
+						
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+
+					case TypeInt4:
+						sqlRet = tDataAccess.U(sApiName, sParamName, pStruct, sColumnName, bufCell.j(), ref sqlErrorInfo);
+						
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+
+					case TypePacked:
+					case TypeFloat:
+						double dVal = 0.0;
+						
+						try
+						{
+							// Text that does not parse as a number is sent as 0.0 instead of
+							// failing the call.
+							dVal = double.Parse(bufCell.a());
+						}
+						catch (System.Exception)
+						{
+							dVal = 0.0;
+						}
+
+						sqlRet = tDataAccess.A(sApiName, sParamName, pStruct, sColumnName, dVal, ref sqlErrorInfo);
+						
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+					
+					case TypeDecF16:
+						sqlRet = tDataAccess.T(sApiName, sParamName, pStruct, sColumnName, bufCell.b(), ref sqlErrorInfo);
+						
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Fill type ptDecF16 parameter value error, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+
+					case TypeDecF34:
+						sqlRet = tDataAccess.D(sApiName, sParamName, pStruct, sColumnName, bufCell.b(), ref sqlErrorInfo);
+						
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Fill type ptDecF34 parameter value error, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+
+					case TypeTable:
+						// -1 means no sub-table is registered for this cell, so the cell is
+						// skipped rather than bound.
+						if ( tRow.q(j) != -1 )
+						{
+							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							tTable.BindTableParameter(sApiName, sParamName, tDataAccess, pStruct, true, sColumnName, true);
+						}
+
+						break;
+
+					case TypeStructure:
+						if ( tRow.q(j) != -1 )
+						{
+							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							tTable.BindTableParameter(sApiName, sParamName, tDataAccess, pStruct, true, sColumnName, false);
+						}
+
+						break;
+
+					case TypeNull:
+						break;
+
+					case TypeChar:
+					case TypeDate:
+					case TypeTime:
+					case TypeNumChar:
+					case TypeString:
+					case TypeXString:
+						// Set character value.
+						char[] cBuffer = bufCell.a().ToCharArray();
+
+						sqlRet = tDataAccess.O(sApiName, sParamName, pStruct, sColumnName, cBuffer, (uint)cBuffer.Length, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+
+					default:
+						// Set raw byte value.
+						sqlRet = tDataAccess.E(sApiName, sParamName, pStruct, sColumnName, bufCell.b(), (uint)bufCell.N(), ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						break;
+				}
+			}
+		}
+		
+
+		// Get parameter value with type ptTable.
+		public void BindTableRows(string sApiName, string sApiParamName, NativeConnection tDataAccess, IntPtr nTableType, bool bUseDefaultBind, bool bIsOutParam)
+		{
+			// Table handle.
+			IntPtr pTable = System.IntPtr.Zero;
+			CallContext.ReturnStatus sqlRet = 0;
+			ErrorStructs.ErrorDetail sqlErrorInfo = new ErrorStructs.ErrorDetail();
+
+			// Get table handle.
+			if ( bUseDefaultBind == false )
+			{
+				if ( bIsOutParam == true )
+				{
+					// Get table handle from specific api.
+					sqlRet = tDataAccess.t(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't get table parameter handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+				else
+				{
+					// Get table handle from specific api.
+					sqlRet = tDataAccess.a(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't get structure parameter handle, structure name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+
+				// Set table handle as cell member.
+				this.pTableHandle = pTable;
+			}
+			else
+			{
+				// Use registered table struct.
+				pTable = this.pTableHandle;
+			}
+
+			// Check operato mode.
+			if ( bIsOutParam == true )
+			{
+				// Delete all table.
+				this.EnsureRowCount(0);
+                
+				// Get table rows in output table handle.
+				uint iRowCnt = 0;
+				sqlRet = tDataAccess.Z(sApiName, this.tableName, pTable, ref iRowCnt, ref sqlErrorInfo);
+
+				if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+				{
+					throw (tDataAccess.Z(802, "Can't get table parameter row count, table name: " + this.tableName + ".", ref sqlErrorInfo));
+				}
+
+				// The table is moved to its first row only when there are rows. For an empty
+				// output table the loop below never runs.
+				if ( iRowCnt != 0 )
+				{
+					// Move the first row.
+					sqlRet = tDataAccess.Mx(sApiName, this.tableName, pTable, ref sqlErrorInfo);
+
+					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(802, "Can't move table parameter to first row, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					}
+				}
+
+				for ( uint i = 0; i < iRowCnt; ++i )
+				{
+					IntPtr pRowOfTable = tDataAccess.pH(pTable, ref sqlErrorInfo);
+
+					if ( sqlErrorInfo.f != 0 || pRowOfTable == System.IntPtr.Zero )
+					{
+						throw (tDataAccess.Z(808, "Can't get table parameter row handle, table name: " + this.tableName + ", row index: " + i + ".", ref sqlErrorInfo));
+					}
+
+					// Create new row.
+					this.FlushRows();
+
+					// Get row data.
+					TableRow tRow = (TableRow)this.rows.Y((int)i);
+
+					// Set row data from data handle.
+					this.GetStructureValues(sApiName, (int)i, tDataAccess, tRow, pRowOfTable);
+
+					// Move to next row.
+					if ( i != iRowCnt - 1 )
+					{
+						// Move to next record of outputed table.
+						sqlRet = tDataAccess.pc(pTable, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+						{
+							throw (tDataAccess.Z(802, "Can't move table parameter to next row, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						}
+					}
+				}
+			}
+			else
+			{
+				// Move to first row.
+				TableRow tRowData = (TableRow)this.rows.Y(0);
+
+				this.GetStructureValues(sApiName, 0, tDataAccess, tRowData, this.pTableHandle);
+			}
+		}
+
+		// Get parameter value with type ptStructure.
+		private void GetStructureValues(string sApiName, int iRowIndex, NativeConnection tDataAccess, TableRow tRow, IntPtr pStruct)
+		{
+			CallContext.ReturnStatus sqlRet = 0;
+			ErrorStructs.ErrorDetail sqlErrorInfo = new ErrorStructs.ErrorDetail();
+
+			// Set column parameter value.
+			string sParamName = this.tableName + "_" + iRowIndex;
+
+			for ( int j = 0; j < tRow.b(); ++j )
+			{
+				string sColumnName = tRow.j(j);
+				int nColumnType = tRow.R(j);
+				TableColumn tColumn = (TableColumn)tRow.R().Y(j);
+
+				switch ( nColumnType )
+				{
+					case TypeInt2:
+					{
+						short nValue = 0;
+
+						sqlRet = tDataAccess.w(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get type ptInt2 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+					
+						tColumn.bwe = NumberFormatter.ff(nValue + "");
+						break;
+					}
+				
+					case TypeInt1:
+					{
+						byte nValue = 0;
+					
+						sqlRet = tDataAccess.j(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
+					
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get type ptInt1 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						tColumn.bwe = NumberFormatter.ff(nValue + "");
+						break;
+					}
+				
+					case TypeInt4:
+					{
+						int nValue = 0;
+					
+						sqlRet = tDataAccess.r(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get type ptInt table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+					
+						tColumn.bwe = NumberFormatter.ff(nValue + "");
+						break;
+					}
+				
+					case TypePacked:
+					case TypeFloat:
+					{
+						double dValue = 0.0;
+					
+						sqlRet = tDataAccess.I(sApiName, sParamName, pStruct, sColumnName, ref dValue, ref sqlErrorInfo);
+					
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						tColumn.bwe = NumberFormatter.fH(dValue + "");
+						break;
+					}
+				
+					case TypeDecF16:
+					{
+						// The two decimal float types come back as raw bytes, 8 bytes for the
+						// 16-digit type and 16 bytes for the 34-digit type.
+						byte[] vBuffer = new byte[8];
+
+						sqlRet = tDataAccess.q(sApiName, sParamName, pStruct, sColumnName, vBuffer, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						tColumn.bwe = vBuffer;
+						break;
+					}
+				
+					case TypeDecF34:
+					{
+						byte[] vBuffer = new byte[16];
+
+						sqlRet = tDataAccess.x(sApiName, sParamName, pStruct, sColumnName, vBuffer, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+
+						tColumn.bwe = vBuffer;
+						break;
+					}
+				
+					case TypeTable:
+						if ( tRow.q(j) != -1 )
+						{
+							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							tTable.BindTableRows(sApiName, sParamName, tDataAccess, pStruct, true, true);
+						}
+						else
+						{
+							// Get second level table handle, and create this sub table.
+							IntPtr pTableOfStruct = System.IntPtr.Zero;
+							sqlRet = tDataAccess.t(sApiName, sParamName, "", pStruct, sColumnName, ref pTableOfStruct, ref sqlErrorInfo);
+
+							if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+							{
+								throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							}
+							
+							if ( pTableOfStruct != System.IntPtr.Zero )
+							{
+								IntPtr pRowType = tDataAccess.ME(sApiName, sParamName, pTableOfStruct, ref sqlErrorInfo);
+
+								if ( sqlErrorInfo.f != 0 || pRowType == System.IntPtr.Zero )
+								{
+									throw (tDataAccess.Z(808, "Can't get table type column failed, column name: " + sColumnName + ".", ref sqlErrorInfo));
+								}
+
+								uint iRowLineLength = 0;
+								uint iDataLineLength = 0;
+
+								sqlRet = tDataAccess.y(sApiName, sParamName, pRowType, ref iRowLineLength, ref iDataLineLength, ref sqlErrorInfo);
+
+								if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+								{
+									throw (tDataAccess.Z(802, "Error getting table line length.", ref sqlErrorInfo));
+								}
+
+								tDataAccess.g(sColumnName, (int)iRowLineLength, pRowType, true);
+								// The sub-table just registered by g() is taken to be the last
+								// entry, at index q() - 1. That index is then stored in the row,
+								// so later passes reuse this sub-table instead of looking it up
+								// again.
+								int iSubCount = tDataAccess.q() - 1;
+
+								tRow.G(j, iSubCount);
+
+								TableParameter tTable = tDataAccess.q(iSubCount);
+								tTable.SetTableHandle(pTableOfStruct);
+								// The nested table reads its own rows through the handle set just
+								// above. Because the default bind is used, no new native lookup is
+								// made here.
+								tTable.BindTableRows(sApiName, this.tableName, tDataAccess, pStruct, true, true);
+							}
+						}
+						break;
+
+					case TypeStructure:
+						if ( tRow.q(j) != -1 )
+						{
+							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							tTable.BindTableRows(sApiName, sParamName, tDataAccess, pStruct, true, false);
+						}
+						else
+						{
+							// Get second level sub table handle.
+							IntPtr pStructOfStruct = System.IntPtr.Zero;
+							sqlRet = tDataAccess.a(sApiName, sParamName, "", pStruct, sColumnName, ref pStructOfStruct, ref sqlErrorInfo);
+
+							if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+							{
+								throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							}
+							
+							if ( pStructOfStruct != System.IntPtr.Zero )
+							{
+								IntPtr pStructType = tDataAccess.ME(sApiName, sParamName, pStructOfStruct, ref sqlErrorInfo);
+
+								if ( sqlErrorInfo.f != 0 || pStructType == System.IntPtr.Zero )
+								{
+									throw (tDataAccess.Z(808, "Can't get structure type column failed, column name: " + sColumnName + ".", ref sqlErrorInfo));
+								}
+
+								uint iRowLineLength = 0;
+								uint iDataLineLength = 0;
+
+								sqlRet = tDataAccess.y(sApiName, sParamName, pStructType, ref iRowLineLength, ref iDataLineLength, ref sqlErrorInfo);
+
+								if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+								{
+									throw (tDataAccess.Z(802, "Error getting structure line length.", ref sqlErrorInfo));
+								}
+
+								tDataAccess.g(sColumnName, (int)iRowLineLength, pStructType, false);
+								int iSubStructCount = tDataAccess.q() - 1;
+
+								tRow.G(j, iSubStructCount);
+
+								TableParameter tTable = tDataAccess.q(iSubStructCount);
+								tTable.SetTableHandle(pStructOfStruct);
+								tTable.BindTableRows(sApiName, sParamName, tDataAccess, pStruct, true, false);
+							}
+						}
+						break;
+
+					case TypeNull:
+						break;
+					
+					case TypeChar:
+					case TypeDate:
+					case TypeTime:
+					case TypeNumChar:
+					case TypeString:
+					case TypeXString:
+					{
+						// The buffer holds twice the column's w value plus one character, so the
+						// native call has room for wide text and a terminator. Only the first
+						// nOutDataLength characters are kept afterwards.
+						string strBuffer = new string(new char[tColumn.w * 2 + 1]);
+						uint nOutDataLength = 0;
+						
+						sqlRet = tDataAccess.A(sApiName, sParamName, pStruct, sColumnName, strBuffer, (uint)strBuffer.Length, ref nOutDataLength, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+						
+						string strVal = strBuffer.Substring(0, (int)nOutDataLength);
+
+						// Strip leading '0' of numeric text.
+						if ( nColumnType == TypeNumChar )
+						{
+							// Leading zeros are removed, but one character always stays, so "000"
+							// becomes "0" and never the empty string. This only applies to numeric
+							// text columns.
+							while ( strVal.Length > 1 && strVal[0] == '0' )
+							{
+								strVal = strVal.Substring(1);
+							}
+						}
+
+						// Build output.
+						tColumn.bwe = NumberFormatter.fH(strVal);
+
+						break;
+					}
+
+					default:
+					{
+						byte[] vBufferRow = new byte[tColumn.w];
+						uint nOutDataLength = 0;
+						
+						sqlRet = tDataAccess.K(sApiName, sParamName, pStruct, sColumnName, vBufferRow, (uint)tColumn.w, ref nOutDataLength, ref sqlErrorInfo);
+
+						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						{
+							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+						}
+						
+						// Only the bytes the native call reports are copied, so the stored value
+						// can be shorter than the column's w value.
+						tColumn.bwe = new byte[nOutDataLength];
+						System.Array.Copy(vBufferRow, 0, tColumn.bwe, 0, (int)nOutDataLength);
+
+						break;
+					}
+				}
+			}
+		}
+
+		//--------------------------------------------------------------------------------
+		//
+		// Export
+		//
+		//--------------------------------------------------------------------------------
+	
+		public TableRow GetRow(int nIndex)
+		{
+			TableRow tRow = (TableRow)this.rows.Y(nIndex);
+
+			return tRow;
+		}
+		
+		// Output as XML
+		public int WriteXml(TextBuilder strText, NativeConnection tSqlLib)
+		{
+			int iRet = 0;
+			
+			strText.b('<');
+			strText.a(this.GetTableName());
+			strText.b('>');
+
+			this.WriteXmlRows(strText, tSqlLib);
+	
+			strText.a("</");
+			strText.a(this.GetTableName());
+			strText.b('>');
+
+			return iRet;
+		}
+		
+		// Output the table content
+		public int WriteXmlRows(TextBuilder strXmlText, NativeConnection tSqlLib)
+		{
+			int iRet = this.WriteRows(strXmlText, false, tSqlLib);
+
+			return iRet;
+		}
+
+		// Output the table content
+		public int WriteRows(TextBuilder strXmlText, bool bOneRow, NativeConnection tSqlLib)
+		{
+			int iRet = 0;
+
+			if ( bOneRow == false )
+			{
+				for ( int iRowIndex = 0; iRowIndex < this.rows.E(); ++iRowIndex )
+				{
+					TableRow iRow = (TableRow)this.rows.Y(iRowIndex);
+					strXmlText.a("<item>");
+					WriteRow(strXmlText, iRow, tSqlLib);
+					strXmlText.a("</item>");
+				}
+			}
+			else
+			{
+				// One-row mode writes row 0 only, without an item tag.
+				TableRow iRow = (TableRow)this.rows.Y(0);
+				WriteRow(strXmlText, iRow, tSqlLib);
+			}
+
+			return iRet;
+		}
+
+		// Output row content
+		private int WriteRow(TextBuilder strXmlText, TableRow tRow, NativeConnection tSqlLib)
+		{
+			int iRet = 0;
+
+			// Get output buffer.
+			TextBuilder strRowBuffer = new TextBuilder();
+			TextBuilder strTableTag = new TextBuilder();
+
+			for ( int nColumnIndex = 0; nColumnIndex < this.GetColumnCount(); ++nColumnIndex )
+			{
+				TableColumn tColumn = (TableColumn)(tRow.R()).Y(nColumnIndex);
+
+				// Set xml tag for a new table.
+				if ( !(strTableTag.s(this.GetColumnDefault(nColumnIndex))) )
+				{
+					// End of previous second level table tag
+					if ( strTableTag.s() > 0 )
+					{
+						strXmlText.a("</");
+						strXmlText.a(strTableTag.R());
+						strXmlText.b('>');
+					}
+
+					// Set new Table tag.
+					strTableTag.E(this.GetColumnDefault(nColumnIndex));
+
+					// Set XML tag of second level table.
+					if ( strTableTag.s() > 0 )
+					{
+						strXmlText.b('<');
+						strXmlText.a(strTableTag.R());
+						strXmlText.b('>');
+					}
+				}
+    
+				if ( tColumn.i() == TypeByte )
+				{
+					// Set byte buffer.
+					strRowBuffer.i(tColumn.R(), tColumn.R().Length);
+				}
+				else if ( tColumn.i() == TypeTable )
+				{
+					// Set output row data.
+					strRowBuffer.E(tColumn.j());
+
+					// The sub-table is written only when the cell text is empty and a registered
+					// index exists.
+					if ( tSqlLib != null && strRowBuffer.s() <= 0 && tColumn.E() >= 0 )
+					{
+						this.WriteSubTable(strRowBuffer, tColumn.E(), tSqlLib);
+					}
+				}
+				else
+				{
+					// Set output row data.
+					strRowBuffer.E(tColumn.j());
+					
+					NormalizeText(strRowBuffer);
+				}
+
+				// Set begin xml tag for second level table,
+				if ( tColumn.N() > 0 )
+				{
+					// Add xml tag for sub table.
+					strXmlText.b('<');
+					strXmlText.a(tColumn.U());
+					strXmlText.b('>');
+				}
+
+				// Overwrite external buffer.
+				strXmlText.a(strRowBuffer.R());
+
+				// Set end xml tag for second level table.
+				if ( tColumn.N() > 0 )
+				{
+					// Add xml tag for sub table.
+					strXmlText.a("</");
+					strXmlText.a(tColumn.U());
+					strXmlText.b('>');
+				}
+			}
+
+			return iRet;
+		}
+
+		// Output table.
+		private void WriteSubTable(TextBuilder tBuffer, int nHandleIndex, NativeConnection tSqlLib)
+		{
+			if ( nHandleIndex < 0 )
+			{
+				// Not table type.
+				return;
+			}
+			else
+			{
+				// Get sub-table value.
+				TableParameter tTable = tSqlLib.q(nHandleIndex);
+
+				// Set table value.
+				tTable.WriteXmlRows(tBuffer, tSqlLib);
+			}
+		}
+
+		// Set cell values from XML text
+		public int ToXmlDocument(TextBuilder strPath)
+		{
+			int iRet = 0;
+
+			ParamNavigator tXmlReader = new ParamNavigator(null, new Object());
+			tXmlReader.i(true);
+
+			tXmlReader.M(strPath.R());
+
+			this.ReadXmlDocument(tXmlReader);
+
+			return iRet;
+		}
+
+		// Set specific cell path value from XML Input
+		public int ReadXmlDocument(ParamNavigator tXmlReader)
+		{
+			int iRet = this.ReadXmlPath(tXmlReader, false);
+
+			return iRet;
+		}
+
+		// Set row content from XML input
+		public int ReadXmlPath(ParamNavigator tXmlReader, bool bOneRow)
+		{
+			int iRet = 0;
+
+			// XML tag buffer
+			TextBuilder strTag = new TextBuilder();
+			// The table is looked up at the top level as "/" followed by the table name.
+			strTag.E("/");
+			strTag.a(this.GetTableName());
+
+			if ( tXmlReader.to(strTag.R()) == false )
+			{
+				// Bad input XML: Can't find the output table.
+				return iRet;
+			}
+
+			// Get value item of this table.
+			tXmlReader.th(strTag.R());
+
+			// Set table column value from XML Input
+
+			if ( bOneRow == true )
+			{
+				// Single row.
+				this.EnsureRowCount(1);
+
+				// Set table row value.
+				TableRow iRow = (TableRow)this.rows.Y(0);
+
+				// Set xml tag
+				strTag.a("/");
+
+				// Set table line
+				this.ReadXmlRow(strTag, tXmlReader, iRow);
+			}
+			else
+			{
+				// One row for every item.
+                this.EnsureRowCount(tXmlReader.rA());
+
+				// Save previous XML tag.
+				int iPos = strTag.s();
+
+				for ( int iRowIndex = 0; iRowIndex < this.GetRowCount(); iRowIndex++ )
+				{
+					// Set table row value.
+					TableRow iRow = (TableRow)this.rows.Y(iRowIndex);
+
+					// Set XML tag for every row.
+					strTag.oo(iPos);
+					// Row paths use 1-based indices, for example the first row is "/T/[1]/".
+					strTag.a("/[");
+					strTag.C((iRowIndex + 1));
+					strTag.a("]/");
+
+					// Set row data from XML Input.
+					this.ReadXmlRow(strTag, tXmlReader, iRow);
+				}
+			}
+
+			return iRet;
+		}
+
+		// Set row data from row item from input XML
+		private int ReadXmlRow(TextBuilder strXmlNodePath, ParamNavigator tXmlReader, TableRow tRow)
+		{
+			int iRet = 0;
+
+			int nOriPos = strXmlNodePath.s();
+			TextBuilder strNodeText = new TextBuilder();
+
+			// Move the first element.
+			tRow.U();
+
+			// Read the columns value from XML Input.
+			for ( int j = 0; j < this.GetColumnCount(); ++j )
+			{
+				// Get column info.
+				TableColumn tColumn = (TableColumn)tRow.R().Y(j);
+
+				// Build column tag.
+				strXmlNodePath.oo(nOriPos);
+
+				// Columns that belong to a group are read from a path nested under the group name.
+				if ( this.GetColumnDefaultLength(j) > 0 )
+				{
+					strXmlNodePath.a(this.GetColumnDefault(j));
+					strXmlNodePath.b('/');
+				}
+
+				strXmlNodePath.a(tColumn.U());
+
+				if ( tXmlReader.to(strXmlNodePath.R()) == true )
+				{
+					// Get column value buffer.
+					tXmlReader.th(strXmlNodePath.R());
+					strNodeText.E(tXmlReader.rw());
+
+					// Set into table column.
+					if ( tColumn.i() == TypeByte )
+					{
+						// Normalize the byte value.
+						strNodeText.i();
+					}
+					else if ( tColumn.i() == TypeDate )
+					{
+						// Normalize the date format.
+						StripDashes(strNodeText);
+					}
+					else if ( tColumn.i() == TypeTime )
+					{
+						// Normalize the time format.
+						StripColons(strNodeText);
+					}
+					else if ( tColumn.i() == TypeTable )
+					{
+						// Get the table content.
+						strNodeText.E(tXmlReader.rX());
+					}
+
+					// Set the column value.
+					tColumn.x(strNodeText.N(), 0, strNodeText.s());
+				}
+			}
+
+			return iRet;
+		}
+
+		// Set specific cell path value from SOAP Input
+		public int ReadSoapDocument(XmlReaderCursor tSoapReader)
+		{
+			int iRet = this.ReadSoapPath(tSoapReader, false);
+
+			return iRet;
+		}
+
+		// Set row content from SOAP input
+		public int ReadSoapPath(XmlReaderCursor tSoapReader, bool bOneRow)
+		{
+			int iRet = 0;
+
+			// XML tag buffer
+			TextBuilder strTag = new TextBuilder();
+			// The table is looked up in the first element of the SOAP Body.
+			strTag.E("/Envelope/Body/[1]/");
+			strTag.a(this.GetTableName());
+
+			if ( tSoapReader.P(strTag.R()) == false )
+			{
+				// Bad input XML: Can't find the output table.
+				return iRet;
+			}
+
+			// Get value item of this table.
+			tSoapReader.Y(strTag.R());
+
+			// Set table column value from XML Input
+
+			if ( bOneRow == true )
+			{
+				// Single row.
+				this.EnsureRowCount(1);
+
+				// Set table row value.
+				TableRow iRow = (TableRow)this.rows.Y(0);
+
+				// Set xml tag
+				strTag.a("/");
+
+				// Set table line
+				this.ReadSoapRow(strTag, tSoapReader, iRow);
+			}
+			else
+			{
+				// One row for every item.
+                this.EnsureRowCount(tSoapReader.tt());
+
+				// Save previous XML tag.
+				int iPos = strTag.s();
+
+				for ( int iRowIndex = 0; iRowIndex < this.GetRowCount(); iRowIndex++ )
+				{
+					// Set table row value.
+					TableRow iRow = (TableRow)this.rows.Y(iRowIndex);
+
+					// Set XML tag for every row.
+					strTag.oo(iPos);
+					strTag.a("/[");
+					strTag.C((iRowIndex + 1));
+					strTag.a("]/");
+
+					// Set row data from XML Input.
+					this.ReadSoapRow(strTag, tSoapReader, iRow);
+				}
+			}
+
+			return iRet;
+		}
+
+		// Set row data from row item from input XML
+		private int ReadSoapRow(TextBuilder strXmlNodePath, XmlReaderCursor tSoapReader, TableRow tRow)
+		{
+			int iRet = 0;
+
+			int nOriPos = strXmlNodePath.s();
+			TextBuilder strNodeText = new TextBuilder();
+
+			// Move the first element.
+			tRow.U();
+
+			// Read the columns value from XML Input.
+			for ( int j = 0; j < this.GetColumnCount(); ++j )
+			{
+				// Get column info.
+				TableColumn tColumn = (TableColumn)tRow.R().Y(j);
+
+				// Build column tag.
+				strXmlNodePath.oo(nOriPos);
+
+				if ( this.GetColumnDefaultLength(j) > 0 )
+				{
+					strXmlNodePath.a(this.GetColumnDefault(j));
+					strXmlNodePath.b('/');
+				}
+
+				strXmlNodePath.a(tColumn.U());
+
+				if ( tSoapReader.P(strXmlNodePath.R()) == true )
+				{
+					// Get column value buffer.
+					tSoapReader.Y(strXmlNodePath.R());
+					strNodeText.E(tSoapReader.tV());
+
+					// Set into table column.
+					if ( tColumn.i() == TypeByte )
+					{
+						// Normalize the byte value.
+						strNodeText.i();
+					}
+					else if ( tColumn.i() == TypeDate )
+					{
+						// Normalize the date format.
+						StripDashes(strNodeText);
+					}
+					else if ( tColumn.i() == TypeTime )
+					{
+						// Normalize the time format.
+						StripColons(strNodeText);
+					}
+
+					// Set the column value.
+					tColumn.x(strNodeText.N(), 0, strNodeText.s());
+				}
+			}
+
+			return iRet;
+		}
+
+		// Normalize the date format
+		static public void StripDashes(TextBuilder strNodeValue)
+		{
+			TextBuilder strTemp = new TextBuilder();
+
+			for ( int i = 0; i < strNodeValue.s(); ++i )
+			{
+		        // Removes every dash, for example "12-34" becomes "1234".
+		        if ( strNodeValue.oa(i) != '-' )
+					strTemp.b(strNodeValue.oa(i));
+			}
+
+			strNodeValue.E(strTemp.R());
+		}
+
+		// Normalize the time format
+		static public void StripColons(TextBuilder strNodeValue)
+		{
+			TextBuilder strTemp = new TextBuilder();
+
+			for ( int i = 0; i < strNodeValue.s(); ++i )
+			{
+				// Removes every colon, for example "12:34" becomes "1234".
+				if ( strNodeValue.oa(i) != ':' )
+					strTemp.b(strNodeValue.oa(i));
+			}
+
+			strNodeValue.E(strTemp.R());
+		}
+
+		// Normalize the node text
+		static public void NormalizeText(TextBuilder strNodeValue)
+		{
+			TextBuilder strOutput = new TextBuilder();
+
+			strOutput.oC(strNodeValue.R());
+			// The normalized text replaces the original value.
+			strNodeValue.D(strOutput);
+		}
+
+		/*--------------------------------------------------------------------------------
+		'
+		' Private member's variable.
+		'
+		--------------------------------------------------------------------------------*/
+
+		// Column type codes.
+		private const int TypeChar = 0;
+		private const int TypeDate = 1;
+		private const int TypePacked = 2;
+		private const int TypeTime = 3;
+		private const int TypeByte = 4;
+		private const int TypeTable = 5;
+		private const int TypeNumChar = 6;
+		private const int TypeFloat = 7;
+		private const int TypeInt4 = 8;
+		private const int TypeInt2 = 9;
+		private const int TypeInt1 = 10;
+		private const int TypeNull = 14;
+		private const int TypeStructure = 17;
+		private const int TypeDecF16 = 23;
+		private const int TypeDecF34 = 24;
+		private const int TypeXml = 28;
+		private const int TypeString = 29;
+		private const int TypeXString = 30;
+	
+		// Table name.
+		private string tableName = "";
+
+		// Rows.
+		private RowList rows = new RowList();
+		/// <summary>
+		/// Used instead of rows when buffered mode is on. The two lists are never combined.
+		/// </summary>
+		private RowList bufferedRows = new RowList();
+
+		// Specific table structure name in sql client.
+		private string typeName = "";
+	
+		// The handler of table operator.
+		private IntPtr pTableHandle = IntPtr.Zero;
+
+		// Column names.
+		private ValueBuffer columnNames = new ValueBuffer();
+
+		// Column offset.
+		private ValueBuffer columnOffsets = new ValueBuffer();
+
+		// Column length.
+		private ValueBuffer columnLengths = new ValueBuffer();
+
+		// Column bind type.
+		private ValueBuffer columnTypes = new ValueBuffer();
+		
+		// Column absolute precision.
+		private ValueBuffer columnPrecisions = new ValueBuffer();
+		
+		// Column internal table name.
+		private ValueBuffer columnTableNames = new ValueBuffer();
+		
+		// Table line length.
+		private int lineLength = 0;
+
+		// Precision and center padding mode.
+		private int precision = 0;
+		private bool centerPadding = false;
+
+		// Buffered row mode.
+		private bool isBuffered = false;
+	}
+}

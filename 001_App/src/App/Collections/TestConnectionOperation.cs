@@ -1,0 +1,50 @@
+using MelmeTro;
+namespace App.Collections
+{
+	internal class TestConnectionOperation: SapConnectionOperationBase , IOperation
+	{
+		public string GetDescription()
+		{
+			string n = "<rsb:info desc='Tests the connection.'>" + gym.h + "<input name='timeout'           desc='Timeout, in seconds, for the operation to complete. Zero (0) means no timeout.' default='60' /><input name=internalconfig#     desc='Sets a configuration setting on component.'/></rsb:info>";
+			return n;
+		}
+		/// <summary>
+		/// Opens the connection only if W() reports it is not already open, and always releases it
+		/// afterwards.
+		/// </summary>
+		public void TestConnection(IOperationContext input)
+		{
+			try
+			{
+				this.q(input);
+				bool buffer = !this.x.W();
+				if (buffer)
+				{
+					this.x.Y();
+				}
+			}
+			catch (pK ex)
+			{
+				// Only pK errors are caught; the coded error is used when c is set and an RFCUrl
+				// was given, and the original exception is rethrown otherwise.
+				bool flag = this.c && !StringHelpers.es(input.cA("RFCUrl"));
+				if (flag)
+				{
+					string q = "Test Connection";
+					string r = "ERROR: {0}. Message: {1}";
+					object[] args = new object[]
+					{
+						this.bcp,
+						this.M
+					};
+					throw Messages.CreateError(q, r, args);
+				}
+				throw ex;
+			}
+			finally
+			{
+				this.x.U();
+			}
+		}
+	}
+}
