@@ -1,0 +1,306 @@
+using System;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+using MelmeTro;
+
+namespace App.Collections
+{
+	// Answers the metadata questions of SchemaMetadataReader from SAP and from the operations.
+	internal class ConnectionProvider
+	{
+		// The procedures, as sys_procedures lists them.
+		public static readonly string[] ProcedureNames = { "GetQueryInfo", "GetRowCount", "GetTable", "ListQueries", "TestConnection" };
+
+		// What a WHERE is checked against before any metadata is loaded: nothing is known yet.
+		public RowSource ub = new RowSource();
+		private IDictionary<string, string> properties;
+
+		public ConnectionProvider(IDictionary<string, string> properties)
+		{
+			this.properties = properties;
+		}
+
+		public IDictionary<string, string> Properties
+		{
+			get { return this.properties; }
+		}
+
+		// The operation of a procedure, or null.
+		public static IOperation FindOperation(string name)
+		{
+			switch (StringHelpers.pb(name).ToLowerInvariant())
+			{
+				case "testconnection":
+					return new TestConnectionOperation();
+				case "gettable":
+					return new TableDataOperation();
+				case "getrowcount":
+					return new TableRowCountOperation();
+				case "listqueries":
+					return new ListQueriesOperation();
+				case "getqueryinfo":
+					return new QueryInfoOperation();
+				default:
+					return null;
+			}
+		}
+
+		// Runs an operation; its rows are collected by the context.
+		public static void RunOperation(IOperation operation, IOperationContext context)
+		{
+			if (operation is TestConnectionOperation)
+				((TestConnectionOperation)operation).TestConnection(context);
+			else if (operation is TableDataOperation)
+				((TableDataOperation)operation).FetchTableRows(context);
+			else if (operation is TableRowCountOperation)
+				((TableRowCountOperation)operation).ExecuteRowCount(context);
+			else if (operation is ListQueriesOperation)
+				((ListQueriesOperation)operation).ExecuteListQueries(context);
+			else
+				((QueryInfoOperation)operation).ExecuteQueryInfo(context);
+		}
+
+		// The <input/> and <output/> elements of an operation's description; "internalconfig#"
+		// is no parameter.
+		public static List<ProcedureParameter> ReadDescription(IOperation operation)
+		{
+			List<ProcedureParameter> parameters = new List<ProcedureParameter>();
+			Regex attribute = new Regex("(\\w+)\\s*=\\s*(?:'([^']*)'|\"([^\"]*)\"|([^\\s/>]+))");
+
+			foreach (Match element in Regex.Matches(operation.GetDescription(), "<(input|output)\\b([^>]*?)/?>"))
+			{
+				ProcedureParameter parameter = new ProcedureParameter();
+				parameter.IsOutput = element.Groups[1].Value == "output";
+
+				foreach (Match pair in attribute.Matches(element.Groups[2].Value))
+				{
+					string value = pair.Groups[2].Success ? pair.Groups[2].Value : pair.Groups[3].Success ? pair.Groups[3].Value : pair.Groups[4].Value;
+
+					switch (pair.Groups[1].Value.ToLowerInvariant())
+					{
+						case "name":
+							parameter.Name = value;
+							break;
+						case "desc":
+							parameter.Description = value;
+							break;
+						case "required":
+							parameter.Required = StringHelpers.o(value, false);
+							break;
+						case "default":
+							parameter.Default = value;
+							break;
+					}
+				}
+
+				if (parameter.Name != null && !parameter.Name.EndsWith("#"))
+					parameters.Add(parameter);
+			}
+
+			return parameters;
+		}
+
+		// The procedures; a filter names one.
+		public ItemList<ColumnDescriptor> NY(string filter)
+		{
+			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
+
+			foreach (string name in ProcedureNames)
+			{
+				if (!StringHelpers.es(filter) && !MetadataNames.t(filter, name))
+					continue;
+
+				ColumnDescriptor row = new ColumnDescriptor();
+				row.SetAttribute("Id", name);
+				row.SetAttribute("ProcedureName", name);
+				row.SetAttribute("SchemaName", "SAP");
+				row.SetAttribute("CatalogName", "SAP");
+				rows.Add(row);
+			}
+
+			return rows;
+		}
+
+		// The parameters of a procedure: its inputs, then its output columns.
+		public ItemList<ColumnDescriptor> NU(string procedure)
+		{
+			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
+			IOperation operation = FindOperation(procedure);
+
+			if (operation == null)
+				return rows;
+
+			string name = Array.Find(ProcedureNames, known => MetadataNames.t(known, procedure));
+			List<ProcedureParameter> parameters = ReadDescription(operation);
+
+			for (int i = 0; i < parameters.Count; i++)
+			{
+				ColumnDescriptor row = new ColumnDescriptor();
+				row.SetAttribute("Id", name + "." + parameters[i].Name);
+				row.SetAttribute("ProcedureName", name);
+				row.SetAttribute("ParameterName", parameters[i].Name);
+				row.SetAttribute("Ordinal", (i + 1).ToString());
+				row.SetAttribute("DataType", "string");
+				row.SetAttribute("SystemDataType", typeof(string).FullName);
+				row.SetAttribute("Description", parameters[i].Description);
+				row.SetAttribute("Direction", parameters[i].IsOutput ? "Output" : "Input");
+				row.SetAttribute("Scale", "0");
+				rows.Add(row);
+			}
+
+			return rows;
+		}
+
+		// The tables (TRANSP in SAP's table directory DD02L); a filter names one or is a LIKE pattern.
+		public ItemList<ColumnDescriptor> s(string filter)
+		{
+			return this.ReadDirectory("TRANSP", "TABLE", filter);
+		}
+
+		// The views (VIEW in DD02L).
+		public ItemList<ColumnDescriptor> O(string filter)
+		{
+			return this.ReadDirectory("VIEW", "VIEW", filter);
+		}
+
+		private ItemList<ColumnDescriptor> ReadDirectory(string tableClass, string type, string filter)
+		{
+			string query = "TABCLASS = '" + tableClass + "'";
+
+			if (!StringHelpers.es(filter))
+				query += " AND TABNAME " + (filter.IndexOf('%') >= 0 ? "LIKE" : "=") + " '" + filter.Trim().ToUpperInvariant().Replace("'", "''") + "'";
+
+			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
+
+			foreach (ColumnDescriptor entry in this.ReadTable("DD02L", "TABNAME", query))
+			{
+				string name = entry.cz("TABNAME").Trim();
+				ColumnDescriptor row = new ColumnDescriptor();
+				row.SetAttribute("Id", name);
+				row.SetAttribute("SchemaName", "SAP");
+				row.SetAttribute("TableName", name);
+				row.SetAttribute("CatalogName", "SAP");
+				row.SetAttribute("Type", type);
+				rows.Add(row);
+			}
+
+			return rows;
+		}
+
+		// The columns of a table, as rows of sys_tablecolumns: RFC_READ_TABLE with NO_DATA
+		// returns its fields.
+		public ItemList<ColumnDescriptor> l(string table, LookupMode mode)
+		{
+			List<string> keys = new List<string>();
+
+			foreach (ColumnDescriptor key in this.i(table, mode))
+				keys.Add(key.cz("ColumnName"));
+
+			table = table.ToUpperInvariant();
+			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
+			SapConnection connection = new SapConnection(new OperationContext(this.properties, null));
+
+			try
+			{
+				connection.q("RFC_READ_TABLE");
+				connection.k();
+				connection.j("QUERY_TABLE", table);
+				connection.j("NO_DATA", "X");
+				connection.G();
+
+				for (int t = 0; t < connection.b(); t++)
+				{
+					connection.Cy(t);
+
+					if (!connection.t().Equals("FIELDS", StringComparison.OrdinalIgnoreCase))
+						continue;
+
+					for (int r = 0; r < connection.a(); r++)
+					{
+						connection.W(r);
+						KeyValueMap<string, string> field = new KeyValueMap<string, string>(StringComparer.OrdinalIgnoreCase);
+
+						for (int c = 0; c < connection.P(); c++)
+							field.U(connection.M(c), StringHelpers.pb(connection.j(c)).Trim());
+
+						rows.Add(TableColumn(table, field, r, keys.Contains(field.a("FIELDNAME"))));
+					}
+				}
+			}
+			finally
+			{
+				connection.U();
+			}
+
+			return rows;
+		}
+
+		private static ColumnDescriptor TableColumn(string table, KeyValueMap<string, string> field, int ordinal, bool isKey)
+		{
+			string name = field.a("FIELDNAME");
+			string length = StringHelpers.pR(field.a("LENGTH"));
+			ColumnDescriptor row = new ColumnDescriptor();
+			string[] attributes = {
+				"Id", table + "." + name, "ColumnName", name, "ColumnOrdinal", ordinal.ToString(), "Ordinal", ordinal.ToString(),
+				"TableName", table, "BaseServerName", null, "BaseSchemaName", "SAP", "BaseCatalogName", "SAP",
+				"BaseTableName", table, "BaseColumnName", name, "IsDBGenerated", "false", "ColumnSize", length,
+				"IsLong", "false", "IsKey", isKey ? "true" : "false", "IsRowVersion", "false", "SystemDataType", typeof(string).FullName,
+				"DataType", "string", "IsNullable", isKey ? "false" : "true", "IsExpression", "false", "IsHidden", "false",
+				"IsReadOnly", "true", "Description", field.a("FIELDTEXT"), "IsAutoIncrement", "false", "IsUnique", "false",
+				"NonVersionedProviderType", field.a("TYPE"), "AllowDBNull", isKey ? "false" : "true", "ProviderType", field.a("TYPE"),
+				"NumericScale", null, "NumericPrecision", null, "ORDINAL_POSITION", (ordinal + 1).ToString() };
+
+			for (int a = 0; a < attributes.Length; a += 2)
+				row.SetAttribute(attributes[a], attributes[a + 1]);
+
+			return row;
+		}
+
+		// The key columns of a table (KEYFLAG 'X' in DD03L), in their order.
+		public ItemList<ColumnDescriptor> i(string table, LookupMode mode)
+		{
+			table = table.ToUpperInvariant();
+			string query = "TABNAME = '" + table.Replace("'", "''") + "' AND KEYFLAG = 'X'";
+			List<ColumnDescriptor> fields = this.ReadTable("DD03L", "FIELDNAME,POSITION", query);
+			fields.Sort((a, b) => StringHelpers.et(a.cz("POSITION")).CompareTo(StringHelpers.et(b.cz("POSITION"))));
+			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
+
+			foreach (ColumnDescriptor field in fields)
+			{
+				ColumnDescriptor row = new ColumnDescriptor();
+				row.SetAttribute("TableName", table);
+				row.SetAttribute("ColumnName", field.cz("FIELDNAME").Trim());
+				row.SetAttribute("IsKey", "true");
+				row.SetAttribute("IsForeignKey", "false");
+				row.SetAttribute("ReferencedTableName", null);
+				row.SetAttribute("ReferencedColumnName", null);
+				rows.Add(row);
+			}
+
+			return rows;
+		}
+
+		// Rows of a SAP table, read through the GetTable operation.
+		private ItemList<ColumnDescriptor> ReadTable(string table, string columns, string query)
+		{
+			Dictionary<string, string> inputs = new Dictionary<string, string>();
+			inputs["Table"] = table;
+			inputs["Cols"] = columns;
+			inputs["Query"] = query;
+			OperationContext context = new OperationContext(this.properties, inputs);
+			new TableDataOperation().FetchTableRows(context);
+
+			return context.Rows;
+		}
+	}
+
+	// An input or output of a procedure, from its description.
+	internal class ProcedureParameter
+	{
+		public string Name;
+		public string Description;
+		public string Default;
+		public bool Required;
+		public bool IsOutput;
+	}
+}

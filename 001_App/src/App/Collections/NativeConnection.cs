@@ -1,0 +1,373 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+
+namespace App.Collections
+{
+	// The calls of SAP's NetWeaver RFC library (sapnwrfc) that table parameters make, and the
+	// sub-tables found in their rows. The api and parameter names only name the call in errors.
+	internal class NativeConnection
+	{
+		// The RFC connection handle.
+		public IntPtr bqg = IntPtr.Zero;
+
+		// Sub-tables (nested tables and structures of rows), by index.
+		private List<TableParameter> subTables = new List<TableParameter>();
+
+		// An error with the library's error text.
+		public DbException Z(int nCode, string sMessage, ref ErrorStructs.ErrorDetail tError)
+		{
+			if ( tError.Message != null && tError.Message.Length > 0 )
+				sMessage += " " + tError.Message;
+
+			return new DbException(nCode, sMessage);
+		}
+
+		// Get a sub-table.
+		public TableParameter q(int nIndex)
+		{
+			return this.subTables[nIndex];
+		}
+
+		// Get the sub-table count.
+		public int q()
+		{
+			return this.subTables.Count;
+		}
+
+		// Register a sub-table (or, bIsTable false, a structure: a table of one row) of a type.
+		public void g(string sName, int nLineLength, IntPtr pTypeDesc, bool bIsTable)
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+			TableParameter tTable = new TableParameter();
+			uint nFieldCount = 0;
+
+			tTable.SetTableName(sName);
+			tTable.SetLineLength(nLineLength);
+
+			if ( RfcGetFieldCount(pTypeDesc, out nFieldCount, ref tError) != 0 )
+				throw this.Z(802, "Can't get the field count of " + sName + ".", ref tError);
+
+			for ( uint i = 0; i < nFieldCount; ++i )
+			{
+				FieldDescription tField;
+
+				if ( RfcGetFieldDescByIndex(pTypeDesc, i, out tField, ref tError) != 0 )
+					throw this.Z(802, "Can't get a field of " + sName + ".", ref tError);
+
+				tTable.AddColumnDefinition(tField.Name, (int)tField.UcOffset, (int)tField.UcLength, (int)tField.Decimals, tField.Type, "");
+			}
+
+			if ( bIsTable == false )
+				tTable.EnsureRowCount(1);
+
+			this.subTables.Add(tTable);
+		}
+
+		public CallContext.ReturnStatus t(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetTable(pContainer, sName, out pTable, ref tError);
+		}
+
+		public CallContext.ReturnStatus a(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pStruct, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetStructure(pContainer, sName, out pStruct, ref tError);
+		}
+
+		public IntPtr Mv(string sApiName, IntPtr pConnection, string sTypeName, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetTypeDesc(pConnection, sTypeName, ref tError);
+		}
+
+		public IntPtr pj(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcCreateTable(pTypeDesc, ref tError);
+		}
+
+		public IntPtr pk(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcCreateStructure(pTypeDesc, ref tError);
+		}
+
+		public CallContext.ReturnStatus Q(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetTable(pContainer, sName, pTable, ref tError);
+		}
+
+		public CallContext.ReturnStatus Y(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, IntPtr pStruct, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetStructure(pContainer, sName, pStruct, ref tError);
+		}
+
+		public CallContext.ReturnStatus MG(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcDeleteAllRows(pTable, ref tError);
+		}
+
+		public IntPtr MP(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcAppendNewRow(pTable, ref tError);
+		}
+
+		public CallContext.ReturnStatus Z(string sApiName, string sTableName, IntPtr pTable, ref uint nRowCount, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetRowCount(pTable, out nRowCount, ref tError);
+		}
+
+		public CallContext.ReturnStatus Mx(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcMoveToFirstRow(pTable, ref tError);
+		}
+
+		public IntPtr pH(IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetCurrentRow(pTable, ref tError);
+		}
+
+		public CallContext.ReturnStatus pc(IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcMoveToNextRow(pTable, ref tError);
+		}
+
+		public IntPtr ME(string sApiName, string sParamName, IntPtr pContainer, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcDescribeType(pContainer, ref tError);
+		}
+
+		public CallContext.ReturnStatus y(string sApiName, string sParamName, IntPtr pTypeDesc, ref uint nNucLength, ref uint nUcLength, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetTypeLength(pTypeDesc, out nNucLength, out nUcLength, ref tError);
+		}
+
+		// Field setters.
+
+		public CallContext.ReturnStatus F(string sApiName, string sParamName, IntPtr pContainer, string sName, short nValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetInt2(pContainer, sName, nValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus p(string sApiName, string sParamName, IntPtr pContainer, string sName, byte nValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetInt1(pContainer, sName, nValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus U(string sApiName, string sParamName, IntPtr pContainer, string sName, int nValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetInt(pContainer, sName, nValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus A(string sApiName, string sParamName, IntPtr pContainer, string sName, double dValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetFloat(pContainer, sName, dValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus T(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetDecF16(pContainer, sName, BitConverter.ToInt64(vValue, 0), ref tError);
+		}
+
+		public CallContext.ReturnStatus D(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			DecF34 tValue = new DecF34();
+			tValue.Low = BitConverter.ToInt64(vValue, 0);
+			tValue.High = BitConverter.ToInt64(vValue, 8);
+
+			return RfcSetDecF34(pContainer, sName, tValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus O(string sApiName, string sParamName, IntPtr pContainer, string sName, char[] cValue, uint nLength, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetChars(pContainer, sName, cValue, nLength, ref tError);
+		}
+
+		public CallContext.ReturnStatus E(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, uint nLength, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcSetBytes(pContainer, sName, vValue, nLength, ref tError);
+		}
+
+		// Field getters.
+
+		public CallContext.ReturnStatus w(string sApiName, string sParamName, IntPtr pContainer, string sName, ref short nValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetInt2(pContainer, sName, out nValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus j(string sApiName, string sParamName, IntPtr pContainer, string sName, ref byte nValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetInt1(pContainer, sName, out nValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus r(string sApiName, string sParamName, IntPtr pContainer, string sName, ref int nValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetInt(pContainer, sName, out nValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus I(string sApiName, string sParamName, IntPtr pContainer, string sName, ref double dValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetFloat(pContainer, sName, out dValue, ref tError);
+		}
+
+		public CallContext.ReturnStatus q(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			long nValue;
+			CallContext.ReturnStatus sqlRet = RfcGetDecF16(pContainer, sName, out nValue, ref tError);
+
+			Array.Copy(BitConverter.GetBytes(nValue), vValue, 8);
+
+			return sqlRet;
+		}
+
+		public CallContext.ReturnStatus x(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		{
+			DecF34 tValue;
+			CallContext.ReturnStatus sqlRet = RfcGetDecF34(pContainer, sName, out tValue, ref tError);
+
+			Array.Copy(BitConverter.GetBytes(tValue.Low), 0, vValue, 0, 8);
+			Array.Copy(BitConverter.GetBytes(tValue.High), 0, vValue, 8, 8);
+
+			return sqlRet;
+		}
+
+		// The library writes the text into sBuffer itself (the string is pinned, not copied).
+		public CallContext.ReturnStatus A(string sApiName, string sParamName, IntPtr pContainer, string sName, string sBuffer, uint nBufferLength, ref uint nLength, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetString(pContainer, sName, sBuffer, nBufferLength, out nLength, ref tError);
+		}
+
+		public CallContext.ReturnStatus K(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vBuffer, uint nBufferLength, ref uint nLength, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetXString(pContainer, sName, vBuffer, nBufferLength, out nLength, ref tError);
+		}
+
+		//--------------------------------------------------------------------------------
+		//
+		// The library.
+		//
+		//--------------------------------------------------------------------------------
+
+		private const string Library = "sapnwrfc";
+
+		// RFC_DECF34.
+		[StructLayout(LayoutKind.Sequential)]
+		private struct DecF34
+		{
+			public long Low;
+			public long High;
+		}
+
+		// RFC_FIELD_DESC.
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		private struct FieldDescription
+		{
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 31)]
+			public string Name;
+			public int Type;
+			public uint NucLength;
+			public uint NucOffset;
+			public uint UcLength;
+			public uint UcOffset;
+			public uint Decimals;
+			public IntPtr TypeDescHandle;
+			public IntPtr ExtendedDescription;
+		}
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetTable(IntPtr pContainer, string sName, out IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetStructure(IntPtr pContainer, string sName, out IntPtr pStruct, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcGetTypeDesc(IntPtr pConnection, string sTypeName, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcCreateTable(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcCreateStructure(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetTable(IntPtr pContainer, string sName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetStructure(IntPtr pContainer, string sName, IntPtr pStruct, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcDeleteAllRows(IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcAppendNewRow(IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetRowCount(IntPtr pTable, out uint nRowCount, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcMoveToFirstRow(IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcGetCurrentRow(IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcMoveToNextRow(IntPtr pTable, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcDescribeType(IntPtr pContainer, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetTypeLength(IntPtr pTypeDesc, out uint nNucLength, out uint nUcLength, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetFieldCount(IntPtr pTypeDesc, out uint nCount, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetFieldDescByIndex(IntPtr pTypeDesc, uint nIndex, out FieldDescription tField, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetInt2(IntPtr pContainer, string sName, short nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetInt1(IntPtr pContainer, string sName, byte nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetInt(IntPtr pContainer, string sName, int nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetFloat(IntPtr pContainer, string sName, double dValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetDecF16(IntPtr pContainer, string sName, long nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetDecF34(IntPtr pContainer, string sName, DecF34 tValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetChars(IntPtr pContainer, string sName, char[] cValue, uint nLength, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcSetBytes(IntPtr pContainer, string sName, byte[] vValue, uint nLength, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetInt2(IntPtr pContainer, string sName, out short nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetInt1(IntPtr pContainer, string sName, out byte nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetInt(IntPtr pContainer, string sName, out int nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetFloat(IntPtr pContainer, string sName, out double dValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetDecF16(IntPtr pContainer, string sName, out long nValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetDecF34(IntPtr pContainer, string sName, out DecF34 tValue, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetString(IntPtr pContainer, string sName, string sBuffer, uint nBufferLength, out uint nLength, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetXString(IntPtr pContainer, string sName, byte[] vBuffer, uint nBufferLength, out uint nLength, ref ErrorStructs.ErrorDetail tError);
+	}
+}

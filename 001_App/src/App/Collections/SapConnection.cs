@@ -1,0 +1,391 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Security;
+using System.Text;
+using MelmeTro;
+
+namespace App.Collections
+{
+	// One function module call to SAP over its SOAP interface.
+	internal class SapConnection
+	{
+		private const string ConnectionTypes = "|netweaver|classic|classic_unicode|soap|jco|";
+
+		private IOperationContext input;
+		private string function = "";
+		private bool open = false;
+		private List<TableParameter> tables = new List<TableParameter>();
+		private KeyValueMap<string, string> imports = new KeyValueMap<string, string>();
+		private List<string> importNames = new List<string>();
+		private List<string> exportNames = new List<string>();
+		private List<string> exportValues = new List<string>();
+		private int table = 0;
+		private int row = 0;
+
+		// The coded error of the last failure: whether it applies, its code and its message.
+		public bool CodedError = false;
+		public int ErrorCode = 0;
+		public string ErrorMessage = "";
+
+		public SapConnection(IOperationContext input)
+		{
+			this.input = input;
+		}
+
+		// Name the function module.
+		public void q(string name)
+		{
+			this.function = name;
+		}
+
+		// Load the interface of the function module.
+		public void k()
+		{
+			this.tables.Clear();
+			this.imports.Clear();
+			this.importNames.Clear();
+			this.exportNames.Clear();
+			this.exportValues.Clear();
+
+			TableParameter parameters = NewTable("PARAMS", "PARAMCLASS", "PARAMETER", "TABNAME", "EXID", "INTLENGTH");
+			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
+			request.U("FUNCNAME", this.function);
+			this.Call("RFC_GET_FUNCTION_INTERFACE", request, new List<TableParameter> { parameters });
+
+			foreach (KeyValueMap<string, string> parameter in Rows(parameters))
+			{
+				string name = parameter.a("PARAMETER").Trim();
+				string kind = parameter.a("PARAMCLASS").Trim();
+
+				if (kind.Equals("T"))
+					this.tables.Add(this.LoadStructure(name, parameter.a("TABNAME").Trim()));
+				else if (kind.Equals("E"))
+					this.exportNames.Add(name);
+			}
+		}
+
+		// Tables.
+		public int b()
+		{
+			return this.tables.Count;
+		}
+
+		// Select a table.
+		public void Cy(int nIndex)
+		{
+			this.table = nIndex;
+		}
+
+		// Name of the selected table.
+		public string t()
+		{
+			return this.tables[this.table].GetTableName();
+		}
+
+		// Set the row count of the selected table.
+		public void P(int nRowCount)
+		{
+			this.tables[this.table].EnsureRowCount(nRowCount);
+		}
+
+		// Row count of the selected table.
+		public int a()
+		{
+			return this.tables[this.table].GetRowCount();
+		}
+
+		// Select a row of the selected table.
+		public void W(int nRow)
+		{
+			this.row = nRow;
+		}
+
+		// Column count of the selected table.
+		public int P()
+		{
+			return this.tables[this.table].GetColumnCount();
+		}
+
+		public string M(int nColumn)
+		{
+			return this.tables[this.table].GetColumnName(nColumn);
+		}
+
+		// Column length.
+		public int C(int nColumn)
+		{
+			return this.tables[this.table].GetColumnPrecision(nColumn);
+		}
+
+		// Write a cell of the selected row; a value longer than its column is refused.
+		public void i(int nColumn, string value)
+		{
+			if (value.Length > this.C(nColumn))
+				throw new WELRERIO.Common.jE("The value \"" + value + "\" is longer than the " + this.C(nColumn) + " characters of " + this.t() + "-" + this.M(nColumn) + ".");
+
+			this.Cell(nColumn).x(value, 0, value.Length);
+		}
+
+		// Read a cell of the selected row.
+		public string j(int nColumn)
+		{
+			return this.Cell(nColumn).j();
+		}
+
+		// Set an import.
+		public void j(string name, string value)
+		{
+			if (!this.imports.ContainsKey(name))
+				this.importNames.Add(name);
+
+			this.imports.U(name, value);
+		}
+
+		// Run the call.
+		public void G()
+		{
+			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
+
+			foreach (string name in this.importNames)
+				request.U(name, this.imports.a(name));
+
+			XmlReaderCursor response = this.Call(this.function, request, this.tables);
+
+			this.exportValues.Clear();
+
+			foreach (string name in this.exportNames)
+			{
+				string path = "/Envelope/Body/[1]/" + name;
+				string value = "";
+
+				if (response.P(path))
+				{
+					response.Y(path);
+					value = response.tV();
+				}
+
+				this.exportValues.Add(value);
+			}
+		}
+
+		// Exports.
+		public int s()
+		{
+			return this.exportNames.Count;
+		}
+
+		public string i(int nIndex)
+		{
+			return this.exportNames[nIndex];
+		}
+
+		public string N(int nIndex)
+		{
+			return nIndex < this.exportValues.Count ? this.exportValues[nIndex] : "";
+		}
+
+		// Whether the connection is open.
+		public bool W()
+		{
+			return this.open;
+		}
+
+		// Open the connection.
+		public void Y()
+		{
+			string type = this.input.cA("ConnectionType");
+
+			if (!StringHelpers.es(type) && ConnectionTypes.IndexOf("|" + type.ToLower() + "|") < 0)
+				throw Messages.CreateError("Connection", "The connection type {0} is invalid. Valid values are Netweaver, Classic, Classic_Unicode, Soap, or Jco", new object[] { type });
+
+			if (StringHelpers.es(this.input.cA("RFCUrl")) && StringHelpers.es(this.input.cA("Host")) && StringHelpers.es(this.input.cA("MessageServer")))
+				throw Messages.CreateError("Connection", "The Host, MessageServer, or RFCURL must be specified.", new object[0]);
+
+			this.open = true;
+
+			try
+			{
+				this.Call("RFC_PING", new KeyValueMap<string, string>(), new List<TableParameter>());
+			}
+			catch
+			{
+				this.open = false;
+				throw;
+			}
+		}
+
+		// Release the connection.
+		public void U()
+		{
+			this.open = false;
+		}
+
+		// The rows of a table of the call, by column name.
+		public List<KeyValueMap<string, string>> ReadTable(string name)
+		{
+			foreach (TableParameter tableParameter in this.tables)
+			{
+				if (tableParameter.GetTableName().Equals(name))
+					return Rows(tableParameter);
+			}
+
+			return new List<KeyValueMap<string, string>>();
+		}
+
+		private TableColumn Cell(int nColumn)
+		{
+			return (TableColumn)this.tables[this.table].GetRow(this.row).R().Y(nColumn);
+		}
+
+		// A table parameter whose columns come from SAP's structure definition.
+		private TableParameter LoadStructure(string name, string structure)
+		{
+			TableParameter fields = NewTable("FIELDS", "FIELDNAME", "OFFSET", "INTLENGTH", "EXID");
+			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
+			request.U("TABNAME", structure);
+			this.Call("RFC_GET_STRUCTURE_DEFINITION", request, new List<TableParameter> { fields });
+
+			TableParameter tableParameter = new TableParameter();
+			tableParameter.SetTableName(name);
+			tableParameter.SetTypeName(structure);
+
+			foreach (KeyValueMap<string, string> field in Rows(fields))
+			{
+				char type = StringHelpers.es(field.a("EXID").Trim()) ? 'C' : field.a("EXID").Trim()[0];
+				tableParameter.AddColumn(field.a("FIELDNAME").Trim(), int.Parse(field.a("OFFSET").Trim()), int.Parse(field.a("INTLENGTH").Trim()), type);
+			}
+
+			return tableParameter;
+		}
+
+		private static TableParameter NewTable(string name, params string[] columns)
+		{
+			TableParameter tableParameter = new TableParameter();
+			tableParameter.SetTableName(name);
+
+			for (int i = 0; i < columns.Length; i++)
+				tableParameter.AddColumn(columns[i], i * 255, 255, 'C');
+
+			return tableParameter;
+		}
+
+		private static List<KeyValueMap<string, string>> Rows(TableParameter tableParameter)
+		{
+			List<KeyValueMap<string, string>> rows = new List<KeyValueMap<string, string>>();
+
+			for (int r = 0; r < tableParameter.GetRowCount(); r++)
+			{
+				KeyValueMap<string, string> values = new KeyValueMap<string, string>(StringComparer.OrdinalIgnoreCase);
+
+				for (int c = 0; c < tableParameter.GetColumnCount(); c++)
+					values.U(tableParameter.GetColumnName(c), ((TableColumn)tableParameter.GetRow(r).R().Y(c)).j());
+
+				rows.Add(values);
+			}
+
+			return rows;
+		}
+
+		// Posts one call and reads the tables of its answer.
+		private XmlReaderCursor Call(string name, KeyValueMap<string, string> request, List<TableParameter> tableParameters)
+		{
+			if (!this.open)
+				this.Y();
+
+			TextBuilder body = new TextBuilder();
+			body.a("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap-env:Envelope xmlns:soap-env=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap-env:Body>");
+			body.a("<rfc:" + name + " xmlns:rfc=\"urn:sap-com:document:sap:rfc:functions\">");
+
+			foreach (KeyValuePair<string, string> import in request)
+				body.a("<" + import.Key + ">" + SecurityElement.Escape(import.Value) + "</" + import.Key + ">");
+
+			foreach (TableParameter tableParameter in tableParameters)
+				tableParameter.WriteXml(body, null);
+
+			body.a("</rfc:" + name + "></soap-env:Body></soap-env:Envelope>");
+
+			XmlReaderCursor response = new XmlReaderCursor(this.Post(name, body.R()));
+
+			foreach (TableParameter tableParameter in tableParameters)
+				tableParameter.ReadSoapDocument(response);
+
+			return response;
+		}
+
+		private string Post(string name, string body)
+		{
+			string url = this.input.cA("RFCUrl");
+			string client = this.input.cA("Client");
+
+			if (!StringHelpers.es(client))
+				url += (url.IndexOf('?') < 0 ? "?" : "&") + "sap-client=" + Uri.EscapeDataString(client);
+
+			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+			request.Method = "POST";
+			request.ContentType = "text/xml; charset=utf-8";
+			request.Headers.Add("SOAPAction", "urn:sap-com:document:sap:rfc:functions");
+
+			int timeout;
+
+			if (int.TryParse(this.input.cA("Timeout"), out timeout))
+				request.Timeout = timeout == 0 ? System.Threading.Timeout.Infinite : timeout * 1000;
+
+			if (!StringHelpers.es(this.input.cA("User")))
+				request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(this.input.cA("User") + ":" + this.input.cA("Password"))));
+
+			byte[] content = Encoding.UTF8.GetBytes(body);
+
+			try
+			{
+				using (Stream stream = request.GetRequestStream())
+					stream.Write(content, 0, content.Length);
+
+				using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+					return ReadText(response);
+			}
+			catch (WebException e)
+			{
+				HttpWebResponse response = e.Response as HttpWebResponse;
+
+				if (response == null)
+					throw new pK(name, e.Message);
+
+				using (response)
+				{
+					string text = ReadText(response);
+					XmlReaderCursor fault = null;
+
+					try
+					{
+						fault = new XmlReaderCursor(text);
+					}
+					catch (System.Xml.XmlException)
+					{
+					}
+
+					// An exception raised by the function module.
+					if (fault != null && fault.P("/Envelope/Body/Fault/faultstring"))
+					{
+						fault.Y("/Envelope/Body/Fault/faultstring");
+						throw new WELRERIO.Common.jE(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", fault.tV() }));
+					}
+
+					// An HTTP failure is kept as its status code and text.
+					this.CodedError = true;
+					this.ErrorCode = (int)response.StatusCode;
+					this.ErrorMessage = response.StatusDescription;
+
+					throw Messages.CreateError(name, "ERROR: {0}. Message: {1}", new object[] { this.ErrorCode, this.ErrorMessage });
+				}
+			}
+		}
+
+		private static string ReadText(HttpWebResponse response)
+		{
+			using (StreamReader reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+				return reader.ReadToEnd();
+		}
+	}
+}

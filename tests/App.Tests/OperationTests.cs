@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using App.Collections;
+using MelmeTro;
+using WELRERIO.Common;
+using Xunit;
+
+namespace App.Tests
+{
+	// The operations, run as the provider runs them, against the SAP stand-in.
+	[Collection("StandIn")]
+	public class OperationTests
+	{
+		readonly StandInFixture sap;
+
+		public OperationTests(StandInFixture sap)
+		{
+			this.sap = sap;
+		}
+
+		OperationContext Context(string url, params string[] inputs)
+		{
+			Dictionary<string, string> properties = new Dictionary<string, string> { { "RFCUrl", url }, { "User", "TESTER" }, { "Password", "secret" } };
+			Dictionary<string, string> values = new Dictionary<string, string>();
+			for (int i = 0; i < inputs.Length; i += 2)
+				values[inputs[i]] = inputs[i + 1];
+			return new OperationContext(properties, values);
+		}
+
+		OperationContext Run(Action<IOperationContext> operation, params string[] inputs)
+		{
+			OperationContext context = this.Context(this.sap.Url, inputs);
+			operation(context);
+			return context;
+		}
+
+		static string[] Column(OperationContext context, string name)
+		{
+			return context.Rows.Select(row => row.cz(name)).ToArray();
+		}
+
+		[Fact]
+		public void TestConnectionPassesOnAGoodUrlAndGivesTheCodedErrorOnAWrongPath()
+		{
+			new TestConnectionOperation().TestConnection(this.Context(this.sap.Url));
+			pK error = Assert.Throws<pK>(() => new TestConnectionOperation().TestConnection(this.Context(this.sap.Url.Replace("/rfc", "/nothing"))));
+			Assert.Equal("ERROR: 404. Message: Not Found", error.Message);
+		}
+
+		[Fact]
+		public void ConnectionSettingsAreChecked()
+		{
+			OperationContext context = new OperationContext(new Dictionary<string, string> { { "ConnectionType", "Modem" }, { "RFCUrl", this.sap.Url } }, null);
+			Assert.StartsWith("The connection type Modem is invalid", Assert.Throws<pK>(() => new TestConnectionOperation().TestConnection(context)).Message);
+			context = new OperationContext(new Dictionary<string, string> { { "User", "TESTER" } }, null);
+			Assert.Equal("The Host, MessageServer, or RFCURL must be specified.", Assert.Throws<pK>(() => new TestConnectionOperation().TestConnection(context)).Message);
+		}
+
+		[Fact]
+		public void GetTableReadsTheChosenColumnsOfTheFilteredRows()
+		{
+			OperationContext context = this.Run(new TableDataOperation().FetchTableRows, "Table", "spfli", "Cols", "CARRID, CITYTO", "Query", "CITYFROM = 'NEW YORK' OR CITYFROM = 'ROME'");
+			Assert.Equal(new[] { "AA", "AZ" }, Column(context, "CARRID").Select(v => v.Trim()).Distinct().ToArray());
+			Assert.Equal("SAN FRANCISCO", context.Rows[0].cz("CITYTO").Trim());
+			Assert.Null(context.Rows[0].cz("CITYFROM"));
+		}
+
+		[Fact]
+		public void GetTableHonoursRowCountRowIndexAndNoData()
+		{
+			string[] all = Column(this.Run(new TableDataOperation().FetchTableRows, "Table", "SCARR", "Cols", "*"), "CARRID");
+			string[] page = Column(this.Run(new TableDataOperation().FetchTableRows, "Table", "SCARR", "Cols", "CARRID", "RowCount", "2", "RowIndex", "1"), "CARRID");
+			Assert.Equal(all.Skip(1).Take(2).Select(v => v.Trim()), page.Select(v => v.Trim()));
+			Assert.Empty(this.Run(new TableDataOperation().FetchTableRows, "Table", "SCARR", "NoData", "true").Rows);
+		}
+
+		[Fact]
+		public void GetTableReportsSapErrors()
+		{
+			string longValue = "'" + new string('X', 80) + "'";
+			OperationContext context = this.Context(this.sap.Url, "Table", "SCARR", "Query", "CARRNAME = " + longValue);
+			Assert.StartsWith("ERROR: 500. Message: Failed on condition \"" + longValue + "\". The entered condition exceeds", Assert.Throws<pK>(() => new TableDataOperation().FetchTableRows(context)).Message);
+			context = this.Context(this.sap.Url, "Table", "ZNOTES", "Cols", "*");
+			Assert.Contains("You may only select limited columns", Assert.Throws<jE>(() => new TableDataOperation().FetchTableRows(context)).Message);
+			context = this.Context(this.sap.Url, "Table", "NOSUCHTABLE");
+			Assert.Contains("TABLE_NOT_AVAILABLE", Assert.Throws<jE>(() => new TableDataOperation().FetchTableRows(context)).Message);
+		}
+
+		[Fact]
+		public void AConnectionGuidReusesItsPreparedCall()
+		{
+			string guid = Guid.NewGuid().ToString();
+			this.Run(new TableDataOperation().FetchTableRows, "Table", "SCARR", "Cols", "CARRID", "Query", "CURRCODE = 'EUR'", "ConnectionGuid", guid);
+			OperationContext again = this.Run(new TableDataOperation().FetchTableRows, "Table", "SPFLI", "ConnectionGuid", guid, "RowCount", "1");
+			Assert.Single(again.Rows);
+			Assert.Equal("EUR", this.Run(new TableDataOperation().FetchTableRows, "Table", "SCARR", "Cols", "CURRCODE", "Query", "CARRID = '" + again.Rows[0].cz("CARRID").Trim() + "'").Rows[0].cz("CURRCODE").Trim());
+		}
+
+		[Fact]
+		public void GetRowCountNeedsTheReadTableFunctionWithTableRows()
+		{
+			OperationContext context = this.Run(new TableRowCountOperation().ExecuteRowCount, "Table", "SPFLI", "ReadTableFunction", "Z_CUSTOM_READ_TABLE", "Query", "CARRID = 'AA'");
+			Assert.Equal(new[] { "2" }, Column(context, "Count"));
+			Assert.Equal("The row count could not be determined. Make sure the custom RFC_READ_TABLE has been added.", Assert.Throws<pK>(() => this.Run(new TableRowCountOperation().ExecuteRowCount, "Table", "SPFLI")).Message);
+		}
+
+		[Fact]
+		public void ListQueriesMatchesWildcardsInTheChosenWorkspace()
+		{
+			OperationContext global = this.Run(new ListQueriesOperation().ExecuteListQueries, "Query", "C*");
+			Assert.Equal(new[] { "CARRIERS|FLIGHTS|STANDARD", "CARRIERS|FLIGHTS|EUROPE", "CONNECTIONS|FLIGHTS|" }, global.Rows.Select(r => r.cz("QueryName") + "|" + r.cz("UserGroup") + "|" + r.cz("Variant")));
+			OperationContext local = this.Run(new ListQueriesOperation().ExecuteListQueries, "UserGroup", "SALES", "Workspace", "Local");
+			Assert.Equal(new[] { "MY_ROUTES" }, Column(local, "QueryName"));
+		}
+
+		[Fact]
+		public void QueryInfoMergesInputsIntoTheOutputFieldsByName()
+		{
+			OperationContext context = this.Run(new QueryInfoOperation().ExecuteQueryInfo, "Query", "CONNECTIONS", "UserGroup", "FLIGHTS");
+			Assert.Equal(new[] { "CARRID", "CONNID", "CITYFROM", "CITYTO", "DISTANCE", "FLDATE" }, Column(context, "FieldName"));
+			ColumnDescriptor cityFrom = context.Rows[2];
+			Assert.Equal(new[] { "output", "1", "Departure city", "string" }, new[] { cityFrom.cz("FieldClass"), cityFrom.cz("FieldInputIndex"), cityFrom.cz("FieldDescription"), cityFrom.cz("FieldType") });
+			ColumnDescriptor flightDate = context.Rows[5];
+			Assert.Equal(new[] { "input", "SP$00002", "date", "2" }, new[] { flightDate.cz("FieldClass"), flightDate.cz("FieldApiName"), flightDate.cz("FieldType"), flightDate.cz("FieldInputIndex") });
+			Assert.Contains("QUERY_NOT_FOUND", Assert.Throws<jE>(() => this.Run(new QueryInfoOperation().ExecuteQueryInfo, "Query", "NOPE", "UserGroup", "FLIGHTS")).Message);
+		}
+	}
+}
