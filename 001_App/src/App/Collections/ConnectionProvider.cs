@@ -188,7 +188,8 @@ namespace App.Collections
 		}
 
 		// The columns of a table, as rows of sys_tablecolumns: RFC_READ_TABLE with NO_DATA
-		// returns its fields.
+		// returns its fields. A table wider than its data line is refused even so; then its
+		// fields are read from DD03L.
 		public ItemList<ColumnDescriptor> l(string table, LookupMode mode)
 		{
 			List<string> keys = new List<string>();
@@ -197,7 +198,45 @@ namespace App.Collections
 				keys.Add(key.cz("ColumnName"));
 
 			table = table.ToUpperInvariant();
+			List<KeyValueMap<string, string>> fields = null;
+
+			try
+			{
+				fields = this.ReadFields(table);
+			}
+			catch (Exception e)
+			{
+				if (e.Message.IndexOf("DATA_BUFFER_EXCEEDED") < 0)
+					throw;
+			}
+
+			if (fields == null)
+			{
+				fields = new List<KeyValueMap<string, string>>();
+				string query = "TABNAME = '" + table.Replace("'", "''") + "'";
+
+				foreach (ColumnDescriptor entry in this.ReadFieldDirectory(query))
+				{
+					KeyValueMap<string, string> field = new KeyValueMap<string, string>(StringComparer.OrdinalIgnoreCase);
+					field.U("FIELDNAME", entry.cz("FIELDNAME").Trim());
+					field.U("LENGTH", entry.cz("LENG"));
+					field.U("TYPE", entry.cz("INTTYPE").Trim());
+					fields.Add(field);
+				}
+			}
+
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
+
+			for (int r = 0; r < fields.Count; r++)
+				rows.Add(TableColumn(table, fields[r], r, keys.Contains(fields[r].a("FIELDNAME"))));
+
+			return rows;
+		}
+
+		// The FIELDS rows that RFC_READ_TABLE returns with NO_DATA.
+		private List<KeyValueMap<string, string>> ReadFields(string table)
+		{
+			List<KeyValueMap<string, string>> fields = new List<KeyValueMap<string, string>>();
 			SapConnection connection = new SapConnection(new OperationContext(this.properties, null));
 
 			try
@@ -223,7 +262,7 @@ namespace App.Collections
 						for (int c = 0; c < connection.P(); c++)
 							field.U(connection.M(c), StringHelpers.pb(connection.j(c)).Trim());
 
-						rows.Add(TableColumn(table, field, r, keys.Contains(field.a("FIELDNAME"))));
+						fields.Add(field);
 					}
 				}
 			}
@@ -232,7 +271,7 @@ namespace App.Collections
 				connection.U();
 			}
 
-			return rows;
+			return fields;
 		}
 
 		private static ColumnDescriptor TableColumn(string table, KeyValueMap<string, string> field, int ordinal, bool isKey)
@@ -261,11 +300,9 @@ namespace App.Collections
 		{
 			table = table.ToUpperInvariant();
 			string query = "TABNAME = '" + table.Replace("'", "''") + "' AND KEYFLAG = 'X'";
-			List<ColumnDescriptor> fields = this.ReadTable("DD03L", "FIELDNAME,POSITION", query);
-			fields.Sort((a, b) => StringHelpers.et(a.cz("POSITION")).CompareTo(StringHelpers.et(b.cz("POSITION"))));
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
 
-			foreach (ColumnDescriptor field in fields)
+			foreach (ColumnDescriptor field in this.ReadFieldDirectory(query))
 			{
 				ColumnDescriptor row = new ColumnDescriptor();
 				row.SetAttribute("TableName", table);
@@ -278,6 +315,15 @@ namespace App.Collections
 			}
 
 			return rows;
+		}
+
+		// Fields of SAP's field directory DD03L, in their order.
+		private ItemList<ColumnDescriptor> ReadFieldDirectory(string query)
+		{
+			ItemList<ColumnDescriptor> fields = this.ReadTable("DD03L", "FIELDNAME,POSITION,INTTYPE,LENG", query);
+			fields.Sort((a, b) => StringHelpers.et(a.cz("POSITION")).CompareTo(StringHelpers.et(b.cz("POSITION"))));
+
+			return fields;
 		}
 
 		// Rows of a SAP table, read through the GetTable operation.
