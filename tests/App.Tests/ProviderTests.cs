@@ -146,34 +146,22 @@ namespace App.Tests {
 			}
 		}
 
-		// The statements that searchform.cs builds, with and without the LIKE filter and the LIMIT.
+		// The statements that searchform.cs builds: with and without the LIKE filter and the LIMIT.
 		[Theory]
-		[InlineData("sys_tables", "TableName", "TableName", "", "", "DD02L,DD03L,SCARR,SPFLI,ZNOTES")]
-		[InlineData("sys_tables", "TableName", "TableName", "*", "1000", "DD02L,DD03L,SCARR,SPFLI,ZNOTES")]
-		[InlineData("sys_tables", "TableName", "TableName", "S*", "", "SCARR,SPFLI")]
-		[InlineData("sys_tables", "TableName", "TableName", "*0*", "1", "DD02L")]
-		[InlineData("SCARR", "CURRCODE", "CARRNAME", "Air*", "x", "EUR,EUR")]
-		[InlineData("SCARR", "CARRNAME", "CARRID", "", "3", "American Airlines,Air Berlin,Air France")]
-		public void The_search_form_statements_work(string tableName, string selectColumn, string whereColumn, string matching, string maxResults, string values) {
+		[InlineData("SELECT TableName FROM sys_tables", null, "TableName", "DD02L,DD03L,SCARR,SPFLI,ZNOTES")]
+		[InlineData("SELECT TableName AS TableName FROM sys_tables WHERE TableName LIKE @filter LIMIT 1000", "S%", "TableName", "SCARR,SPFLI")]
+		[InlineData("SELECT TableName AS TableName FROM sys_tables WHERE TableName LIKE @filter LIMIT 1", "%0%", "TableName", "DD02L")]
+		[InlineData("SELECT CURRCODE AS Result FROM SCARR WHERE CARRNAME LIKE @filter", "Air%", "Result", "EUR,EUR")]
+		[InlineData("SELECT CARRNAME FROM SCARR LIMIT 3", null, "CARRNAME", "American Airlines,Air Berlin,Air France")]
+		public void The_search_form_statements_work(string sql, string filter, string column, string values) {
 			using (SAPConnection connection = new SAPConnection(this.connectionString)) {
-				string columnAs = "Result";
-				SAPDataAdapter da = new SAPDataAdapter("SELECT " + selectColumn + " FROM " + tableName, connection);
-				if (matching.Length > 0) {
-					string filterValue = matching;
-					if (filterValue.IndexOf("*") == 0)
-						filterValue = "%" + filterValue.Substring(1);
-					if (filterValue.LastIndexOf("*") == (filterValue.Length - 1))
-						filterValue = filterValue.Substring(0, (filterValue.Length - 1)) + "%";
-					da.SelectCommand.CommandText = "SELECT " + selectColumn + " AS " + columnAs + " FROM " + tableName + " WHERE " + whereColumn + " LIKE @filter";
-					da.SelectCommand.Parameters.Add(new SAPParameter("@filter", filterValue));
-				}
-				int max;
-				if (!maxResults.Equals("") && int.TryParse(maxResults.Trim(), out max))
-					da.SelectCommand.CommandText += " LIMIT " + max;
+				SAPDataAdapter da = new SAPDataAdapter(sql, connection);
+				if (filter != null)
+					da.SelectCommand.Parameters.Add(new SAPParameter("@filter", filter));
 				DataTable dt1 = new DataTable();
 				connection.Open();
 				da.Fill(dt1);
-				Assert.Equal(values, string.Join(",", dt1.Rows.Cast<DataRow>().Select(row => row[matching.Length > 0 ? columnAs : selectColumn])));
+				Assert.Equal(values, string.Join(",", dt1.Rows.Cast<DataRow>().Select(row => row[column])));
 			}
 		}
 
