@@ -236,7 +236,6 @@ namespace App.Collections
 		// The FIELDS rows that RFC_READ_TABLE returns with NO_DATA.
 		private List<KeyValueMap<string, string>> ReadFields(string table)
 		{
-			List<KeyValueMap<string, string>> fields = new List<KeyValueMap<string, string>>();
 			SapConnection connection = new SapConnection(new OperationContext(this.properties, null));
 
 			try
@@ -247,31 +246,18 @@ namespace App.Collections
 				connection.j("NO_DATA", "X");
 				connection.G();
 
-				for (int t = 0; t < connection.b(); t++)
-				{
-					connection.Cy(t);
+				List<KeyValueMap<string, string>> fields = connection.ReadTable("FIELDS");
 
-					if (!connection.t().Equals("FIELDS", StringComparison.OrdinalIgnoreCase))
-						continue;
+				foreach (KeyValueMap<string, string> field in fields)
+					foreach (string name in new List<string>(field.Keys))
+						field.U(name, field.a(name).Trim());
 
-					for (int r = 0; r < connection.a(); r++)
-					{
-						connection.W(r);
-						KeyValueMap<string, string> field = new KeyValueMap<string, string>(StringComparer.OrdinalIgnoreCase);
-
-						for (int c = 0; c < connection.P(); c++)
-							field.U(connection.M(c), StringHelpers.pb(connection.j(c)).Trim());
-
-						fields.Add(field);
-					}
-				}
+				return fields;
 			}
 			finally
 			{
 				connection.U();
 			}
-
-			return fields;
 		}
 
 		private static ColumnDescriptor TableColumn(string table, KeyValueMap<string, string> field, int ordinal, bool isKey)
