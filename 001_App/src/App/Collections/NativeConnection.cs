@@ -4,8 +4,8 @@ using System.Runtime.InteropServices;
 
 namespace App.Collections
 {
-	// The calls of SAP's NetWeaver RFC library (sapnwrfc) that table parameters make, and the
-	// sub-tables found in their rows. The api and parameter names only name the call in errors.
+	// The calls of SAP's NetWeaver RFC library (sapnwrfc) that table parameters and SapConnection's
+	// NetWeaver transport make, and the sub-tables found in their rows. The api and parameter names only name the call in errors.
 	internal class NativeConnection
 	{
 		// The RFC connection handle.
@@ -38,12 +38,25 @@ namespace App.Collections
 		// Register a sub-table (or, bIsTable false, a structure: a table of one row) of a type.
 		public void g(string sName, int nLineLength, IntPtr pTypeDesc, bool bIsTable)
 		{
+			TableParameter tTable = this.Describe(sName, pTypeDesc, true);
+
+			tTable.SetLineLength(nLineLength);
+
+			if ( bIsTable == false )
+				tTable.EnsureRowCount(1);
+
+			this.subTables.Add(tTable);
+		}
+
+		// A table of a type, its fields as columns: at their Unicode offsets and lengths, or (bUnicode
+		// false) at their offsets and lengths in characters, as a function's interface gives them.
+		public TableParameter Describe(string sName, IntPtr pTypeDesc, bool bUnicode)
+		{
 			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
 			TableParameter tTable = new TableParameter();
 			uint nFieldCount = 0;
 
 			tTable.SetTableName(sName);
-			tTable.SetLineLength(nLineLength);
 
 			if ( RfcGetFieldCount(pTypeDesc, out nFieldCount, ref tError) != 0 )
 				throw this.Z(802, "Can't get the field count of " + sName + ".", ref tError);
@@ -55,16 +68,96 @@ namespace App.Collections
 				if ( RfcGetFieldDescByIndex(pTypeDesc, i, out tField, ref tError) != 0 )
 					throw this.Z(802, "Can't get a field of " + sName + ".", ref tError);
 
-				tTable.AddColumnDefinition(tField.Name, (int)tField.UcOffset, (int)tField.UcLength, (int)tField.Decimals, tField.Type, "");
+				tTable.AddColumnDefinition(tField.Name, (int)(bUnicode ? tField.UcOffset : tField.NucOffset), (int)(bUnicode ? tField.UcLength : tField.NucLength), (int)tField.Decimals, tField.Type, "");
 			}
 
-			if ( bIsTable == false )
-				tTable.EnsureRowCount(1);
-
-			this.subTables.Add(tTable);
+			return tTable;
 		}
 
-		public CallContext.ReturnStatus t(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		//--------------------------------------------------------------------------------
+		//
+		// The connection and the calls of function modules.
+		//
+		//--------------------------------------------------------------------------------
+
+		// Open the connection with the RFC parameters (ASHOST, SYSNR, USER, ...); its handle is kept in bqg.
+		public void Open(KeyValueMap<string, string> tParameters)
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+			ConnectionParameter[] vParameters = new ConnectionParameter[tParameters.Count];
+			int i = 0;
+
+			foreach ( KeyValuePair<string, string> tParameter in tParameters )
+			{
+				vParameters[i].Name = tParameter.Key;
+				vParameters[i++].Value = tParameter.Value;
+			}
+
+			this.bqg = RfcOpenConnection(vParameters, (uint)vParameters.Length, ref tError);
+
+			if ( this.bqg == IntPtr.Zero )
+				throw new MelmeTro.pK("Connection", tError.Message);
+		}
+
+		// Close the connection.
+		public void Close()
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+
+			if ( this.bqg != IntPtr.Zero )
+				RfcCloseConnection(this.bqg, ref tError);
+
+			this.bqg = IntPtr.Zero;
+		}
+
+		// The description of a function module.
+		public IntPtr FunctionDescription(string sName, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcGetFunctionDesc(this.bqg, sName, ref tError);
+		}
+
+		// The parameters of a function module's description.
+		public List<ParameterDescription> Parameters(IntPtr pFunctionDesc)
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+			List<ParameterDescription> tParameters = new List<ParameterDescription>();
+			uint nCount = 0;
+
+			if ( RfcGetParameterCount(pFunctionDesc, out nCount, ref tError) != 0 )
+				throw this.Z(802, "Can't get the parameter count.", ref tError);
+
+			for ( uint i = 0; i < nCount; ++i )
+			{
+				ParameterDescription tParameter;
+
+				if ( RfcGetParameterDescByIndex(pFunctionDesc, i, out tParameter, ref tError) != 0 )
+					throw this.Z(802, "Can't get a parameter.", ref tError);
+
+				tParameters.Add(tParameter);
+			}
+
+			return tParameters;
+		}
+
+		public IntPtr CreateFunction(IntPtr pFunctionDesc, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcCreateFunction(pFunctionDesc, ref tError);
+		}
+
+		public void DestroyFunction(IntPtr pFunction)
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+
+			RfcDestroyFunction(pFunction, ref tError);
+		}
+
+		// Run a function module: ReturnStatus 5 is an ABAP exception, its key in the error's Key.
+		public CallContext.ReturnStatus Invoke(IntPtr pFunction, ref ErrorStructs.ErrorDetail tError)
+		{
+			return RfcInvoke(this.bqg, pFunction, ref tError);
+		}
+
+				public CallContext.ReturnStatus t(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetTable(pContainer, sName, out pTable, ref tError);
 		}
@@ -270,6 +363,58 @@ namespace App.Collections
 			public IntPtr TypeDescHandle;
 			public IntPtr ExtendedDescription;
 		}
+
+		// RFC_PARAMETER_DESC. Direction: 1 import, 2 export, 3 changing, 7 tables.
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		internal struct ParameterDescription
+		{
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 31)]
+			public string Name;
+			public int Type;
+			public int Direction;
+			public uint NucLength;
+			public uint UcLength;
+			public uint Decimals;
+			public IntPtr TypeDescHandle;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 31)]
+			public string DefaultValue;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 80)]
+			public string ParameterText;
+			public byte Optional;
+			public IntPtr ExtendedDescription;
+		}
+
+		// RFC_CONNECTION_PARAMETER.
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+		private struct ConnectionParameter
+		{
+			public string Name;
+			public string Value;
+		}
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcOpenConnection(ConnectionParameter[] vParameters, uint nCount, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcCloseConnection(IntPtr pConnection, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcGetFunctionDesc(IntPtr pConnection, string sName, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetParameterCount(IntPtr pFunctionDesc, out uint nCount, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcGetParameterDescByIndex(IntPtr pFunctionDesc, uint nIndex, out ParameterDescription tParameter, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern IntPtr RfcCreateFunction(IntPtr pFunctionDesc, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcDestroyFunction(IntPtr pFunction, ref ErrorStructs.ErrorDetail tError);
+
+		[DllImport(Library, CharSet = CharSet.Unicode)]
+		private static extern CallContext.ReturnStatus RfcInvoke(IntPtr pConnection, IntPtr pFunction, ref ErrorStructs.ErrorDetail tError);
 
 		[DllImport(Library, CharSet = CharSet.Unicode)]
 		private static extern CallContext.ReturnStatus RfcGetTable(IntPtr pContainer, string sName, out IntPtr pTable, ref ErrorStructs.ErrorDetail tError);

@@ -8,10 +8,22 @@ using MelmeTro;
 
 namespace App.Collections
 {
-	// One function module call to SAP over its SOAP interface.
+	// One function module call to SAP over its SOAP interface, or through SAP's NetWeaver RFC library.
 	internal class SapConnection
 	{
 		private const string ConnectionTypes = "|netweaver|classic|classic_unicode|soap|jco|";
+
+		// The library's return codes that the NetWeaver transport tells apart, and its parameter directions.
+		private const int AbapException = 5;
+		private const int BufferTooSmall = 23;
+		private const int DirectionExport = 2;
+		private const int DirectionTables = 7;
+
+		// The connection properties that the NetWeaver transport passes to the library, and their RFC names.
+		private static readonly string[][] RfcParameters = {
+			new string[] { "Host", "ASHOST" }, new string[] { "SystemNumber", "SYSNR" }, new string[] { "MessageServer", "MSHOST" },
+			new string[] { "GatewayHost", "GWHOST" }, new string[] { "GatewayService", "GWSERV" }, new string[] { "Client", "CLIENT" },
+			new string[] { "User", "USER" }, new string[] { "Password", "PASSWD" } };
 
 		private IOperationContext input;
 		private string function = "";
@@ -23,6 +35,10 @@ namespace App.Collections
 		private List<string> exportValues = new List<string>();
 		private int table = 0;
 		private int row = 0;
+
+		// The NetWeaver transport: the library's connection (null for the Soap transport) and the function's description.
+		private NativeConnection native = null;
+		private IntPtr functionDescription = IntPtr.Zero;
 
 		// The coded error of the last failure: whether it applies, its code and its message.
 		public bool CodedError = false;
@@ -48,6 +64,15 @@ namespace App.Collections
 			this.importNames.Clear();
 			this.exportNames.Clear();
 			this.exportValues.Clear();
+
+			if (!this.open)
+				this.Y();
+
+			if (this.native != null)
+			{
+				this.LoadDescription();
+				return;
+			}
 
 			TableParameter parameters = NewTable("PARAMS", "PARAMCLASS", "PARAMETER", "TABNAME", "EXID", "INTLENGTH");
 			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
@@ -146,6 +171,15 @@ namespace App.Collections
 		// Run the call.
 		public void G()
 		{
+			if (!this.open)
+				this.Y();
+
+			if (this.native != null)
+			{
+				this.Invoke();
+				return;
+			}
+
 			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
 
 			foreach (string name in this.importNames)
@@ -203,6 +237,24 @@ namespace App.Collections
 			if (StringHelpers.es(this.input.cA("RFCUrl")) && StringHelpers.es(this.input.cA("Host")) && StringHelpers.es(this.input.cA("MessageServer")))
 				throw Messages.CreateError("Connection", "The Host, MessageServer, or RFCURL must be specified.", new object[0]);
 
+			// NetWeaver when the type says so, or when no type and no RFCUrl are given.
+			if (StringHelpers.es(type) ? StringHelpers.es(this.input.cA("RFCUrl")) : type.Equals("Netweaver", StringComparison.OrdinalIgnoreCase))
+			{
+				KeyValueMap<string, string> parameters = new KeyValueMap<string, string>();
+
+				foreach (string[] parameter in RfcParameters)
+				{
+					if (!StringHelpers.es(this.input.cA(parameter[0])))
+						parameters.U(parameter[1], this.input.cA(parameter[0]));
+				}
+
+				NativeConnection connection = new NativeConnection();
+				connection.Open(parameters);
+				this.native = connection;
+				this.open = true;
+				return;
+			}
+
 			this.open = true;
 
 			try
@@ -220,6 +272,11 @@ namespace App.Collections
 		public void U()
 		{
 			this.open = false;
+
+			if (this.native != null)
+				this.native.Close();
+
+			this.native = null;
 		}
 
 		// The rows of a table of the call, by column name.
@@ -232,6 +289,92 @@ namespace App.Collections
 			}
 
 			return new List<KeyValueMap<string, string>>();
+		}
+
+		// The NetWeaver transport's k(): the function's tables, their columns in characters, and its exports.
+		private void LoadDescription()
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+			this.functionDescription = this.native.FunctionDescription(this.function, ref tError);
+
+			if (this.functionDescription == IntPtr.Zero)
+				throw NativeError(this.function, tError);
+
+			foreach (NativeConnection.ParameterDescription parameter in this.native.Parameters(this.functionDescription))
+			{
+				if (parameter.Direction == DirectionTables)
+					this.tables.Add(this.native.Describe(parameter.Name, parameter.TypeDescHandle, false));
+				else if (parameter.Direction == DirectionExport)
+					this.exportNames.Add(parameter.Name);
+			}
+		}
+
+		// The NetWeaver transport's G(): the imports and tables set, the call run, the exports and tables read.
+		private void Invoke()
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+			IntPtr function = this.native.CreateFunction(this.functionDescription, ref tError);
+
+			if (function == IntPtr.Zero)
+				throw NativeError(this.function, tError);
+
+			try
+			{
+				foreach (string name in this.importNames)
+				{
+					char[] value = this.imports.a(name).ToCharArray();
+
+					if (this.native.O(this.function, name, function, name, value, (uint)value.Length, ref tError) != 0)
+						throw NativeError(this.function, tError);
+				}
+
+				foreach (TableParameter tableParameter in this.tables)
+					tableParameter.BindTableParameter(this.function, tableParameter.GetTableName(), this.native, function, false, null, true);
+
+				if (this.native.Invoke(function, ref tError) != 0)
+					throw NativeError(this.function, tError);
+
+				this.exportValues.Clear();
+
+				foreach (string name in this.exportNames)
+					this.exportValues.Add(this.ReadString(function, name));
+
+				foreach (TableParameter tableParameter in this.tables)
+					tableParameter.BindTableRows(this.function, tableParameter.GetTableName(), this.native, function, false, true);
+			}
+			finally
+			{
+				this.native.DestroyFunction(function);
+			}
+		}
+
+		// The text of an elementary parameter of the function.
+		private string ReadString(IntPtr function, string name)
+		{
+			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
+			string buffer = new string('\0', 256);
+			uint length = 0;
+			CallContext.ReturnStatus status = this.native.A(this.function, name, function, name, buffer, (uint)buffer.Length, ref length, ref tError);
+
+			if ((int)status == BufferTooSmall)
+			{
+				buffer = new string('\0', (int)length + 1);
+				status = this.native.A(this.function, name, function, name, buffer, (uint)buffer.Length, ref length, ref tError);
+			}
+
+			if (status != 0)
+				throw NativeError(this.function, tError);
+
+			return buffer.Substring(0, (int)length);
+		}
+
+		// A failure of the library: an ABAP exception as the Soap transport reports it, else the library's error text.
+		private static Exception NativeError(string name, ErrorStructs.ErrorDetail tError)
+		{
+			if (tError.f == AbapException)
+				return new WELRERIO.Common.jE(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", tError.Key }));
+
+			return new pK(name, tError.Message);
 		}
 
 		private TableColumn Cell(int nColumn)

@@ -313,6 +313,7 @@ namespace App.Collections
 			new string[] { "Client", "The SAP client.", "string", "", "", "Connection" },
 			new string[] { "Host", "The host of the SAP application server.", "string", "", "", "Connection" },
 			new string[] { "MessageServer", "The message server of the SAP system.", "string", "", "", "Connection" },
+			new string[] { "SystemNumber", "The system number of the SAP application server.", "string", "", "", "Connection" },
 			new string[] { "ConnectionType", "The way the provider connects to SAP.", "string", "Netweaver, Classic, Classic_Unicode, Soap, Jco", "", "Connection" },
 			new string[] { "ReadTableFunction", "The function that reads tables, in place of RFC_READ_TABLE.", "string", "", "RFC_READ_TABLE", "Connection" },
 			new string[] { "Timeout", "A timeout for the adapter. If the Timeout property is set to 0, operations do not time out, and they run until they complete successfully or encounter an error condition.", "int", "", "60", "Connection" },
