@@ -478,6 +478,16 @@ namespace App.Collections
 			if (!StringHelpers.es(this.input.cA("User")))
 				request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(this.input.cA("User") + ":" + this.input.cA("Password"))));
 
+			this.SetProxy(request);
+
+			if (request.RequestUri.Scheme == Uri.UriSchemeHttps)
+			{
+				System.Net.Security.RemoteCertificateValidationCallback check = CertificateCheck(this.input.cA("SSLCert"));
+
+				if (check != null)
+					request.ServerCertificateValidationCallback = check;
+			}
+
 			byte[] content = Encoding.UTF8.GetBytes(body);
 
 			try
@@ -523,6 +533,106 @@ namespace App.Collections
 					throw Messages.CreateError(name, "ERROR: {0}. Message: {1}", new object[] { this.ErrorCode, this.ErrorMessage });
 				}
 			}
+		}
+
+		// The request's proxy: ProxyServer, else a TUNNEL firewall, else the system's proxy or none (ProxyAutoDetect).
+		private void SetProxy(HttpWebRequest request)
+		{
+			string server = this.input.cA("ProxyServer");
+			string firewall = this.input.cA("FirewallServer");
+
+			if (!StringHelpers.es(server))
+			{
+				WebProxy proxy = new WebProxy(server, PortOf(this.input.cA("ProxyPort")));
+
+				if (!StringHelpers.es(this.input.cA("ProxyUser")) && !"NONE".Equals(this.input.cA("ProxyAuthScheme"), StringComparison.OrdinalIgnoreCase))
+					proxy.Credentials = new NetworkCredential(this.input.cA("ProxyUser"), this.input.cA("ProxyPassword"));
+
+				request.Proxy = proxy;
+			}
+			else if ("TUNNEL".Equals(this.input.cA("FirewallType"), StringComparison.OrdinalIgnoreCase) && !StringHelpers.es(firewall))
+			{
+				WebProxy proxy = new WebProxy(firewall, PortOf(this.input.cA("FirewallPort")));
+
+				if (!StringHelpers.es(this.input.cA("FirewallUser")))
+					proxy.Credentials = new NetworkCredential(this.input.cA("FirewallUser"), this.input.cA("FirewallPassword"));
+
+				request.Proxy = proxy;
+			}
+			else
+				request.Proxy = StringHelpers.o(this.input.cA("ProxyAutoDetect"), true) ? WebRequest.GetSystemWebProxy() : null;
+		}
+
+		// A port setting; 80 when not given.
+		private static int PortOf(string text)
+		{
+			int port;
+
+			return int.TryParse(text, out port) ? port : 80;
+		}
+
+		// The check of the server's certificate that SSLCert asks for: none (the machine's validation) when empty or TRUSTED;
+		// any certificate with *; else the machine's trusted ones and the one SSLCert gives: its PEM or base64 text, a file
+		// holding it, or its thumbprint (hex, spaces ignored).
+		private static System.Net.Security.RemoteCertificateValidationCallback CertificateCheck(string sslCert)
+		{
+			string text = StringHelpers.pb(sslCert).Trim();
+
+			if (text.Length == 0 || text.Equals("TRUSTED", StringComparison.OrdinalIgnoreCase))
+				return null;
+
+			if (text == "*")
+				return delegate { return true; };
+
+			byte[] file = null;
+
+			if (text.IndexOf("-----BEGIN", StringComparison.Ordinal) < 0 && File.Exists(text))
+			{
+				file = File.ReadAllBytes(text);
+				text = Encoding.ASCII.GetString(file);
+			}
+
+			// PEM: the base64 text between the BEGIN and END lines (which a connection string may hold on one line).
+			int begin = text.IndexOf("-----BEGIN", StringComparison.Ordinal);
+
+			if (begin >= 0)
+			{
+				begin = text.IndexOf("-----", begin + 10, StringComparison.Ordinal);
+				int end = begin < 0 ? -1 : text.IndexOf("-----END", begin + 5, StringComparison.Ordinal);
+				text = end < 0 ? "" : text.Substring(begin + 5, end - begin - 5);
+			}
+
+			string compact = string.Concat(text.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+			bool thumbprint = compact.Length > 0;
+			byte[] data = file;
+
+			foreach (char c in compact)
+				thumbprint &= Uri.IsHexDigit(c);
+
+			if (!thumbprint)
+			{
+				try
+				{
+					data = Convert.FromBase64String(compact);
+				}
+				catch (FormatException)
+				{
+				}
+			}
+
+			return delegate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors errors)
+			{
+				if (errors == System.Net.Security.SslPolicyErrors.None)
+					return true;
+
+				if (certificate == null)
+					return false;
+
+				if (thumbprint)
+					return compact.Equals(certificate.GetCertHashString(), StringComparison.OrdinalIgnoreCase);
+
+				return data != null && Convert.ToBase64String(data) == Convert.ToBase64String(certificate.GetRawCertData());
+			};
 		}
 
 		private static string ReadText(HttpWebResponse response)
