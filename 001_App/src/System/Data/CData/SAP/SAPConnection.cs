@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.Data.Common;
+using System.Diagnostics;
 using System.Drawing.Design;
 namespace System.Data.CData.SAP {
 	///<summary>
@@ -80,5 +82,22 @@ namespace System.Data.CData.SAP {
 	///The editor of the About property.
 	///</summary>
 	public class AboutSAPConnectionTypeEditor : UITypeEditor {
+		public override UITypeEditorEditStyle GetEditStyle(ITypeDescriptorContext context) {
+			return UITypeEditorEditStyle.Modal;
+		}
+		// Opens the web page the property's DefaultValue ends with, after its " - ".
+		public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value) {
+			string about = (string)((DefaultValueAttribute)context.PropertyDescriptor.Attributes[typeof(DefaultValueAttribute)]).Value;
+			string address = "http://" + about.Substring(about.LastIndexOf(" - ") + 3);
+			try {
+				using (Process.Start(new ProcessStartInfo(address) { UseShellExecute = true })) {
+				}
+			} catch (Win32Exception) when (Environment.OSVersion.Platform == PlatformID.Unix) {
+				// Mono 6.8 on Linux looks xdg-open up for an address but does not start it.
+				using (Process.Start(new ProcessStartInfo("xdg-open", address) { UseShellExecute = false })) {
+				}
+			}
+			return value;
+		}
 	}
 }
