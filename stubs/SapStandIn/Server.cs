@@ -65,6 +65,7 @@ namespace SapStandIn
 		const string RfcNamespace = "urn:sap-com:document:sap:rfc:functions";
 
 		HttpListener listener;
+		Thread thread;
 		FunctionModules functions;
 
 		public int Port { get; private set; }
@@ -93,17 +94,20 @@ namespace SapStandIn
 			this.listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			this.listener.Start();
 			this.Port = port;
-			Thread thread = new Thread(this.Listen);
-			thread.IsBackground = true;
-			thread.Start(this.listener);
+			this.thread = new Thread(this.Listen);
+			this.thread.IsBackground = true;
+			this.thread.Start(this.listener);
 		}
 
 		public void Stop()
 		{
 			if (this.listener != null)
 			{
+				// Mono's Close alone leaves IsListening true, and Listen would go on failing in GetContext.
+				this.listener.Stop();
 				this.listener.Close();
 				this.listener = null;
+				this.thread.Join();
 			}
 		}
 
