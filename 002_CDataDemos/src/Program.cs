@@ -38,7 +38,7 @@ namespace CData.Demos {
 			Dictionary<string, string> values = new Dictionary<string, string> {
 				{ "FirewallType", settings.FirewallType }, { "FirewallServer", settings.FirewallServer },
 				{ "FirewallPort", settings.FirewallPort }, { "FirewallUser", settings.FirewallUser },
-				{ "FirewallPassword", settings.FirewallPassword }, { "ProxyAutoDetect", settings.ProxyAutoDetect ? "true" : "" },
+				{ "FirewallPassword", settings.FirewallPassword }, { "ProxyAutoDetect", settings.ProxyAutoDetect ? "true" : "false" },
 				{ "ProxyServer", settings.ProxyServer }, { "ProxyPort", settings.ProxyPort },
 				{ "ProxyUser", settings.ProxyUser }, { "ProxyPassword", settings.ProxyPassword },
 				{ "ProxyAuthScheme", settings.ProxyAuthScheme }, { "ProxySSLType", settings.ProxySSLType },
