@@ -372,9 +372,15 @@ namespace App.Collections
 		private static Exception NativeError(string name, ErrorStructs.ErrorDetail tError)
 		{
 			if (tError.f == AbapException)
-				return new WELRERIO.Common.jE(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", tError.Key }));
+				return AbapError(name, tError.Key);
 
 			return new pK(name, tError.Message);
+		}
+
+		// An exception raised by the function module, as both transports report it.
+		private static Exception AbapError(string name, string exception)
+		{
+			return new WELRERIO.Common.jE(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", exception }));
 		}
 
 		private TableColumn Cell(int nColumn)
@@ -522,7 +528,7 @@ namespace App.Collections
 					if (fault != null && fault.P("/Envelope/Body/Fault/faultstring"))
 					{
 						fault.Y("/Envelope/Body/Fault/faultstring");
-						throw new WELRERIO.Common.jE(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", fault.tV() }));
+						throw AbapError(name, fault.tV());
 					}
 
 					// An HTTP failure is kept as its status code and text.
