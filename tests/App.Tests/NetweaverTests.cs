@@ -63,6 +63,7 @@ namespace App.Tests
 		{
 			Assert.Equal(new[] { "AB|Air Berlin", "AF|Air France" }, this.Query("SELECT CARRID, CARRNAME AS Name FROM SCARR WHERE CURRCODE = 'EUR' LIMIT 2"));
 			Assert.Equal(new[] { "AZ|0788", "LH|0400" }, this.Query("EXEC GetTable Table = 'SPFLI', Cols = 'CARRID,CONNID', RowIndex = 3, RowCount = 2"));
+			Assert.Empty(this.Query("SELECT CARRID FROM SCARR LIMIT 0"));
 		}
 
 		[Fact]

@@ -66,6 +66,7 @@ namespace App.Tests {
 
 		[Theory]
 		[InlineData("EXEC GetTable Table = 'SPFLI', Cols = 'CARRID,CONNID', RowCount = 2", "CARRID,CONNID", "0017,0064")]
+		[InlineData("EXEC GetTable Table = 'SCARR', Cols = 'CARRID,CARRNAME', NoData = 'true'", "CARRID,CARRNAME", "")]
 		[InlineData("EXEC GetRowCount Table = 'SCARR', Query = 'CURRCODE = ''EUR''', ReadTableFunction = 'Z_CUSTOM_READ_TABLE'", "Count", "4")]
 		[InlineData("EXEC ListQueries UserGroup = @cur", "QueryName,UserGroup,Variant", "")]
 		[InlineData("EXEC ListQueries UserGroup = 'SALES'", "QueryName,UserGroup,Variant", "TOP10")]

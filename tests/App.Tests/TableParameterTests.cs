@@ -133,6 +133,33 @@ namespace App.Tests
 		}
 
 		[Fact]
+		public void ResetForgetsTheColumnsFlagsAndGroups()
+		{
+			TableParameter t = new TableParameter();
+			t.AddColumnWithType("OLD", 0, 3, 2, 'P', "G");
+			t.Reset();
+			t.AddColumn("NEW", 0, 3, 'C');
+			Assert.Equal(1, t.GetColumnCount());
+			Assert.Equal(0, t.GetColumnFlags(0));
+			Assert.Equal("", t.GetColumnDefault(0));
+		}
+
+		[Fact]
+		public void ASecondLevelGroupEndingTheRowIsClosedInTheXml()
+		{
+			TableParameter t = new TableParameter();
+			t.SetTableName("T");
+			t.AddColumn("A", 0, 1, 'C');
+			t.AddColumnWithType("B", 1, 1, 0, 'C', "G");
+			t.EnsureRowCount(1);
+			Set(t, 0, "1", "2");
+
+			TextBuilder xml = new TextBuilder();
+			t.WriteXml(xml, null);
+			Assert.Equal("<T><item><A>1</A><G><B>2</B></G></item></T>", xml.R());
+		}
+
+		[Fact]
 		public void ATableIsWrittenAsXmlAndReadBackFromSoapAndPlainXml()
 		{
 			object[] columns = { "WA", 0, 512, 'C', 0, "DAT", 512, 8, 'D', 0, "TIM", 520, 6, 'T', 0 };

@@ -296,9 +296,9 @@ namespace App.Collections
 			OperationContext context = new OperationContext(provider.Properties, inputs);
 			ConnectionProvider.RunOperation(operation, context);
 
-			// GetTable's rows are positional: their columns are the table's.
-			if (names.Count == 0 && context.Rows.Count > 0 && context.Rows[0].IsPositional)
-				names = PositionalNames(context.Rows[0]);
+			// GetTable's rows are positional: their columns are the table's, also when no row comes back.
+			if (names.Count == 0 && context.BO().IsPositional)
+				names = PositionalNames(context.BO());
 
 			for (int i = 0; i < names.Count; i++)
 				this.columns.Add(FieldTypeResolver.c(statement.ProcedureName, names[i], i, "string", false, true));

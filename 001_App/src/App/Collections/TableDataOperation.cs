@@ -127,7 +127,7 @@ namespace App.Collections
 													"\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: ",
 													this.x.C(0),
 													", the entered length is: ",
-													StringHelpers.pb(query).Length,
+													StringHelpers.pb((string)conditionsList.P(conditionsIndex)).Length,
 													"."
 												});
 												this.bcp = 500;
@@ -146,7 +146,7 @@ namespace App.Collections
 					bool flag13 = noData;
 					if (flag13)
 					{
-						this.x.j("NO_DATA", input.cA("NoData"));
+						this.x.j("NO_DATA", "X");
 					}
 					bool flag14 = !StringHelpers.es(input.cA("ConnectionGuid"));
 					if (flag14)
@@ -270,8 +270,12 @@ namespace App.Collections
 			}
 			ColumnDescriptor actualoutput = input.BO();
 			sU fieldCache = new sU();
-			// Column names are registered once with an empty cache and again after the first row
-			// fills the cache.
+			// The name-to-position cache is filled from the fields, so the column schema is there
+			// also with NoData or when no row comes back.
+			for (int k = 0; k < fields.i(); k++)
+			{
+				fieldCache.a(fields.s(k), k);
+			}
 			actualoutput.By(true);
 			actualoutput.Bd(fieldCache);
 			bool flag25 = noData;
@@ -330,18 +334,6 @@ namespace App.Collections
 									}
 								}
 								row.Add(value);
-								bool flag31 = j == 0;
-								if (flag31)
-								{
-									// The name-to-position cache is filled only while the first
-									// row is read.
-									fieldCache.a(fields.s(k), k);
-								}
-							}
-							bool flag32 = j == 0;
-							if (flag32)
-							{
-								actualoutput.Bd(fieldCache);
 							}
 							actualoutput.BI(row);
 							input.BK();

@@ -107,6 +107,8 @@ namespace App.Collections
 			this.columnOffsets.o();
 			this.columnLengths.o();
 			this.columnTypes.o();
+			this.columnPrecisions.o();
+			this.columnTableNames.o();
 			this.precision = 0;
 			this.centerPadding = false;
 			this.bufferedRows.Clear();
@@ -1571,6 +1573,14 @@ namespace App.Collections
 					strXmlText.a(tColumn.U());
 					strXmlText.b('>');
 				}
+			}
+
+			// End of the last second level table tag.
+			if ( strTableTag.s() > 0 )
+			{
+				strXmlText.a("</");
+				strXmlText.a(strTableTag.R());
+				strXmlText.b('>');
 			}
 
 			return iRet;

@@ -142,7 +142,7 @@ namespace App.Collections
 													"\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: ",
 													this.x.C(0),
 													", the entered length is: ",
-													StringHelpers.pb(query).Length,
+													StringHelpers.pb((string)conditionsList.P(conditionsIndex)).Length,
 													"."
 												});
 												this.bcp = 500;
@@ -160,7 +160,7 @@ namespace App.Collections
 					bool flag10 = noData;
 					if (flag10)
 					{
-						this.x.j("NO_DATA", input.cA("NoData"));
+						this.x.j("NO_DATA", "X");
 					}
 					bool flag11 = !StringHelpers.es(input.cA("ConnectionGuid"));
 					if (flag11)

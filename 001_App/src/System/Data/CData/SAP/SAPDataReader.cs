@@ -129,10 +129,11 @@ namespace System.Data.CData.SAP {
 			ProcessNextQuery();
 		}
 		~SAPDataReader() {
-			// Close will be a cheap call if we already closed the reader
+			// Only a reader that was never closed gets here: Close suppresses finalization
 			this.Close();
 		}
 		public override void Close() {
+			GC.SuppressFinalize(this);
 			// Fire closed event
 			if (Closed != null) {
 				Closed(this, System.EventArgs.Empty);
