@@ -293,8 +293,7 @@ namespace CData.Demos {
 
 		/// <summary>
 		/// Auto-detect uses the system proxy, so the manual proxy fields are locked while it is on.
-		/// This handler does not check chkConnectionString; setting ProxyAutoDetect to false while
-		/// connection-string mode is on re-enables the proxy fields.
+		/// In connection-string mode they stay locked when ProxyAutoDetect is set to false.
 		/// </summary>
 		private void chkProxyAutoDetect_CheckedChanged(object sender, EventArgs e) {
 			if (chkProxyAutoDetect.Checked) {
@@ -304,7 +303,7 @@ namespace CData.Demos {
 				txtProxyServer.Enabled = false;
 				cmbProxyAuthScheme.Enabled = false;
 				cmbProxySSLType.Enabled = false;
-			} else {
+			} else if (!chkConnectionString.Checked) {
 				txtProxyPassword.Enabled = true;
 				txtProxyUser.Enabled = true;
 				txtProxyPort.Enabled = true;

@@ -52,20 +52,19 @@ namespace CData.Demos {
         Cursor = Cursors.WaitCursor;
 
         //build a query
-        SAPDataAdapter da = new SAPDataAdapter("SELECT " + selectcolumn + " FROM " + tablename, conn);
+        SAPDataAdapter da = new SAPDataAdapter("SELECT " + selectcolumn + " AS " + columnas + " FROM " + tablename, conn);
 
-        if (txtMatching.Text.Length > 0 && !txtMatching.Equals("*")) {
+        // An empty box or a lone "*" matches everything, so no filter is added.
+        if (txtMatching.Text.Length > 0 && !txtMatching.Text.Equals("*")) {
           String filterValue = txtMatching.Text;
           // Only a leading and a trailing * become SQL wildcards, so "*abc*" becomes "%abc%" and
-          // an inner * stays literal. A lone "*" becomes "%", because after the swap it holds no *
-          // to find.
+          // an inner * stays literal.
           if (filterValue.IndexOf("*") == 0)
             filterValue = "%" + filterValue.Substring(1);
           if (filterValue.LastIndexOf("*") == (filterValue.Length - 1))
             filterValue = filterValue.Substring(0, (filterValue.Length - 1)) + "%";
 
-          // The filtered query replaces the unfiltered one and aliases the column to ColumnAs. The
-          // pattern travels as a parameter.
+          // The filtered query replaces the unfiltered one. The pattern travels as a parameter.
           da.SelectCommand.CommandText = "SELECT " + selectcolumn + " AS " + columnas + " FROM " + tablename + " WHERE " + wherecolumn + " LIKE @filter";
           da.SelectCommand.Parameters.Add(new SAPParameter("@filter", filterValue));
         }

@@ -97,14 +97,15 @@ namespace App.Tests {
 		}
 
 		// Searches through the form and returns the grid's values; then runs check while the form is open.
-		string[] Search(string table, string column, string matching, string maxResults, Action<searchform, DataGridView> check = null) {
+		string[] Search(string table, string column, string matching, string maxResults, Action<searchform, DataGridView> check = null, string alias = null) {
 			string[] values = null;
 			FormThread.Run(() => {
 				using (searchform form = new searchform())
 				using (System.Windows.Forms.Timer closeMessages = new System.Windows.Forms.Timer { Interval = 200 }) {
 					form.ConnectionString = standIn.ConnectionString;
 					form.TableName = table;
-					form.SelectColumn = form.WhereColumn = form.ColumnAs = column;
+					form.SelectColumn = form.WhereColumn = column;
+					form.ColumnAs = alias ?? column;
 					form.Show();
 					FormThread.Find<TextBox>(form, "txtMatching").Text = matching;
 					FormThread.Find<TextBox>(form, "txtMaxResults").Text = maxResults;
@@ -117,7 +118,7 @@ namespace App.Tests {
 					DataGridView grid = FormThread.Find<DataGridView>(form, "dgvResults");
 					DataTable shown = grid.DataSource as DataTable;
 					Assert.True(shown != null && shown.Rows.Count > 0, "the search showed no rows");
-					values = shown.Rows.Cast<DataRow>().Select(row => (string)row[column]).ToArray();
+					values = shown.Rows.Cast<DataRow>().Select(row => (string)row[alias ?? column]).ToArray();
 					if (check != null)
 						check(form, grid);
 				}
@@ -134,6 +135,12 @@ namespace App.Tests {
 			Assert.Contains("SCARR", found);
 			Assert.Equal(all.Where(name => name.StartsWith(prefix) && name.EndsWith(suffix)), found);
 			Assert.True(all.Length > found.Length);
+		}
+
+		[Fact]
+		public void The_alias_names_the_column_with_and_without_a_filter() {
+			Assert.Equal(new[] { "SCARR", "SPFLI" }, Search("sys_tables", "TableName", "S*", "", alias: "Name"));
+			Assert.Equal(Search("sys_tables", "TableName", "*", ""), Search("sys_tables", "TableName", "", "", alias: "Name"));
 		}
 
 		[Fact]

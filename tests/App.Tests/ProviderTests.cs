@@ -149,11 +149,11 @@ namespace App.Tests {
 
 		// The statements that searchform.cs builds: with and without the LIKE filter and the LIMIT.
 		[Theory]
-		[InlineData("SELECT TableName FROM sys_tables", null, "TableName", "DD02L,DD03L,SCARR,SPFLI,ZNOTES")]
+		[InlineData("SELECT TableName AS TableName FROM sys_tables", null, "TableName", "DD02L,DD03L,SCARR,SPFLI,ZNOTES")]
 		[InlineData("SELECT TableName AS TableName FROM sys_tables WHERE TableName LIKE @filter LIMIT 1000", "S%", "TableName", "SCARR,SPFLI")]
 		[InlineData("SELECT TableName AS TableName FROM sys_tables WHERE TableName LIKE @filter LIMIT 1", "%0%", "TableName", "DD02L")]
 		[InlineData("SELECT CURRCODE AS Result FROM SCARR WHERE CARRNAME LIKE @filter", "Air%", "Result", "EUR,EUR")]
-		[InlineData("SELECT CARRNAME FROM SCARR LIMIT 3", null, "CARRNAME", "American Airlines,Air Berlin,Air France")]
+		[InlineData("SELECT CARRNAME AS Name FROM SCARR LIMIT 3", null, "Name", "American Airlines,Air Berlin,Air France")]
 		public void The_search_form_statements_work(string sql, string filter, string column, string values) {
 			using (SAPConnection connection = new SAPConnection(this.connectionString)) {
 				SAPDataAdapter da = new SAPDataAdapter(sql, connection);
