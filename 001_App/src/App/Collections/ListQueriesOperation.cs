@@ -20,13 +20,11 @@ namespace App.Collections
 				this.N(input);
 				string userGroup = "*";
 				string query = "*";
-				bool flag = !StringHelpers.es(input.cA("UserGroup"));
-				if (flag)
+				if (!StringHelpers.es(input.cA("UserGroup")))
 				{
 					userGroup = input.cA("UserGroup");
 				}
-				bool flag2 = !StringHelpers.es(input.cA("Query"));
-				if (flag2)
+				if (!StringHelpers.es(input.cA("Query")))
 				{
 					query = input.cA("Query");
 				}
@@ -70,8 +68,7 @@ namespace App.Collections
 			catch (System.Exception e)
 			{
 				string message = e.Message;
-				bool flag2 = this.Y && !StringHelpers.es(input.cA("RFCUrl"));
-				if (flag2)
+				if (this.Y && !StringHelpers.es(input.cA("RFCUrl")))
 				{
 					string q = "ListQueries";
 					string r = "ERROR: {0}. Message: {1}";

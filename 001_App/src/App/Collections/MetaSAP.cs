@@ -36,12 +36,10 @@ namespace App.Collections
 			string b2 = text;
 			// Translates only when language equals js.R; every other language gets the original
 			// text.
-			bool flag = language.Equals(js.R);
-			if (flag)
+			if (language.Equals(js.R))
 			{
 				string translated = this.translations.a(text);
-				bool flag2 = translated != null;
-				if (flag2)
+				if (translated != null)
 				{
 					b2 = translated;
 				}

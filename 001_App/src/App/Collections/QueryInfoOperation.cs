@@ -98,11 +98,9 @@ namespace App.Collections
 							this.j.j(),
 							""
 						});
-						bool flag = !StringHelpers.es(this.j.k());
-						if (flag)
+						if (!StringHelpers.es(this.j.k()))
 						{
-							bool flag2 = StringHelpers.es(fi.FieldDescription);
-							if (flag2)
+							if (StringHelpers.es(fi.FieldDescription))
 							{
 								fi.FieldDescription = this.j.k();
 							}
@@ -133,8 +131,7 @@ namespace App.Collections
 					QueryFieldRecord fi = fields.x(k);
 					// Entries with an empty name are skipped, so nameless fields never produce a
 					// row.
-					bool flag3 = StringHelpers.es(fi.FieldName);
-					if (!flag3)
+					if (!StringHelpers.es(fi.FieldName))
 					{
 						input.cT("FieldClass", fi.FieldClass);
 						input.cT("FieldName", fi.FieldName);
@@ -161,8 +158,7 @@ namespace App.Collections
 				string message = e.Message;
 				// The coded error is used only when Y is set and an RFCUrl was given; otherwise
 				// the original message is rethrown as jE.
-				bool flag4 = this.Y && !StringHelpers.es(input.cA("RFCUrl"));
-				if (flag4)
+				if (this.Y && !StringHelpers.es(input.cA("RFCUrl")))
 				{
 					string q = "Get Query Info";
 					string r = "ERROR: {0}. Message: {1}";

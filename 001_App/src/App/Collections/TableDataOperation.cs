@@ -20,20 +20,17 @@ namespace App.Collections
 			bool noData = false;
 			try
 			{
-				bool flag = !StringHelpers.es(input.cA("ConnectionGuid")) && SapConnectionOperationBase.H.ContainsKey(input.cA("ConnectionGuid"));
-				if (flag)
+				if (!StringHelpers.es(input.cA("ConnectionGuid")) && SapConnectionOperationBase.H.ContainsKey(input.cA("ConnectionGuid")))
 				{
 					this.x = (SapConnection)SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"));
-					bool flag2 = !this.x.W();
-					if (flag2)
+					if (!this.x.W())
 					{
 						this.x.Y();
 					}
 					for (int i = 0; i < this.x.b(); i++)
 					{
 						this.x.Cy(i);
-						bool flag3 = this.x.t().ToLower().Equals("data");
-						if (flag3)
+						if (this.x.t().ToLower().Equals("data"))
 						{
 							this.x.P(0);
 							break;
@@ -44,8 +41,7 @@ namespace App.Collections
 				{
 					this.q(input);
 					string grt = "RFC_READ_TABLE";
-					bool flag4 = !StringHelpers.es(input.cA("ReadTableFunction"));
-					if (flag4)
+					if (!StringHelpers.es(input.cA("ReadTableFunction")))
 					{
 						grt = input.cA("ReadTableFunction");
 					}
@@ -54,8 +50,7 @@ namespace App.Collections
 					this.x.k();
 					this.c = false;
 					string[] validColumns = this.ParseColumnList(input, "Cols");
-					bool flag5 = validColumns != null && validColumns.Length == 1 && validColumns[0].Equals("*");
-					if (flag5)
+					if (validColumns != null && validColumns.Length == 1 && validColumns[0].Equals("*"))
 					{
 						validColumns = null;
 					}
@@ -63,11 +58,9 @@ namespace App.Collections
 					for (int paramIndex = 0; paramIndex < this.x.b(); paramIndex++)
 					{
 						this.x.Cy(paramIndex);
-						bool flag6 = this.x.t().ToLower().Equals("fields");
-						if (flag6)
+						if (this.x.t().ToLower().Equals("fields"))
 						{
-							bool flag7 = validColumns != null && validColumns.Length > 0;
-							if (flag7)
+							if (validColumns != null && validColumns.Length > 0)
 							{
 								this.x.P(validColumns.Length);
 								for (int tableIndex = 0; tableIndex < validColumns.Length; tableIndex++)
@@ -75,8 +68,7 @@ namespace App.Collections
 									this.x.W(tableIndex);
 									for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
 									{
-										bool flag8 = this.x.M(rowIndex).ToLower().Equals("fieldname");
-										if (flag8)
+										if (this.x.M(rowIndex).ToLower().Equals("fieldname"))
 										{
 											this.x.i(rowIndex, validColumns[tableIndex]);
 										}
@@ -86,11 +78,9 @@ namespace App.Collections
 						}
 						else
 						{
-							bool flag9 = this.x.t().ToLower().Equals("options");
-							if (flag9)
+							if (this.x.t().ToLower().Equals("options"))
 							{
-								bool flag10 = query != null && query.Length > 0;
-								if (flag10)
+								if (query != null && query.Length > 0)
 								{
 									bool more = true;
 									vj conditionsList = new vj();
@@ -98,8 +88,7 @@ namespace App.Collections
 									{
 										string condition = query.ToUpper();
 										int indexOfAND = condition.IndexOf(" ");
-										bool flag11 = indexOfAND > 0;
-										if (flag11)
+										if (indexOfAND > 0)
 										{
 											conditionsList.Add(ss.J(query, 0, indexOfAND + 1));
 											query = ss.v(query, indexOfAND + 1);
@@ -116,8 +105,7 @@ namespace App.Collections
 										this.x.W(conditionsIndex);
 										for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
 										{
-											bool flag12 = this.x.M(rowIndex).ToLower().Equals("text");
-											if (flag12)
+											if (this.x.M(rowIndex).ToLower().Equals("text"))
 											{
 												this.c = true;
 												this.M = string.Concat(new object[]
@@ -143,13 +131,11 @@ namespace App.Collections
 					// The table name is upper-cased here, unlike in the row-count operation.
 					this.x.j("QUERY_TABLE", input.cA("Table").ToUpper());
 					noData = StringHelpers.o(input.cA("NoData"), false);
-					bool flag13 = noData;
-					if (flag13)
+					if (noData)
 					{
 						this.x.j("NO_DATA", "X");
 					}
-					bool flag14 = !StringHelpers.es(input.cA("ConnectionGuid"));
-					if (flag14)
+					if (!StringHelpers.es(input.cA("ConnectionGuid")))
 					{
 						SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"), this.x);
 					}
@@ -159,8 +145,7 @@ namespace App.Collections
 				{
 					this.x.j("ROWCOUNT", input.cA("RowCount"));
 				}
-				bool flag15 = !StringHelpers.es(input.cA("RowIndex"));
-				if (flag15)
+				if (!StringHelpers.es(input.cA("RowIndex")))
 				{
 					this.x.j("ROWSKIPS", input.cA("RowIndex"));
 				}
@@ -173,13 +158,11 @@ namespace App.Collections
 			catch (System.Exception e)
 			{
 				string message = e.Message;
-				bool flag16 = message.IndexOf("DATA_BUFFER_EXCEEDED") != -1;
-				if(flag16)
+				if(message.IndexOf("DATA_BUFFER_EXCEEDED") != -1)
 				{
 					message += " You may only select limited columns at a time to avoid exceeding the SAP row buffer. Please select fewer columns and try again.";
 				}
-				bool flag17 = this.c && !StringHelpers.es(input.cA("RFCUrl"));
-				if (flag17)
+				if (this.c && !StringHelpers.es(input.cA("RFCUrl")))
 				{
 					string q = "GetTable";
 					string r = "ERROR: {0}. Message: {1}";
@@ -205,8 +188,7 @@ namespace App.Collections
 			for (int i = 0; i < this.x.b(); i++)
 			{
 				this.x.Cy(i);
-				bool flag18 = this.x.t().ToLower().Equals("fields");
-				if (flag18)
+				if (this.x.t().ToLower().Equals("fields"))
 				{
 					fieldOffsets = new int[this.x.a()];
 					lengths = new int[this.x.a()];
@@ -216,11 +198,9 @@ namespace App.Collections
 						for (int k = 0; k < this.x.P(); k++)
 						{
 							fieldName = this.x.M(k).ToLower();
-							bool flag19 = fieldName.Equals("fieldname");
-							if (flag19)
+							if (fieldName.Equals("fieldname"))
 							{
-								bool flag20 = !StringHelpers.es(this.bcq);
-								if (flag20)
+								if (!StringHelpers.es(this.bcq))
 								{
 									fields.Add(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
 								}
@@ -231,11 +211,9 @@ namespace App.Collections
 							}
 							else
 							{
-								bool flag21 = fieldName.Equals("length");
-								if (flag21)
+								if (fieldName.Equals("length"))
 								{
-									bool flag22 = !StringHelpers.es(this.bcq);
-									if (flag22)
+									if (!StringHelpers.es(this.bcq))
 									{
 										// int.Parse throws on a length or offset that is not
 										// numeric; this happens after the connection is released
@@ -249,11 +227,9 @@ namespace App.Collections
 								}
 								else
 								{
-									bool flag23 = fieldName.Equals("offset");
-									if (flag23)
+									if (fieldName.Equals("offset"))
 									{
-										bool flag24 = !StringHelpers.es(this.bcq);
-										if (flag24)
+										if (!StringHelpers.es(this.bcq))
 										{
 											fieldOffsets[j] = int.Parse(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
 										}
@@ -278,14 +254,12 @@ namespace App.Collections
 			}
 			actualoutput.By(true);
 			actualoutput.Bd(fieldCache);
-			bool flag25 = noData;
-			if (!flag25)
+			if (!noData)
 			{
 				for (int i = 0; i < this.x.b(); i++)
 				{
 					this.x.Cy(i);
-					bool flag26 = this.x.t().ToLower().Equals("data");
-					if (flag26)
+					if (this.x.t().ToLower().Equals("data"))
 					{
 						for (int j = 0; j < this.x.a(); j++)
 						{
@@ -304,11 +278,9 @@ namespace App.Collections
 								// This uses a strict greater-than, so a line exactly offset+length
 								// long falls to the second branch, which returns the same full
 								// slice.
-								bool flag27 = this.x.j(0).Length > offset + currentLength;
-								if (flag27)
+								if (this.x.j(0).Length > offset + currentLength)
 								{
-									bool flag28 = !StringHelpers.es(this.bcq);
-									if (flag28)
+									if (!StringHelpers.es(this.bcq))
 									{
 										value = StringHelpers.R(this.x.j(0), offset, currentLength, this.bcq);
 									}
@@ -319,11 +291,9 @@ namespace App.Collections
 								}
 								else
 								{
-									bool flag29 = this.x.j(0).Length > offset;
-									if (flag29)
+									if (this.x.j(0).Length > offset)
 									{
-										bool flag30 = !StringHelpers.es(this.bcq);
-										if (flag30)
+										if (!StringHelpers.es(this.bcq))
 										{
 											value = StringHelpers.R(this.x.j(0), offset, -offset + this.x.j(0).Length, this.bcq);
 										}
@@ -349,16 +319,14 @@ namespace App.Collections
 		protected internal string[] ParseColumnList(IOperationContext pInput, string pProp)
 		{
 			string s = pInput.cA(pProp);
-			bool flag = s == null;
 			string[] result;
-			if (flag)
+			if (s == null)
 			{
 				result = new string[0];
 			}
 			else
 			{
-				bool flag2 = "".Equals(s);
-				if (flag2)
+				if ("".Equals(s))
 				{
 					result = new string[0];
 				}

@@ -25,16 +25,14 @@ namespace App.Collections
 				if (reuseConnection)
 				{
 					this.x = (SapConnection)SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"));
-					bool flag = !this.x.W();
-					if (flag)
+					if (!this.x.W())
 					{
 						this.x.Y();
 					}
 					for (int i = 0; i < this.x.b(); i++)
 					{
 						this.x.Cy(i);
-						bool flag2 = this.x.t().ToLower().Equals("data");
-						if (flag2)
+						if (this.x.t().ToLower().Equals("data"))
 						{
 							this.x.P(0);
 							break;
@@ -69,13 +67,11 @@ namespace App.Collections
 					for (int paramIndex = 0; paramIndex < this.x.b(); paramIndex++)
 					{
 						this.x.Cy(paramIndex);
-						bool flag3 = this.x.t().ToLower().Equals("fields");
-						if (flag3)
+						if (this.x.t().ToLower().Equals("fields"))
 						{
 							// Adds one FIELDS row per requested column and writes the name into
 							// its "fieldname" column.
-							bool flag4 = validColumns != null && validColumns.Length > 0;
-							if (flag4)
+							if (validColumns != null && validColumns.Length > 0)
 							{
 								this.x.P(validColumns.Length);
 								for (int tableIndex = 0; tableIndex < validColumns.Length; tableIndex++)
@@ -83,8 +79,7 @@ namespace App.Collections
 									this.x.W(tableIndex);
 									for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
 									{
-										bool flag5 = this.x.M(rowIndex).ToLower().Equals("fieldname");
-										if (flag5)
+										if (this.x.M(rowIndex).ToLower().Equals("fieldname"))
 										{
 											this.x.i(rowIndex, validColumns[tableIndex]);
 										}
@@ -94,11 +89,9 @@ namespace App.Collections
 						}
 						else
 						{
-							bool flag6 = this.x.t().ToLower().Equals("options");
-							if (flag6)
+							if (this.x.t().ToLower().Equals("options"))
 							{
-								bool flag7 = query != null && query.Length > 0;
-								if (flag7)
+								if (query != null && query.Length > 0)
 								{
 									// Splits the filter after each space, so every piece keeps its
 									// trailing space: "A = 1" becomes "A ", "= ", "1". Each piece
@@ -109,8 +102,7 @@ namespace App.Collections
 									{
 										string condition = query.ToUpper();
 										int indexOfAND = condition.IndexOf(" ");
-										bool flag8 = indexOfAND > 0;
-										if (flag8)
+										if (indexOfAND > 0)
 										{
 											conditionsList.Add(ss.J(query, 0, indexOfAND + 1));
 											query = ss.v(query, indexOfAND + 1);
@@ -127,8 +119,7 @@ namespace App.Collections
 										this.x.W(conditionsIndex);
 										for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
 										{
-											bool flag9 = this.x.M(rowIndex).ToLower().Equals("text");
-											if (flag9)
+											if (this.x.M(rowIndex).ToLower().Equals("text"))
 											{
 												// c is true only while a condition is written, so a
 												// failure on an over-long condition is reported
@@ -157,13 +148,11 @@ namespace App.Collections
 					}
 					this.x.j("QUERY_TABLE", input.cA("Table"));
 					noData = StringHelpers.o(input.cA("NoData"), false);
-					bool flag10 = noData;
-					if (flag10)
+					if (noData)
 					{
 						this.x.j("NO_DATA", "X");
 					}
-					bool flag11 = !StringHelpers.es(input.cA("ConnectionGuid"));
-					if (flag11)
+					if (!StringHelpers.es(input.cA("ConnectionGuid")))
 					{
 						// Caches the fully prepared connection under the guid so later calls skip
 						// the set-up above.
@@ -176,8 +165,7 @@ namespace App.Collections
 				{
 					this.x.j("ROWCOUNT", input.cA("RowCount"));
 				}
-				bool flag12 = !StringHelpers.es(input.cA("RowIndex"));
-				if (flag12)
+				if (!StringHelpers.es(input.cA("RowIndex")))
 				{
 					this.x.j("ROWSKIPS", input.cA("RowIndex"));
 				}
@@ -189,13 +177,11 @@ namespace App.Collections
 			{
 				string message = e.Message;
 				// A buffer overflow reported by the call gets extra advice added to its message.
-				bool flag13 = message.IndexOf("DATA_BUFFER_EXCEEDED") != -1;
-				if (flag13)
+				if (message.IndexOf("DATA_BUFFER_EXCEEDED") != -1)
 				{
 					message += Messages.Format("{0} SAP row buffer exceeded. Fewer columns must be selected.", new object[0]);
 				}
-				bool flag14 = this.c && !StringHelpers.es(input.cA("RFCUrl"));
-				if (flag14)
+				if (this.c && !StringHelpers.es(input.cA("RFCUrl")))
 				{
 					string q = "Get Row Count";
 					string r = "ERROR: {0}. Message: {1}";
@@ -218,8 +204,7 @@ namespace App.Collections
 			for (int i = 0; i < this.x.s(); i++)
 			{
 				string field = this.x.i(i).ToUpper();
-				bool flag15 = field.Equals("TABLE_ROWS");
-				if (flag15)
+				if (field.Equals("TABLE_ROWS"))
 				{
 					input.cT("Count", StringHelpers.pR(this.x.N(i)));
 					input.BK();
@@ -227,8 +212,7 @@ namespace App.Collections
 					break;
 				}
 			}
-			bool flag16 = !availableRows;
-			if (flag16)
+			if (!availableRows)
 			{
 				throw Messages.CreateError("Get Row Count", "The row count could not be determined. Make sure the custom RFC_READ_TABLE has been added.", new object[0]);
 			}
@@ -240,16 +224,14 @@ namespace App.Collections
 		protected internal string[] ParseColumnList(IOperationContext pInput, string pProp)
 		{
 			string s = pInput.cA(pProp);
-			bool flag = s == null;
 			string[] result;
-			if (flag)
+			if (s == null)
 			{
 				result = new string[0];
 			}
 			else
 			{
-				bool flag2 = "".Equals(s);
-				if (flag2)
+				if ("".Equals(s))
 				{
 					result = new string[0];
 				}

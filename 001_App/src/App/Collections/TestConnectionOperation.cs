@@ -27,8 +27,7 @@ namespace App.Collections
 			{
 				// Only pK errors are caught; the coded error is used when c is set and an RFCUrl
 				// was given, and the original exception is rethrown otherwise.
-				bool flag = this.c && !StringHelpers.es(input.cA("RFCUrl"));
-				if (flag)
+				if (this.c && !StringHelpers.es(input.cA("RFCUrl")))
 				{
 					string q = "Test Connection";
 					string r = "ERROR: {0}. Message: {1}";
