@@ -39,16 +39,16 @@ namespace App.Collections
 			if (statement.IsProcedure)
 				return new StoredProcedureResult(statement, this.parameters, provider);
 
-			if (statement.i() != null)
-				statement.i().Parameters = this.parameters;
+			if (statement.GetSelectStatement() != null)
+				statement.GetSelectStatement().Parameters = this.parameters;
 
 			if (MetadataNames.IsSystemTable(statement.TableName))
 				return new SchemaMetadataReader(provider).ExecuteMetadataQuery(statement, this.parameters);
 
-			if (statement.i() == null)
+			if (statement.GetSelectStatement() == null)
 				throw MetadataException.r(400, MessageFormatter.j("Only SELECT and EXEC statements can be executed.", new object[]{}));
 
-			return new ScriptResult(statement.i(), provider);
+			return new ScriptResult(statement.GetSelectStatement(), provider);
 		}
 	}
 

@@ -9,12 +9,10 @@ namespace App.Collections
 	{
 		public const string ColumnName = "ColumnName";
 		public const string DataType = "DataType";
-		public const string it = ColumnName;
 		public const string E = "ColumnOrdinal";
 		public const string m = "ColumnSize";
 		public const string c = "NumericPrecision";
 		public const string R = "NumericScale";
-		public const string x = DataType;
 		public const string g = "ProviderType";
 		public const string Q = "NonVersionedProviderType";
 		public const string n = "IsLong";
@@ -31,12 +29,12 @@ namespace App.Collections
 
 		public SchemaTableView() : base("SchemaTable")
 		{
-			this.Columns.Add(it, typeof(string));
+			this.Columns.Add(ColumnName, typeof(string));
 			this.Columns.Add(E, typeof(int));
 			this.Columns.Add(m, typeof(int));
 			this.Columns.Add(c, typeof(int));
 			this.Columns.Add(R, typeof(int));
-			this.Columns.Add(x, typeof(Type));
+			this.Columns.Add(DataType, typeof(Type));
 			this.Columns.Add(g, typeof(Type));
 			this.Columns.Add(Q, typeof(Type));
 			this.Columns.Add(n, typeof(bool));

@@ -17,13 +17,13 @@ namespace App.Collections
           ColumnDescriptor op = columns[i];
           DataRow newRow = rowset.NewRow();
           Type type = FieldTypeResolver.Q(op);
-          newRow[SchemaTableView.it] = FieldTypeResolver.G(op);
+          newRow[SchemaTableView.ColumnName] = FieldTypeResolver.G(op);
           newRow[SchemaTableView.E] = FieldTypeResolver.Z(op);
           newRow[SchemaTableView.m] = FieldTypeResolver.uw(op);
           newRow[SchemaTableView.c] = FieldTypeResolver.I(op);
           // The resolved type is reused for three schema columns, so Q is called once per
           // descriptor.
-          newRow[SchemaTableView.x] = type;
+          newRow[SchemaTableView.DataType] = type;
           newRow[SchemaTableView.R] = FieldTypeResolver.e(op);
           newRow[SchemaTableView.n] = FieldTypeResolver.uu(op);
           newRow[SchemaTableView.J] = FieldTypeResolver.uX(op);
@@ -63,11 +63,11 @@ namespace App.Collections
     /// <returns>Result set describing the requested metadata.</returns>
     public ResultSet ExecuteMetadataQuery(Statement parser, ItemList<QueryParameter> args) 
     {
-      // Anything other than a SELECT has no i() result and is refused with a 400 error.
-      if (parser.i() == null)
+      // Anything other than a SELECT has no SELECT statement and is refused with a 400 error.
+      if (parser.GetSelectStatement() == null)
         throw MetadataException.r(400, MessageFormatter.j("Only SELECT queries can be executed on metadata tables.", new object[]{}));
 
-      StatementMetadata statement = parser.i();
+      StatementMetadata statement = parser.GetSelectStatement();
       ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
       // Metadata rows are skipped only when statement.abm is present and its n(...) result equals
       // false. A null abm always loads them.
@@ -137,12 +137,12 @@ namespace App.Collections
         // sys_tablecolumns query for that name. Single quotes are doubled so the name stays inside
         // the SQL literal, e.g. O'Brien becomes 'O''Brien'.
         Statement tableDetailsQuery = Statement.V("Select * from sys_tablecolumns WHERE TableName='" + statement.r.Replace("'", "''") + "'");
-        resultColumns = this.LoadColumns(tableDetailsQuery.i(), null);
+        resultColumns = this.LoadColumns(tableDetailsQuery.GetSelectStatement(), null);
       }
 
       // The map key is lowercased, so lookups against it must use the lowercased table name.
       resultColumnMap.U(statement.r.ToLowerInvariant(), resultColumns);
-      ResultSet schema = new MetadataDataReader((List<ColumnDescriptor>) columns, resultColumnMap, (QueryBase) statement, this.connection);
+      ResultSet schema = new MetadataDataReader(columns, resultColumnMap, statement, this.connection);
 
       return schema;
     }

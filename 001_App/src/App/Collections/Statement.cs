@@ -49,11 +49,6 @@ namespace App.Collections
 		}
 
 		// The SELECT, or null.
-		public StatementMetadata i()
-		{
-			return this.select;
-		}
-
 		public StatementMetadata GetSelectStatement()
 		{
 			return this.select;

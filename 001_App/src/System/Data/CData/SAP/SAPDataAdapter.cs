@@ -4,12 +4,12 @@ using System.Drawing.Design;
 namespace System.Data.CData.SAP {
 	sealed class TemplateRowUpdatingEventArgs : Data.Common.RowUpdatingEventArgs {
 		public TemplateRowUpdatingEventArgs(DataRow row, IDbCommand command, StatementType statementType, Data.Common.DataTableMapping tableMapping)
-			: base(row, command, (Data.StatementType)statementType, tableMapping) {
+			: base(row, command, statementType, tableMapping) {
 		}
 	}
 	sealed class TemplateRowUpdatedEventArgs : Data.Common.RowUpdatedEventArgs {
 		public TemplateRowUpdatedEventArgs(DataRow row, IDbCommand command, StatementType statementType, Data.Common.DataTableMapping tableMapping)
-			: base(row, command, (Data.StatementType)statementType, tableMapping) {
+			: base(row, command, statementType, tableMapping) {
 		}
 	}
 	///<summary>
