@@ -48,7 +48,7 @@ namespace App.Tests
 				Assert.Equal(1, proxy.Requests);
 				Assert.Equal(Credentials, proxy.ProxyAuthorization);
 
-				pK error = Assert.Throws<pK>(() => TestConnection(this.UnboundUrl, "ProxyServer", "127.0.0.1", "ProxyPort", proxy.Port.ToString(), "ProxyUser", "puser", "ProxyPassword", "ppass", "ProxyAuthScheme", "NONE"));
+				OperationException error = Assert.Throws<OperationException>(() => TestConnection(this.UnboundUrl, "ProxyServer", "127.0.0.1", "ProxyPort", proxy.Port.ToString(), "ProxyUser", "puser", "ProxyPassword", "ppass", "ProxyAuthScheme", "NONE"));
 				Assert.Equal("ERROR: 407. Message: Proxy Authentication Required", error.Message);
 			}
 		}
@@ -104,8 +104,8 @@ namespace App.Tests
 					string thumbprint = Regex.Replace(certificate.Thumbprint, "..", "$0 ").ToLowerInvariant();
 
 					// Refusals first: a TLS session that was accepted once could be resumed without a new check.
-					Assert.Throws<pK>(() => TestConnection(url, "SSLCert", "TRUSTED"));
-					Assert.Throws<pK>(() => TestConnection(url, "SSLCert", new string('0', 40)));
+					Assert.Throws<OperationException>(() => TestConnection(url, "SSLCert", "TRUSTED"));
+					Assert.Throws<OperationException>(() => TestConnection(url, "SSLCert", new string('0', 40)));
 					Assert.Equal(0, https.Requests);
 
 					TestConnection(url, "SSLCert", "*");

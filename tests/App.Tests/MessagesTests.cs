@@ -29,7 +29,7 @@ namespace App.Tests
 		public void MessagesAreJapaneseOnlyInAJapaneseCulture(string culture, string expected)
 		{
 			Assert.Equal(expected, InCulture(culture, () => Messages.Format("ERROR: {0}. Message: {1}", 404, "Not Found")));
-			MelmeTro.pK error = InCulture(culture, () => Messages.CreateError("Test Connection", "ERROR: {0}. Message: {1}", 404, "Not Found"));
+			MelmeTro.OperationException error = InCulture(culture, () => Messages.CreateError("Test Connection", "ERROR: {0}. Message: {1}", 404, "Not Found"));
 			Assert.Equal(expected, error.Message);
 			Assert.Equal("Test Connection", error.Operation);
 		}

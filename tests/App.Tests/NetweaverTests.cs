@@ -55,7 +55,7 @@ namespace App.Tests
 		{
 			Assert.Empty(this.Query("EXEC TestConnection"));
 			this.port = SapStandIn.Server.FindFreePort().ToString();
-			Assert.Contains("refused", Assert.Throws<pK>(() => this.Run(new TestConnectionOperation().TestConnection)).Message);
+			Assert.Contains("refused", Assert.Throws<OperationException>(() => this.Run(new TestConnectionOperation().TestConnection)).Message);
 		}
 
 		[Fact]
@@ -70,13 +70,13 @@ namespace App.Tests
 		public void GetRowCountReadsTheIntExportAndNeedsTheCustomFunction()
 		{
 			Assert.Equal(new[] { "2" }, this.Query("EXEC GetRowCount Table = 'SPFLI', Query = 'CARRID = ''AA''', ReadTableFunction = 'Z_CUSTOM_READ_TABLE'"));
-			Assert.Equal("The row count could not be determined. Make sure the custom RFC_READ_TABLE has been added.", Assert.Throws<pK>(() => this.Run(new TableRowCountOperation().ExecuteRowCount, "Table", "SPFLI")).Message);
+			Assert.Equal("The row count could not be determined. Make sure the custom RFC_READ_TABLE has been added.", Assert.Throws<OperationException>(() => this.Run(new TableRowCountOperation().ExecuteRowCount, "Table", "SPFLI")).Message);
 		}
 
 		[Fact]
 		public void AnAbapExceptionGivesTheSoapTransportsMessages()
 		{
-			string message = Assert.Throws<jE>(() => this.Run(new TableDataOperation().FetchTableRows, "Table", "ZNOTES", "Cols", "*")).Message;
+			string message = Assert.Throws<EngineException>(() => this.Run(new TableDataOperation().FetchTableRows, "Table", "ZNOTES", "Cols", "*")).Message;
 			Assert.StartsWith("Error returned from SAP when retrieving data from RFC_READ_TABLE. EXCEPTION = DATA_BUFFER_EXCEEDED", message);
 			Assert.Contains("You may only select limited columns", message);
 		}
@@ -84,7 +84,7 @@ namespace App.Tests
 		[Fact]
 		public void ListQueriesThroughTheLibrary()
 		{
-			Assert.Equal(new[] { "TOP10" }, this.Run(new ListQueriesOperation().ExecuteListQueries, "UserGroup", "SALES").Rows.Select(r => r.cz("Variant")));
+			Assert.Equal(new[] { "TOP10" }, this.Run(new ListQueriesOperation().ExecuteListQueries, "UserGroup", "SALES").Rows.Select(r => r.GetAttribute("Variant")));
 		}
 
 		// Rows written into a table of the library and read back: int, float and numeric text columns.
@@ -98,11 +98,11 @@ namespace App.Tests
 			try
 			{
 				TableParameter written = Fields(1);
-				written.GetRow(0).R().Cast<TableColumn>().Zip(new[] { "CARRID", "42", "0007", "2.5" }, (cell, value) => cell.bwe = NumberFormatter.fH(value)).ToList();
+				written.GetRow(0).GetCells().Cast<TableColumn>().Zip(new[] { "CARRID", "42", "0007", "2.5" }, (cell, value) => cell.data = NumberFormatter.FromNumberText(value)).ToList();
 				written.BindTableParameter("RFC_READ_TABLE", "FIELDS", native, function, false, null, true);
 				TableParameter read = Fields(0);
 				read.BindTableRows("RFC_READ_TABLE", "FIELDS", native, function, false, true);
-				Assert.Equal(new[] { "CARRID", "42", "7", "2.5" }, read.GetRow(0).R().Cast<TableColumn>().Select(cell => cell.j().Trim()));
+				Assert.Equal(new[] { "CARRID", "42", "7", "2.5" }, read.GetRow(0).GetCells().Cast<TableColumn>().Select(cell => cell.GetText().Trim()));
 
 				TableParameter data = Fields(2);
 				data.SetTableName("DATA");

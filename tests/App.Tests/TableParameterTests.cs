@@ -20,7 +20,7 @@ namespace App.Tests
 		static void Set(TableParameter t, int row, params string[] values)
 		{
 			for (int c = 0; c < values.Length; c++)
-				((TableColumn)t.GetRow(row).R().Y(c)).x(values[c], 0, values[c].Length);
+				((TableColumn)t.GetRow(row).GetCells().GetItem(c)).SetText(values[c], 0, values[c].Length);
 		}
 
 		static string Cells(TableParameter t)
@@ -28,7 +28,7 @@ namespace App.Tests
 			StringBuilder s = new StringBuilder();
 			for (int r = 0; r < t.GetRowCount(); r++)
 				for (int c = 0; c < t.GetColumnCount(); c++)
-					s.Append(((TableColumn)t.GetRow(r).R().Y(c)).j()).Append(c + 1 < t.GetColumnCount() ? "|" : ";");
+					s.Append(((TableColumn)t.GetRow(r).GetCells().GetItem(c)).GetText()).Append(c + 1 < t.GetColumnCount() ? "|" : ";");
 			return s.ToString();
 		}
 
@@ -38,7 +38,7 @@ namespace App.Tests
 			TableParameter t = Table("T", "A", 0, 3, 'C', 0, "B", 3, 4, 'N', 0);
 			t.FlushRows();
 			Assert.Equal(1, t.GetRowCount());
-			Assert.Equal(2, t.GetRow(0).b());
+			Assert.Equal(2, t.GetRow(0).GetCellCount());
 			Assert.Equal(3, t.GetColumnLength(1));
 			Assert.Equal(4, t.GetColumnPrecision(1));
 
@@ -120,7 +120,7 @@ namespace App.Tests
 		{
 			byte[] packed = new byte[3];
 			byte[] bytes = Encoding.UTF8.GetBytes(text);
-			new CallContext().Q(bytes, bytes.Length, ref decimals, packed, packed.Length);
+			new CallContext().Pack(bytes, bytes.Length, ref decimals, packed, packed.Length);
 			Assert.Equal(nibbles, BitConverter.ToString(packed).Replace("-", ""));
 		}
 
@@ -129,7 +129,7 @@ namespace App.Tests
 		{
 			int decimals = 0;
 			byte[] bytes = Encoding.UTF8.GetBytes("123456");
-			Assert.Throws<DbException>(() => new CallContext().Q(bytes, bytes.Length, ref decimals, new byte[3], 3));
+			Assert.Throws<DbException>(() => new CallContext().Pack(bytes, bytes.Length, ref decimals, new byte[3], 3));
 		}
 
 		[Fact]
@@ -156,7 +156,7 @@ namespace App.Tests
 
 			TextBuilder xml = new TextBuilder();
 			t.WriteXml(xml, null);
-			Assert.Equal("<T><item><A>1</A><G><B>2</B></G></item></T>", xml.R());
+			Assert.Equal("<T><item><A>1</A><G><B>2</B></G></item></T>", xml.GetText());
 		}
 
 		[Fact]
@@ -171,10 +171,10 @@ namespace App.Tests
 			TextBuilder xml = new TextBuilder();
 			t.WriteXml(xml, null);
 			Assert.Equal("<DATA><item><WA>A&amp;B &lt;x&gt;</WA><DAT>20240131</DAT><TIM>123456</TIM></item>"
-				+ "<item><WA>  two  </WA><DAT>20231201</DAT><TIM>000000</TIM></item></DATA>", xml.R());
+				+ "<item><WA>  two  </WA><DAT>20231201</DAT><TIM>000000</TIM></item></DATA>", xml.GetText());
 
 			// SAP sends dates and times with dashes and colons; an item without a field leaves it empty.
-			string data = xml.R().Replace("20240131", "2024-01-31").Replace("123456", "12:34:56").Replace("<TIM>000000</TIM>", "");
+			string data = xml.GetText().Replace("20240131", "2024-01-31").Replace("123456", "12:34:56").Replace("<TIM>000000</TIM>", "");
 			string soap = "<soap-env:Envelope xmlns:soap-env=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap-env:Header/><soap-env:Body>"
 				+ "<rfc:RFC_READ_TABLE.Response xmlns:rfc=\"urn:sap-com:document:sap:rfc:functions\"><ROWS>1</ROWS>" + data
 				+ "</rfc:RFC_READ_TABLE.Response></soap-env:Body></soap-env:Envelope>";
@@ -186,7 +186,7 @@ namespace App.Tests
 
 			TableParameter fromXml = Table("DATA", columns);
 			TextBuilder plain = new TextBuilder();
-			plain.a(data);
+			plain.Append(data);
 			fromXml.ToXmlDocument(plain);
 			Assert.Equal(expected, Cells(fromXml));
 		}

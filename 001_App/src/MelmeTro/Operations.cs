@@ -5,16 +5,16 @@ namespace MelmeTro
 	/// <summary>
 	/// Text shared by the operations' rsb:info descriptions.
 	/// </summary>
-	internal static class gym
+	internal static class InfoText
 	{
-		public const string h = "\n";
+		public const string NewLine = "\n";
 	}
 	/// <summary>
 	/// An operation's own error, raised with a message that Messages has already translated.
 	/// </summary>
-	internal class pK: Exception
+	internal class OperationException: Exception
 	{
-		public pK(string operation, string message): base(message)
+		public OperationException(string operation, string message): base(message)
 		{
 			this.Operation = operation;
 		}
@@ -33,12 +33,12 @@ namespace MelmeTro
 	internal interface IOperationContext
 	{
 		// An input or connection property, or null.
-		string cA(string name);
+		string GetInput(string name);
 		// Sets a value of the row being built.
-		void cT(string name, string value);
+		void SetRowValue(string name, string value);
 		// Ends the row being built.
-		void BK();
+		void EndRow();
 		// The row being built.
-		ColumnDescriptor BO();
+		ColumnDescriptor GetCurrentRow();
 	}
 }

@@ -8,32 +8,32 @@ namespace App.Collections
 	internal class RowList : List<object>
 	{
 		// Add an item.
-		public void q(object oItem)
+		public void AddItem(object oItem)
 		{
 			this.Add(oItem);
 		}
 
 		// Get the item count.
-		public int E()
+		public int GetCount()
 		{
 			return this.Count;
 		}
 
 		// Keep only the first nCount items.
-		public void i(int nCount)
+		public void Truncate(int nCount)
 		{
 			if ( nCount < this.Count )
 				this.RemoveRange(nCount, this.Count - nCount);
 		}
 
 		// Get an item.
-		public object Y(int nIndex)
+		public object GetItem(int nIndex)
 		{
 			return this[nIndex];
 		}
 
 		// Get an item.
-		public object H(int nIndex)
+		public object GetBufferedRow(int nIndex)
 		{
 			return this[nIndex];
 		}
@@ -45,45 +45,45 @@ namespace App.Collections
 		private List<object> values = new List<object>();
 
 		// Remove all values.
-		public void o()
+		public void Clear()
 		{
 			this.values.Clear();
 		}
 
 		// Add a text.
-		public void C(string sValue)
+		public void AddText(string sValue)
 		{
 			this.values.Add(sValue);
 		}
 
 		// Add a number.
-		public void o(int nValue)
+		public void AddNumber(int nValue)
 		{
 			this.values.Add(nValue);
 		}
 
 		// Get a text.
-		public string a(int nIndex)
+		public string GetText(int nIndex)
 		{
 			return (string)this.values[nIndex];
 		}
 
 		// Get a number.
-		public int W(int nIndex)
+		public int GetNumber(int nIndex)
 		{
 			return (int)this.values[nIndex];
 		}
 
 		// Get the length of a text.
-		public int M(int nIndex)
+		public int GetTextLength(int nIndex)
 		{
-			string sValue = this.a(nIndex);
+			string sValue = this.GetText(nIndex);
 
 			return sValue == null ? 0 : sValue.Length;
 		}
 
 		// Get the value count.
-		public int a()
+		public int GetCount()
 		{
 			return this.values.Count;
 		}
@@ -95,44 +95,44 @@ namespace App.Collections
 		private List<byte> bytes = new List<byte>();
 
 		// Get the length.
-		public int j()
+		public int GetLength()
 		{
 			return this.bytes.Count;
 		}
 
 		// Append a byte.
-		public void P(byte nValue)
+		public void AppendByte(byte nValue)
 		{
 			this.bytes.Add(nValue);
 		}
 
 		// Append bytes.
-		public void t(byte[] vBuffer)
+		public void AppendBytes(byte[] vBuffer)
 		{
 			this.bytes.AddRange(vBuffer);
 		}
 
 		// Replace the content.
-		public void C(byte[] vBuffer)
+		public void SetBytes(byte[] vBuffer)
 		{
 			this.bytes.Clear();
 			this.bytes.AddRange(vBuffer);
 		}
 
 		// Get the content.
-		public byte[] W()
+		public byte[] GetBytes()
 		{
 			return this.bytes.ToArray();
 		}
 	}
 
 	// A byte buffer that also reads and writes its content as (UTF-8) text.
-	internal class gdy
+	internal class Utf8Buffer
 	{
 		private List<byte> bytes = new List<byte>();
 
 		// Replace the content.
-		public void W(byte[] vBuffer)
+		public void SetBytes(byte[] vBuffer)
 		{
 			this.bytes.Clear();
 			if ( vBuffer != null )
@@ -140,7 +140,7 @@ namespace App.Collections
 		}
 
 		// Replace the content with the first nLength bytes of vBuffer.
-		public void b(byte[] vBuffer, int nLength)
+		public void SetBytes(byte[] vBuffer, int nLength)
 		{
 			this.bytes.Clear();
 			for ( int i = 0; i < nLength; ++i )
@@ -148,69 +148,69 @@ namespace App.Collections
 		}
 
 		// Get the length.
-		public int N()
+		public int GetLength()
 		{
 			return this.bytes.Count;
 		}
 
 		// Get the bytes from nBegin on.
-		public byte[] Y(int nBegin)
+		public byte[] GetBytesFrom(int nBegin)
 		{
 			return this.bytes.GetRange(nBegin, this.bytes.Count - nBegin).ToArray();
 		}
 
 		// Remove all bytes.
-		public void q()
+		public void Clear()
 		{
 			this.bytes.Clear();
 		}
 
 		// Get the content.
-		public byte[] b()
+		public byte[] GetBytes()
 		{
 			return this.bytes.ToArray();
 		}
 
 		// Get the content as text.
-		public string a()
+		public string GetText()
 		{
 			return Encoding.UTF8.GetString(this.bytes.ToArray());
 		}
 
 		// Get the text as a number; text that is not a number gives 0.
-		public int j()
+		public int GetNumber()
 		{
 			int nValue;
 
-			return int.TryParse(this.a().Trim(), out nValue) ? nValue : 0;
+			return int.TryParse(this.GetText().Trim(), out nValue) ? nValue : 0;
 		}
 
 		// Replace the content with a text.
-		public void C(string sText)
+		public void SetText(string sText)
 		{
-			this.W(Encoding.UTF8.GetBytes(sText));
+			this.SetBytes(Encoding.UTF8.GetBytes(sText));
 		}
 
 		// Replace the content with the text of a text builder.
-		public void s(TextBuilder strText)
+		public void SetText(TextBuilder strText)
 		{
-			this.C(strText.R());
+			this.SetText(strText.GetText());
 		}
 
 		// Keep only the first nLength bytes.
-		public void D(int nLength)
+		public void Truncate(int nLength)
 		{
 			this.bytes.RemoveRange(nLength, this.bytes.Count - nLength);
 		}
 
 		// Append bytes.
-		public void a(byte[] vBuffer)
+		public void AppendBytes(byte[] vBuffer)
 		{
 			this.bytes.AddRange(vBuffer);
 		}
 
 		// Append a character.
-		public void M(char cValue)
+		public void AppendChar(char cValue)
 		{
 			this.bytes.AddRange(Encoding.UTF8.GetBytes(cValue.ToString()));
 		}
@@ -222,106 +222,106 @@ namespace App.Collections
 		private StringBuilder text = new StringBuilder();
 
 		// Append a text.
-		public void a(string sText)
+		public void Append(string sText)
 		{
 			this.text.Append(sText);
 		}
 
 		// Append a character.
-		public void b(char cValue)
+		public void AppendChar(char cValue)
 		{
 			this.text.Append(cValue);
 		}
 
 		// Append a number.
-		public void C(int nValue)
+		public void AppendNumber(int nValue)
 		{
 			this.text.Append(nValue);
 		}
 
 		// Append nCount times a character.
-		public void H(int nCount, char cValue)
+		public void AppendRepeated(int nCount, char cValue)
 		{
 			this.text.Append(cValue, nCount);
 		}
 
 		// Append (UTF-8) bytes as text.
-		public void o(byte[] vBuffer)
+		public void AppendUtf8(byte[] vBuffer)
 		{
 			this.text.Append(Encoding.UTF8.GetString(vBuffer));
 		}
 
 		// Append (UTF-8) bytes as text, and give 0.
-		public int G(byte[] vBuffer)
+		public int AppendUtf8AndReturnZero(byte[] vBuffer)
 		{
-			this.o(vBuffer);
+			this.AppendUtf8(vBuffer);
 
 			return 0;
 		}
 
 		// Append a text with the XML special characters escaped.
-		public void oC(string sText)
+		public void AppendXmlEscaped(string sText)
 		{
 			this.text.Append(System.Security.SecurityElement.Escape(sText));
 		}
 
 		// Replace the text.
-		public void E(string sText)
+		public void SetText(string sText)
 		{
 			this.text.Clear();
 			this.text.Append(sText);
 		}
 
 		// Replace the text with the text of another builder.
-		public void D(TextBuilder strText)
+		public void CopyFrom(TextBuilder strText)
 		{
-			this.E(strText.R());
+			this.SetText(strText.GetText());
 		}
 
 		// Replace the text with the base64 form of nLength bytes (the XML form of a byte value).
-		public void i(byte[] vBuffer, int nLength)
+		public void SetBase64(byte[] vBuffer, int nLength)
 		{
-			this.E(Convert.ToBase64String(vBuffer, 0, nLength));
+			this.SetText(Convert.ToBase64String(vBuffer, 0, nLength));
 		}
 
 		// Turn base64 text (the XML form of a byte value) into hex text (the cell form).
-		public void i()
+		public void ConvertBase64ToHex()
 		{
-			this.E(BitConverter.ToString(Convert.FromBase64String(this.R().Trim())).Replace("-", ""));
+			this.SetText(BitConverter.ToString(Convert.FromBase64String(this.GetText().Trim())).Replace("-", ""));
 		}
 
 		// Keep only the first nLength characters.
-		public void oo(int nLength)
+		public void Truncate(int nLength)
 		{
 			this.text.Length = nLength;
 		}
 
 		// Get a character.
-		public char oa(int nIndex)
+		public char GetChar(int nIndex)
 		{
 			return this.text[nIndex];
 		}
 
 		// Get the length.
-		public int s()
+		public int GetLength()
 		{
 			return this.text.Length;
 		}
 
 		// Tell whether the text equals sText.
-		public bool s(string sText)
+		public bool TextEquals(string sText)
 		{
 			return this.text.ToString() == (sText == null ? "" : sText);
 		}
 
 		// Get the text.
-		public string R()
+		public string GetText()
 		{
 			return this.text.ToString();
 		}
 
 		// Get the text.
-		public string N()
+		public string GetString()
 		{
 			return this.text.ToString();
 		}

@@ -11,13 +11,13 @@ namespace App.Collections
 		private List<string> names = new List<string>();
 
 		// Read an attribute, or null.
-		public string cz(string name)
+		public string GetAttribute(string name)
 		{
-			string value = this.attributes.a(name);
+			string value = this.attributes.Get(name);
 
 			if (value == null && this.positions != null && this.values != null)
 			{
-				object position = this.positions.a(name);
+				object position = this.positions.Get(name);
 
 				if (position != null && (int)position < this.values.Count)
 					value = (string)this.values[(int)position];
@@ -32,7 +32,7 @@ namespace App.Collections
 			if (!this.attributes.ContainsKey(name))
 				this.names.Add(name);
 
-			this.attributes.U(name, value);
+			this.attributes.Set(name, value);
 		}
 
 		// The attribute names, in the order they were first set.
@@ -42,19 +42,19 @@ namespace App.Collections
 		}
 
 		// Holds a positional row.
-		public void By(bool bPositional)
+		public void SetPositional(bool bPositional)
 		{
 			this.positional = bPositional;
 		}
 
 		// Names to positions of the positional row.
-		public void Bd(sU positions)
+		public void SetPositions(NamedValues positions)
 		{
 			this.positions = positions;
 		}
 
 		// Values of the positional row.
-		public void BI(vj values)
+		public void SetValues(ValueList values)
 		{
 			this.values = values;
 		}
@@ -64,12 +64,12 @@ namespace App.Collections
 			get { return this.positional; }
 		}
 
-		public sU Positions
+		public NamedValues Positions
 		{
 			get { return this.positions; }
 		}
 
-		public vj Values
+		public ValueList Values
 		{
 			get { return this.values; }
 		}
@@ -80,7 +80,7 @@ namespace App.Collections
 			ColumnDescriptor copy = new ColumnDescriptor();
 
 			foreach (string name in this.names)
-				copy.SetAttribute(name, this.attributes.a(name));
+				copy.SetAttribute(name, this.attributes.Get(name));
 
 			copy.positional = this.positional;
 			copy.positions = this.positions;
@@ -98,7 +98,7 @@ namespace App.Collections
 		}
 
 		private bool positional = false;
-		private sU positions = null;
-		private vj values = null;
+		private NamedValues positions = null;
+		private ValueList values = null;
 	}
 }

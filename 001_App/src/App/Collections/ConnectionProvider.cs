@@ -12,7 +12,7 @@ namespace App.Collections
 		public static readonly string[] ProcedureNames = { "GetQueryInfo", "GetRowCount", "GetTable", "ListQueries", "TestConnection" };
 
 		// What a WHERE is checked against before any metadata is loaded: nothing is known yet.
-		public RowSource ub = new RowSource();
+		public RowSource EmptyRowSource = new RowSource();
 		private IDictionary<string, string> properties;
 
 		public ConnectionProvider(IDictionary<string, string> properties)
@@ -28,7 +28,7 @@ namespace App.Collections
 		// The operation of a procedure, or null.
 		public static IOperation FindOperation(string name)
 		{
-			switch (StringHelpers.pb(name).ToLowerInvariant())
+			switch (StringHelpers.EmptyIfNull(name).ToLowerInvariant())
 			{
 				case "testconnection":
 					return new TestConnectionOperation();
@@ -85,7 +85,7 @@ namespace App.Collections
 							parameter.Description = value;
 							break;
 						case "required":
-							parameter.Required = StringHelpers.o(value, false);
+							parameter.Required = StringHelpers.ParseBool(value, false);
 							break;
 						case "default":
 							parameter.Default = value;
@@ -101,13 +101,13 @@ namespace App.Collections
 		}
 
 		// The procedures; a filter names one.
-		public ItemList<ColumnDescriptor> NY(string filter)
+		public ItemList<ColumnDescriptor> GetProcedures(string filter)
 		{
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
 
 			foreach (string name in ProcedureNames)
 			{
-				if (!StringHelpers.es(filter) && !MetadataNames.t(filter, name))
+				if (!StringHelpers.IsNullOrEmpty(filter) && !MetadataNames.IsSameName(filter, name))
 					continue;
 
 				ColumnDescriptor row = new ColumnDescriptor();
@@ -122,7 +122,7 @@ namespace App.Collections
 		}
 
 		// The parameters of a procedure: its inputs, then its output columns.
-		public ItemList<ColumnDescriptor> NU(string procedure)
+		public ItemList<ColumnDescriptor> GetProcedureParameters(string procedure)
 		{
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
 			IOperation operation = FindOperation(procedure);
@@ -130,7 +130,7 @@ namespace App.Collections
 			if (operation == null)
 				return rows;
 
-			string name = Array.Find(ProcedureNames, known => MetadataNames.t(known, procedure));
+			string name = Array.Find(ProcedureNames, known => MetadataNames.IsSameName(known, procedure));
 			List<ProcedureParameter> parameters = ReadDescription(operation);
 
 			for (int i = 0; i < parameters.Count; i++)
@@ -152,13 +152,13 @@ namespace App.Collections
 		}
 
 		// The tables (TRANSP in SAP's table directory DD02L); a filter names one or is a LIKE pattern.
-		public ItemList<ColumnDescriptor> s(string filter)
+		public ItemList<ColumnDescriptor> GetTables(string filter)
 		{
 			return this.ReadDirectory("TRANSP", "TABLE", filter);
 		}
 
 		// The views (VIEW in DD02L).
-		public ItemList<ColumnDescriptor> O(string filter)
+		public ItemList<ColumnDescriptor> GetViews(string filter)
 		{
 			return this.ReadDirectory("VIEW", "VIEW", filter);
 		}
@@ -167,14 +167,14 @@ namespace App.Collections
 		{
 			string query = "TABCLASS = '" + tableClass + "'";
 
-			if (!StringHelpers.es(filter))
+			if (!StringHelpers.IsNullOrEmpty(filter))
 				query += " AND TABNAME " + (filter.IndexOf('%') >= 0 ? "LIKE" : "=") + " '" + filter.Trim().ToUpperInvariant().Replace("'", "''") + "'";
 
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
 
 			foreach (ColumnDescriptor entry in this.ReadTable("DD02L", "TABNAME", query))
 			{
-				string name = entry.cz("TABNAME").Trim();
+				string name = entry.GetAttribute("TABNAME").Trim();
 				ColumnDescriptor row = new ColumnDescriptor();
 				row.SetAttribute("Id", name);
 				row.SetAttribute("SchemaName", "SAP");
@@ -190,12 +190,12 @@ namespace App.Collections
 		// The columns of a table, as rows of sys_tablecolumns: RFC_READ_TABLE with NO_DATA
 		// returns its fields. A table wider than its data line is refused even so; then its
 		// fields are read from DD03L.
-		public ItemList<ColumnDescriptor> l(string table, LookupMode mode)
+		public ItemList<ColumnDescriptor> GetTableColumns(string table, LookupMode mode)
 		{
 			List<string> keys = new List<string>();
 
-			foreach (ColumnDescriptor key in this.i(table, mode))
-				keys.Add(key.cz("ColumnName"));
+			foreach (ColumnDescriptor key in this.GetKeyColumns(table, mode))
+				keys.Add(key.GetAttribute("ColumnName"));
 
 			table = table.ToUpperInvariant();
 			List<KeyValueMap<string, string>> fields = null;
@@ -218,9 +218,9 @@ namespace App.Collections
 				foreach (ColumnDescriptor entry in this.ReadFieldDirectory(query))
 				{
 					KeyValueMap<string, string> field = new KeyValueMap<string, string>(StringComparer.OrdinalIgnoreCase);
-					field.U("FIELDNAME", entry.cz("FIELDNAME").Trim());
-					field.U("LENGTH", entry.cz("LENG"));
-					field.U("TYPE", entry.cz("INTTYPE").Trim());
+					field.Set("FIELDNAME", entry.GetAttribute("FIELDNAME").Trim());
+					field.Set("LENGTH", entry.GetAttribute("LENG"));
+					field.Set("TYPE", entry.GetAttribute("INTTYPE").Trim());
 					fields.Add(field);
 				}
 			}
@@ -228,7 +228,7 @@ namespace App.Collections
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
 
 			for (int r = 0; r < fields.Count; r++)
-				rows.Add(TableColumn(table, fields[r], r, keys.Contains(fields[r].a("FIELDNAME"))));
+				rows.Add(TableColumn(table, fields[r], r, keys.Contains(fields[r].Get("FIELDNAME"))));
 
 			return rows;
 		}
@@ -240,30 +240,30 @@ namespace App.Collections
 
 			try
 			{
-				connection.q("RFC_READ_TABLE");
-				connection.k();
-				connection.j("QUERY_TABLE", table);
-				connection.j("NO_DATA", "X");
-				connection.G();
+				connection.SetFunction("RFC_READ_TABLE");
+				connection.LoadInterface();
+				connection.SetImport("QUERY_TABLE", table);
+				connection.SetImport("NO_DATA", "X");
+				connection.Execute();
 
 				List<KeyValueMap<string, string>> fields = connection.ReadTable("FIELDS");
 
 				foreach (KeyValueMap<string, string> field in fields)
 					foreach (string name in new List<string>(field.Keys))
-						field.U(name, field.a(name).Trim());
+						field.Set(name, field.Get(name).Trim());
 
 				return fields;
 			}
 			finally
 			{
-				connection.U();
+				connection.Close();
 			}
 		}
 
 		private static ColumnDescriptor TableColumn(string table, KeyValueMap<string, string> field, int ordinal, bool isKey)
 		{
-			string name = field.a("FIELDNAME");
-			string length = StringHelpers.pR(field.a("LENGTH"));
+			string name = field.Get("FIELDNAME");
+			string length = StringHelpers.TrimLeadingZeros(field.Get("LENGTH"));
 			ColumnDescriptor row = new ColumnDescriptor();
 			string[] attributes = {
 				"Id", table + "." + name, "ColumnName", name, "ColumnOrdinal", ordinal.ToString(), "Ordinal", ordinal.ToString(),
@@ -271,8 +271,8 @@ namespace App.Collections
 				"BaseTableName", table, "BaseColumnName", name, "IsDBGenerated", "false", "ColumnSize", length,
 				"IsLong", "false", "IsKey", isKey ? "true" : "false", "IsRowVersion", "false", "SystemDataType", typeof(string).FullName,
 				"DataType", "string", "IsNullable", isKey ? "false" : "true", "IsExpression", "false", "IsHidden", "false",
-				"IsReadOnly", "true", "Description", field.a("FIELDTEXT"), "IsAutoIncrement", "false", "IsUnique", "false",
-				"NonVersionedProviderType", field.a("TYPE"), "AllowDBNull", isKey ? "false" : "true", "ProviderType", field.a("TYPE"),
+				"IsReadOnly", "true", "Description", field.Get("FIELDTEXT"), "IsAutoIncrement", "false", "IsUnique", "false",
+				"NonVersionedProviderType", field.Get("TYPE"), "AllowDBNull", isKey ? "false" : "true", "ProviderType", field.Get("TYPE"),
 				"NumericScale", null, "NumericPrecision", null, "ORDINAL_POSITION", (ordinal + 1).ToString() };
 
 			for (int a = 0; a < attributes.Length; a += 2)
@@ -282,7 +282,7 @@ namespace App.Collections
 		}
 
 		// The key columns of a table (KEYFLAG 'X' in DD03L), in their order.
-		public ItemList<ColumnDescriptor> i(string table, LookupMode mode)
+		public ItemList<ColumnDescriptor> GetKeyColumns(string table, LookupMode mode)
 		{
 			table = table.ToUpperInvariant();
 			string query = "TABNAME = '" + table.Replace("'", "''") + "' AND KEYFLAG = 'X'";
@@ -292,7 +292,7 @@ namespace App.Collections
 			{
 				ColumnDescriptor row = new ColumnDescriptor();
 				row.SetAttribute("TableName", table);
-				row.SetAttribute("ColumnName", field.cz("FIELDNAME").Trim());
+				row.SetAttribute("ColumnName", field.GetAttribute("FIELDNAME").Trim());
 				row.SetAttribute("IsKey", "true");
 				row.SetAttribute("IsForeignKey", "false");
 				row.SetAttribute("ReferencedTableName", null);
@@ -307,7 +307,7 @@ namespace App.Collections
 		private ItemList<ColumnDescriptor> ReadFieldDirectory(string query)
 		{
 			ItemList<ColumnDescriptor> fields = this.ReadTable("DD03L", "FIELDNAME,POSITION,INTTYPE,LENG", query);
-			fields.Sort((a, b) => StringHelpers.et(a.cz("POSITION")).CompareTo(StringHelpers.et(b.cz("POSITION"))));
+			fields.Sort((a, b) => StringHelpers.ParseInt(a.GetAttribute("POSITION")).CompareTo(StringHelpers.ParseInt(b.GetAttribute("POSITION"))));
 
 			return fields;
 		}

@@ -15,13 +15,13 @@ namespace App.Collections
 		}
 
 		// Set the value of a key.
-		public void U(K key, V value)
+		public void Set(K key, V value)
 		{
 			this[key] = value;
 		}
 
 		// Get the value of a key, or the default value when the key is missing.
-		public V a(K key)
+		public V Get(K key)
 		{
 			V value;
 
@@ -33,13 +33,13 @@ namespace App.Collections
 	internal class ItemList<T> : List<T>
 	{
 		// Get the item count.
-		public int s()
+		public int GetCount()
 		{
 			return this.Count;
 		}
 
 		// Get an item.
-		public T t(int nIndex)
+		public T GetItem(int nIndex)
 		{
 			return this[nIndex];
 		}

@@ -9,13 +9,13 @@ namespace App.Collections
 	internal class NativeConnection
 	{
 		// The RFC connection handle.
-		public IntPtr bqg = IntPtr.Zero;
+		public IntPtr ConnectionHandle = IntPtr.Zero;
 
 		// Sub-tables (nested tables and structures of rows), by index.
 		private List<TableParameter> subTables = new List<TableParameter>();
 
 		// An error with the library's error text.
-		public DbException Z(int nCode, string sMessage, ref ErrorStructs.ErrorDetail tError)
+		public DbException CreateError(int nCode, string sMessage, ref ErrorStructs.ErrorDetail tError)
 		{
 			if ( tError.Message != null && tError.Message.Length > 0 )
 				sMessage += " " + tError.Message;
@@ -24,19 +24,19 @@ namespace App.Collections
 		}
 
 		// Get a sub-table.
-		public TableParameter q(int nIndex)
+		public TableParameter GetSubTable(int nIndex)
 		{
 			return this.subTables[nIndex];
 		}
 
 		// Get the sub-table count.
-		public int q()
+		public int GetSubTableCount()
 		{
 			return this.subTables.Count;
 		}
 
 		// Register a sub-table (or, bIsTable false, a structure: a table of one row) of a type.
-		public void g(string sName, int nLineLength, IntPtr pTypeDesc, bool bIsTable)
+		public void AddSubTable(string sName, int nLineLength, IntPtr pTypeDesc, bool bIsTable)
 		{
 			TableParameter tTable = this.Describe(sName, pTypeDesc, true);
 
@@ -59,14 +59,14 @@ namespace App.Collections
 			tTable.SetTableName(sName);
 
 			if ( RfcGetFieldCount(pTypeDesc, out nFieldCount, ref tError) != 0 )
-				throw this.Z(802, "Can't get the field count of " + sName + ".", ref tError);
+				throw this.CreateError(802, "Can't get the field count of " + sName + ".", ref tError);
 
 			for ( uint i = 0; i < nFieldCount; ++i )
 			{
 				FieldDescription tField;
 
 				if ( RfcGetFieldDescByIndex(pTypeDesc, i, out tField, ref tError) != 0 )
-					throw this.Z(802, "Can't get a field of " + sName + ".", ref tError);
+					throw this.CreateError(802, "Can't get a field of " + sName + ".", ref tError);
 
 				tTable.AddColumnDefinition(tField.Name, (int)(bUnicode ? tField.UcOffset : tField.NucOffset), (int)(bUnicode ? tField.UcLength : tField.NucLength), (int)tField.Decimals, tField.Type, "");
 			}
@@ -93,10 +93,10 @@ namespace App.Collections
 				vParameters[i++].Value = tParameter.Value;
 			}
 
-			this.bqg = RfcOpenConnection(vParameters, (uint)vParameters.Length, ref tError);
+			this.ConnectionHandle = RfcOpenConnection(vParameters, (uint)vParameters.Length, ref tError);
 
-			if ( this.bqg == IntPtr.Zero )
-				throw new MelmeTro.pK("Connection", tError.Message);
+			if ( this.ConnectionHandle == IntPtr.Zero )
+				throw new MelmeTro.OperationException("Connection", tError.Message);
 		}
 
 		// Close the connection.
@@ -104,16 +104,16 @@ namespace App.Collections
 		{
 			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
 
-			if ( this.bqg != IntPtr.Zero )
-				RfcCloseConnection(this.bqg, ref tError);
+			if ( this.ConnectionHandle != IntPtr.Zero )
+				RfcCloseConnection(this.ConnectionHandle, ref tError);
 
-			this.bqg = IntPtr.Zero;
+			this.ConnectionHandle = IntPtr.Zero;
 		}
 
 		// The description of a function module.
 		public IntPtr FunctionDescription(string sName, ref ErrorStructs.ErrorDetail tError)
 		{
-			return RfcGetFunctionDesc(this.bqg, sName, ref tError);
+			return RfcGetFunctionDesc(this.ConnectionHandle, sName, ref tError);
 		}
 
 		// The parameters of a function module's description.
@@ -124,14 +124,14 @@ namespace App.Collections
 			uint nCount = 0;
 
 			if ( RfcGetParameterCount(pFunctionDesc, out nCount, ref tError) != 0 )
-				throw this.Z(802, "Can't get the parameter count.", ref tError);
+				throw this.CreateError(802, "Can't get the parameter count.", ref tError);
 
 			for ( uint i = 0; i < nCount; ++i )
 			{
 				ParameterDescription tParameter;
 
 				if ( RfcGetParameterDescByIndex(pFunctionDesc, i, out tParameter, ref tError) != 0 )
-					throw this.Z(802, "Can't get a parameter.", ref tError);
+					throw this.CreateError(802, "Can't get a parameter.", ref tError);
 
 				tParameters.Add(tParameter);
 			}
@@ -154,112 +154,112 @@ namespace App.Collections
 		// Run a function module: ReturnStatus 5 is an ABAP exception, its key in the error's Key.
 		public CallContext.ReturnStatus Invoke(IntPtr pFunction, ref ErrorStructs.ErrorDetail tError)
 		{
-			return RfcInvoke(this.bqg, pFunction, ref tError);
+			return RfcInvoke(this.ConnectionHandle, pFunction, ref tError);
 		}
 
-				public CallContext.ReturnStatus t(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+				public CallContext.ReturnStatus GetTable(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetTable(pContainer, sName, out pTable, ref tError);
 		}
 
-		public CallContext.ReturnStatus a(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pStruct, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetStructure(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, ref IntPtr pStruct, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetStructure(pContainer, sName, out pStruct, ref tError);
 		}
 
-		public IntPtr Mv(string sApiName, IntPtr pConnection, string sTypeName, ref ErrorStructs.ErrorDetail tError)
+		public IntPtr GetTypeDesc(string sApiName, IntPtr pConnection, string sTypeName, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetTypeDesc(pConnection, sTypeName, ref tError);
 		}
 
-		public IntPtr pj(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError)
+		public IntPtr CreateTable(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcCreateTable(pTypeDesc, ref tError);
 		}
 
-		public IntPtr pk(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError)
+		public IntPtr CreateStructure(IntPtr pTypeDesc, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcCreateStructure(pTypeDesc, ref tError);
 		}
 
-		public CallContext.ReturnStatus Q(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetTable(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetTable(pContainer, sName, pTable, ref tError);
 		}
 
-		public CallContext.ReturnStatus Y(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, IntPtr pStruct, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetStructure(string sApiName, string sParamName, string sTypeName, IntPtr pContainer, string sName, IntPtr pStruct, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetStructure(pContainer, sName, pStruct, ref tError);
 		}
 
-		public CallContext.ReturnStatus MG(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus DeleteAllRows(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcDeleteAllRows(pTable, ref tError);
 		}
 
-		public IntPtr MP(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		public IntPtr AppendNewRow(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcAppendNewRow(pTable, ref tError);
 		}
 
-		public CallContext.ReturnStatus Z(string sApiName, string sTableName, IntPtr pTable, ref uint nRowCount, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetRowCount(string sApiName, string sTableName, IntPtr pTable, ref uint nRowCount, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetRowCount(pTable, out nRowCount, ref tError);
 		}
 
-		public CallContext.ReturnStatus Mx(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus MoveToFirstRow(string sApiName, string sTableName, IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcMoveToFirstRow(pTable, ref tError);
 		}
 
-		public IntPtr pH(IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		public IntPtr GetCurrentRow(IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetCurrentRow(pTable, ref tError);
 		}
 
-		public CallContext.ReturnStatus pc(IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus MoveToNextRow(IntPtr pTable, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcMoveToNextRow(pTable, ref tError);
 		}
 
-		public IntPtr ME(string sApiName, string sParamName, IntPtr pContainer, ref ErrorStructs.ErrorDetail tError)
+		public IntPtr DescribeType(string sApiName, string sParamName, IntPtr pContainer, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcDescribeType(pContainer, ref tError);
 		}
 
-		public CallContext.ReturnStatus y(string sApiName, string sParamName, IntPtr pTypeDesc, ref uint nNucLength, ref uint nUcLength, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetTypeLength(string sApiName, string sParamName, IntPtr pTypeDesc, ref uint nNucLength, ref uint nUcLength, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetTypeLength(pTypeDesc, out nNucLength, out nUcLength, ref tError);
 		}
 
 		// Field setters.
 
-		public CallContext.ReturnStatus F(string sApiName, string sParamName, IntPtr pContainer, string sName, short nValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetInt2(string sApiName, string sParamName, IntPtr pContainer, string sName, short nValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetInt2(pContainer, sName, nValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus p(string sApiName, string sParamName, IntPtr pContainer, string sName, byte nValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetInt1(string sApiName, string sParamName, IntPtr pContainer, string sName, byte nValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetInt1(pContainer, sName, nValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus U(string sApiName, string sParamName, IntPtr pContainer, string sName, int nValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetInt(string sApiName, string sParamName, IntPtr pContainer, string sName, int nValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetInt(pContainer, sName, nValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus A(string sApiName, string sParamName, IntPtr pContainer, string sName, double dValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetFloat(string sApiName, string sParamName, IntPtr pContainer, string sName, double dValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetFloat(pContainer, sName, dValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus T(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetDecF16(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetDecF16(pContainer, sName, BitConverter.ToInt64(vValue, 0), ref tError);
 		}
 
-		public CallContext.ReturnStatus D(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetDecF34(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			DecF34 tValue = new DecF34();
 			tValue.Low = BitConverter.ToInt64(vValue, 0);
@@ -268,39 +268,39 @@ namespace App.Collections
 			return RfcSetDecF34(pContainer, sName, tValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus O(string sApiName, string sParamName, IntPtr pContainer, string sName, char[] cValue, uint nLength, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetChars(string sApiName, string sParamName, IntPtr pContainer, string sName, char[] cValue, uint nLength, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetChars(pContainer, sName, cValue, nLength, ref tError);
 		}
 
-		public CallContext.ReturnStatus E(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, uint nLength, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus SetBytes(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, uint nLength, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcSetBytes(pContainer, sName, vValue, nLength, ref tError);
 		}
 
 		// Field getters.
 
-		public CallContext.ReturnStatus w(string sApiName, string sParamName, IntPtr pContainer, string sName, ref short nValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetInt2(string sApiName, string sParamName, IntPtr pContainer, string sName, ref short nValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetInt2(pContainer, sName, out nValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus j(string sApiName, string sParamName, IntPtr pContainer, string sName, ref byte nValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetInt1(string sApiName, string sParamName, IntPtr pContainer, string sName, ref byte nValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetInt1(pContainer, sName, out nValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus r(string sApiName, string sParamName, IntPtr pContainer, string sName, ref int nValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetInt(string sApiName, string sParamName, IntPtr pContainer, string sName, ref int nValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetInt(pContainer, sName, out nValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus I(string sApiName, string sParamName, IntPtr pContainer, string sName, ref double dValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetFloat(string sApiName, string sParamName, IntPtr pContainer, string sName, ref double dValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetFloat(pContainer, sName, out dValue, ref tError);
 		}
 
-		public CallContext.ReturnStatus q(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetDecF16(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			long nValue;
 			CallContext.ReturnStatus sqlRet = RfcGetDecF16(pContainer, sName, out nValue, ref tError);
@@ -310,7 +310,7 @@ namespace App.Collections
 			return sqlRet;
 		}
 
-		public CallContext.ReturnStatus x(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetDecF34(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vValue, ref ErrorStructs.ErrorDetail tError)
 		{
 			DecF34 tValue;
 			CallContext.ReturnStatus sqlRet = RfcGetDecF34(pContainer, sName, out tValue, ref tError);
@@ -322,12 +322,12 @@ namespace App.Collections
 		}
 
 		// The library writes the text into sBuffer itself (the string is pinned, not copied).
-		public CallContext.ReturnStatus A(string sApiName, string sParamName, IntPtr pContainer, string sName, string sBuffer, uint nBufferLength, ref uint nLength, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetString(string sApiName, string sParamName, IntPtr pContainer, string sName, string sBuffer, uint nBufferLength, ref uint nLength, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetString(pContainer, sName, sBuffer, nBufferLength, out nLength, ref tError);
 		}
 
-		public CallContext.ReturnStatus K(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vBuffer, uint nBufferLength, ref uint nLength, ref ErrorStructs.ErrorDetail tError)
+		public CallContext.ReturnStatus GetXString(string sApiName, string sParamName, IntPtr pContainer, string sName, byte[] vBuffer, uint nBufferLength, ref uint nLength, ref ErrorStructs.ErrorDetail tError)
 		{
 			return RfcGetXString(pContainer, sName, vBuffer, nBufferLength, out nLength, ref tError);
 		}

@@ -33,7 +33,7 @@ namespace App.Collections
 			get { return this.rows; }
 		}
 
-		public string cA(string name)
+		public string GetInput(string name)
 		{
 			string value;
 
@@ -43,18 +43,18 @@ namespace App.Collections
 			return null;
 		}
 
-		public void cT(string name, string value)
+		public void SetRowValue(string name, string value)
 		{
 			this.current.SetAttribute(name, value);
 		}
 
-		public void BK()
+		public void EndRow()
 		{
 			this.rows.Add(this.current.Copy());
 			this.current.ClearAttributes();
 		}
 
-		public ColumnDescriptor BO()
+		public ColumnDescriptor GetCurrentRow()
 		{
 			return this.current;
 		}

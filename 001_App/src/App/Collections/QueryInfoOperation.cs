@@ -11,7 +11,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + gym.h + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='UserGroup' desc='The user group to return queries for.' required='true' /><input name='Query' desc='The name of the query.' required='true'/><input name='Workspace' desc='The workspace to use when executing the query.' values='Global,Local' default='Global'/><output name='FieldClass' desc='The class of the query field.'/><output name='FieldName' desc='The name of the query field.'/><output name='FieldApiName' desc='The api name of the query field.'/><output name='FieldDescription' desc='The description of the query field.'/><output name='FieldType' desc='The type of the query field.'/><output name='FieldInputIndex' desc='The index of the input for the query. When executing a query, the field index, not name, is used to specify an input.'/><output name='FieldDecimals' desc='The decimals response value of the query field.'/><output name='FieldLength' desc='The length of the query field.'/></rsb:info>";
+			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='UserGroup' desc='The user group to return queries for.' required='true' /><input name='Query' desc='The name of the query.' required='true'/><input name='Workspace' desc='The workspace to use when executing the query.' values='Global,Local' default='Global'/><output name='FieldClass' desc='The class of the query field.'/><output name='FieldName' desc='The name of the query field.'/><output name='FieldApiName' desc='The api name of the query field.'/><output name='FieldDescription' desc='The description of the query field.'/><output name='FieldType' desc='The type of the query field.'/><output name='FieldInputIndex' desc='The index of the input for the query. When executing a query, the field index, not name, is used to specify an input.'/><output name='FieldDecimals' desc='The decimals response value of the query field.'/><output name='FieldLength' desc='The length of the query field.'/></rsb:info>";
 			return n;
 		}
 		/// <summary>
@@ -22,87 +22,87 @@ namespace App.Collections
 		{
 			try
 			{
-				this.N(input);
-				string userGroup = input.cA("UserGroup");
+				this.CreateQuery(input);
+				string userGroup = input.GetInput("UserGroup");
 				// An empty Workspace or "global" selects 1 and "local" selects 0; any other value
 				// leaves the workspace as it was.
-				bool buffer = !StringHelpers.es(input.cA("Workspace"));
+				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("Workspace"));
 				if (!buffer)
 				{
-					this.j.KU(1);
+					this.sapQuery.SetWorkspace(1);
 				}
 				else
 				{
-					buffer = !input.cA("Workspace").ToLower().Equals("global");
+					buffer = !input.GetInput("Workspace").ToLower().Equals("global");
 					if (!buffer)
 					{
-						this.j.KU(1);
+						this.sapQuery.SetWorkspace(1);
 					}
 					else
 					{
-						buffer = !input.cA("Workspace").ToLower().Equals("local");
+						buffer = !input.GetInput("Workspace").ToLower().Equals("local");
 						if (!buffer)
 						{
-							this.j.KU(0);
+							this.sapQuery.SetWorkspace(0);
 						}
 					}
 				}
 				// Query and user group must be set before Z() runs, since the field lists read
 				// below come from that call.
-				this.j.D(input.cA("Query"));
-				this.j.KD(userGroup);
-				this.j.Z();
+				this.sapQuery.SetQuery(input.GetInput("Query"));
+				this.sapQuery.SetUserGroup(userGroup);
+				this.sapQuery.ReadFields();
 				// create vector of structs...
-				vc<QueryFieldRecord> fields = new vc<QueryFieldRecord>();
+				ItemVector<QueryFieldRecord> fields = new ItemVector<QueryFieldRecord>();
 				// Create hash of names and their index in the vector
-				sU fieldLookups = new sU();
+				NamedValues fieldLookups = new NamedValues();
 				// parse the results
 				int j = 0;
-				while (j < this.j.o())
+				while (j < this.sapQuery.GetOutputCount())
 				{
-					string nameType = this.f(this.j.P(j));
+					string nameType = this.GetTypeName(this.sapQuery.GetOutputType(j));
 					QueryFieldRecord fi = new QueryFieldRecord();
-					fi.FieldName = this.j.o(j).Trim();
+					fi.FieldName = this.sapQuery.GetOutputName(j).Trim();
 					fi.FieldType = nameType;
-					fi.FieldDescription = this.j.W(j).Trim();
-					fi.FieldDecimals = this.j.L(j);
+					fi.FieldDescription = this.sapQuery.GetOutputDescription(j).Trim();
+					fi.FieldDecimals = this.sapQuery.GetOutputDecimals(j);
 					fi.FieldInputIndex = "";
-					fi.FieldLength = this.j.a(j);
+					fi.FieldLength = this.sapQuery.GetOutputLength(j);
 					fi.FieldClass = "output";
 					// Records each output field's position so an input of the same name can update
 					// that entry instead of adding a duplicate.
-					fieldLookups.a(fi.FieldName, j);
+					fieldLookups.Set(fi.FieldName, j);
 					fields.Add(fi);
 					j++;
 				}
 				// Processes the inputs.
 				j = 0;
-				while (j < this.j.P())
+				while (j < this.sapQuery.GetInputCount())
 				{
 					QueryFieldRecord fi = new QueryFieldRecord();
-					this.j.KM(j);
-					if (fieldLookups.ContainsKey(this.j.C()))
+					this.sapQuery.SelectInput(j);
+					if (fieldLookups.ContainsKey(this.sapQuery.GetInputFieldName()))
 					{
 						// The stored index goes through a string round trip to become an int.
-						int index = StringHelpers.et(string.Concat(new object[]
+						int index = StringHelpers.ParseInt(string.Concat(new object[]
 						{
-							fieldLookups.a(this.j.C()),
+							fieldLookups.Get(this.sapQuery.GetInputFieldName()),
 							""
 						}));
 						// An input that matches an output field keeps class "output" and only
 						// gains its input index, plus the input text when the output description
 						// is empty.
-						fi = fields.x(index);
+						fi = fields.GetItem(index);
 						fi.FieldInputIndex = string.Concat(new object[]
 						{
-							this.j.j(),
+							this.sapQuery.GetInputIndex(),
 							""
 						});
-						if (!StringHelpers.es(this.j.k()))
+						if (!StringHelpers.IsNullOrEmpty(this.sapQuery.GetInputText()))
 						{
-							if (StringHelpers.es(fi.FieldDescription))
+							if (StringHelpers.IsNullOrEmpty(fi.FieldDescription))
 							{
-								fi.FieldDescription = this.j.k();
+								fi.FieldDescription = this.sapQuery.GetInputText();
 							}
 						}
 					}
@@ -110,46 +110,46 @@ namespace App.Collections
 					{
 						// An input with no matching output field becomes its own "input" entry
 						// appended after all output fields.
-						string nameType2 = this.f(this.j.D());
-						fi.FieldName = this.j.C().Trim();
-						fi.FieldApiName = this.j.t().Trim();
-						fi.FieldDescription = this.j.k().Trim();
+						string nameType2 = this.GetTypeName(this.sapQuery.GetInputType());
+						fi.FieldName = this.sapQuery.GetInputFieldName().Trim();
+						fi.FieldApiName = this.sapQuery.GetInputApiName().Trim();
+						fi.FieldDescription = this.sapQuery.GetInputText().Trim();
 						fi.FieldType = nameType2;
 						fi.FieldInputIndex = string.Concat(new object[]
 						{
-							this.j.j(),
+							this.sapQuery.GetInputIndex(),
 							""
 						});
-						fi.FieldLength = this.j.Y();
+						fi.FieldLength = this.sapQuery.GetInputLength();
 						fi.FieldClass = "input";
 						fields.Add(fi);
 					}
 					j++;
 				}
-				for (int k = 0; k < fields.j(); k++)
+				for (int k = 0; k < fields.GetCount(); k++)
 				{
-					QueryFieldRecord fi = fields.x(k);
+					QueryFieldRecord fi = fields.GetItem(k);
 					// Entries with an empty name are skipped, so nameless fields never produce a
 					// row.
-					if (!StringHelpers.es(fi.FieldName))
+					if (!StringHelpers.IsNullOrEmpty(fi.FieldName))
 					{
-						input.cT("FieldClass", fi.FieldClass);
-						input.cT("FieldName", fi.FieldName);
-						input.cT("FieldApiName", fi.FieldApiName);
-						input.cT("FieldDescription", fi.FieldDescription);
-						input.cT("FieldType", fi.FieldType);
-						input.cT("FieldInputIndex", fi.FieldInputIndex);
-						input.cT("FieldDecimals", string.Concat(new object[]
+						input.SetRowValue("FieldClass", fi.FieldClass);
+						input.SetRowValue("FieldName", fi.FieldName);
+						input.SetRowValue("FieldApiName", fi.FieldApiName);
+						input.SetRowValue("FieldDescription", fi.FieldDescription);
+						input.SetRowValue("FieldType", fi.FieldType);
+						input.SetRowValue("FieldInputIndex", fi.FieldInputIndex);
+						input.SetRowValue("FieldDecimals", string.Concat(new object[]
 						{
 							fi.FieldDecimals,
 							""
 						}));
-						input.cT("FieldLength", string.Concat(new object[]
+						input.SetRowValue("FieldLength", string.Concat(new object[]
 						{
 							fi.FieldLength,
 							""
 						}));
-						input.BK();
+						input.EndRow();
 					}
 				}
 			}
@@ -158,22 +158,22 @@ namespace App.Collections
 				string message = e.Message;
 				// The coded error is used only when Y is set and an RFCUrl was given; otherwise
 				// the original message is rethrown as jE.
-				if (this.Y && !StringHelpers.es(input.cA("RFCUrl")))
+				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
 					string q = "Get Query Info";
 					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
-						this.i,
-						this.n
+						this.ErrorCode,
+						this.ErrorMessage
 					};
 					throw Messages.CreateError(q, r, args);
 				}
-				throw new jE(message);
+				throw new EngineException(message);
 			}
 			finally
 			{
-				this.j.G();
+				this.sapQuery.Close();
 			}
 		}
 		/// <summary>

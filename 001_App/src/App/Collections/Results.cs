@@ -46,7 +46,7 @@ namespace App.Collections
 				return new SchemaMetadataReader(provider).ExecuteMetadataQuery(statement, this.parameters);
 
 			if (statement.GetSelectStatement() == null)
-				throw MetadataException.r(400, MessageFormatter.j("Only SELECT and EXEC statements can be executed.", new object[]{}));
+				throw MetadataException.Create(400, MessageFormatter.Format("Only SELECT and EXEC statements can be executed.", new object[]{}));
 
 			return new ScriptResult(statement.GetSelectStatement(), provider);
 		}
@@ -106,7 +106,7 @@ namespace App.Collections
 			schema.PrimaryKey = new DataColumn[] { schema.Columns[0] };
 
 			for (int i = 0; i < this.columns.Count; i++)
-				schema.Rows.Add(this.columns[i].cz("ColumnName"), i, FieldTypeResolver.Q(this.columns[i]));
+				schema.Rows.Add(this.columns[i].GetAttribute("ColumnName"), i, FieldTypeResolver.GetDataType(this.columns[i]));
 
 			return schema;
 		}
@@ -138,7 +138,7 @@ namespace App.Collections
 		public MetadataDataReader(List<ColumnDescriptor> items, KeyValueMap<string, ItemList<ColumnDescriptor>> columnMap, QueryBase statement, ConnectionProvider connection)
 		{
 			StatementMetadata select = (StatementMetadata)statement;
-			ItemList<ColumnDescriptor> all = columnMap.a(select.r.ToLowerInvariant());
+			ItemList<ColumnDescriptor> all = columnMap.Get(select.TableName.ToLowerInvariant());
 			List<ColumnDescriptor> sources = new List<ColumnDescriptor>();
 
 			if (select.Columns == null)
@@ -146,7 +146,7 @@ namespace App.Collections
 
 			for (int i = 0; select.Columns != null && i < select.Columns.Count; i++)
 			{
-				ColumnDescriptor source = all.Find(column => MetadataNames.t(column.cz("ColumnName"), select.Columns[i].Name));
+				ColumnDescriptor source = all.Find(column => MetadataNames.IsSameName(column.GetAttribute("ColumnName"), select.Columns[i].Name));
 
 				if (source == null)
 					throw MessageFormatter.CreateException("DataException", "The column [{0}] does not exist", new object[] { select.Columns[i].Name });
@@ -156,8 +156,8 @@ namespace App.Collections
 
 			for (int i = 0; i < sources.Count; i++)
 			{
-				string name = select.Columns == null ? sources[i].cz("ColumnName") : select.Columns[i].OutputName;
-				this.columns.Add(FieldTypeResolver.c(select.r, name, i, sources[i].cz("DataType"), false, true));
+				string name = select.Columns == null ? sources[i].GetAttribute("ColumnName") : select.Columns[i].OutputName;
+				this.columns.Add(FieldTypeResolver.CreateColumn(select.TableName, name, i, sources[i].GetAttribute("DataType"), false, true));
 			}
 
 			foreach (ColumnDescriptor item in items)
@@ -165,13 +165,13 @@ namespace App.Collections
 				if (select.Limit >= 0 && this.rows.Count >= select.Limit)
 					break;
 
-				if (select.abm != null && !(bool)select.abm.n(new ItemRowSource(item, select.Parameters)))
+				if (select.Where != null && !(bool)select.Where.Matches(new ItemRowSource(item, select.Parameters)))
 					continue;
 
 				object[] values = new object[sources.Count];
 
 				for (int i = 0; i < sources.Count; i++)
-					values[i] = FieldTypeResolver.ToValue(item.cz(sources[i].cz("ColumnName")), sources[i].cz("DataType"));
+					values[i] = FieldTypeResolver.ToValue(item.GetAttribute(sources[i].GetAttribute("ColumnName")), sources[i].GetAttribute("DataType"));
 
 				this.rows.Add(values);
 			}
@@ -191,10 +191,10 @@ namespace App.Collections
 
 			public override bool TryGetColumn(string name, out string value)
 			{
-				value = this.item.cz(name);
+				value = this.item.GetAttribute(name);
 
 				// A column the row does not have is not known, like TABLE_NAME for TableName.
-				return value != null || this.item.Names.Exists(known => MetadataNames.t(known, name));
+				return value != null || this.item.Names.Exists(known => MetadataNames.IsSameName(known, name));
 			}
 
 			public override bool TryGetParameter(string name, out string value)
@@ -212,7 +212,7 @@ namespace App.Collections
 	{
 		public ScriptResult(StatementMetadata select, ConnectionProvider provider)
 		{
-			string table = select.r.ToUpperInvariant();
+			string table = select.TableName.ToUpperInvariant();
 			List<string> fields = new List<string>();
 			List<string> names = new List<string>();
 
@@ -229,8 +229,8 @@ namespace App.Collections
 			inputs["Table"] = table;
 			inputs["Cols"] = select.Columns == null ? "*" : string.Join(",", fields.Distinct());
 
-			if (select.abm != null)
-				inputs["Query"] = select.abm.ToOpenSql(select.Parameters);
+			if (select.Where != null)
+				inputs["Query"] = select.Where.ToOpenSql(select.Parameters);
 
 			// SAP reads every row for a row count of 0.
 			if (select.Limit > 0)
@@ -246,16 +246,16 @@ namespace App.Collections
 				if (context.Rows.Count > 0)
 					fields = PositionalNames(context.Rows[0]);
 				else
-					fields = provider.l(table, LookupMode.Default).ConvertAll(column => column.cz("ColumnName"));
+					fields = provider.GetTableColumns(table, LookupMode.Default).ConvertAll(column => column.GetAttribute("ColumnName"));
 
 				names = fields;
 			}
 
 			for (int i = 0; i < fields.Count; i++)
-				this.columns.Add(FieldTypeResolver.c(table, names[i], i, "string", false, true));
+				this.columns.Add(FieldTypeResolver.CreateColumn(table, names[i], i, "string", false, true));
 
 			foreach (ColumnDescriptor row in context.Rows)
-				this.rows.Add(fields.ConvertAll(field => (object)Unpad(row.cz(field))).ToArray());
+				this.rows.Add(fields.ConvertAll(field => (object)Unpad(row.GetAttribute(field))).ToArray());
 		}
 	}
 
@@ -268,19 +268,19 @@ namespace App.Collections
 			IOperation operation = ConnectionProvider.FindOperation(statement.ProcedureName);
 
 			if (operation == null)
-				throw MetadataException.r(400, MessageFormatter.j("The procedure {0} does not exist.", new object[] { statement.ProcedureName }));
+				throw MetadataException.Create(400, MessageFormatter.Format("The procedure {0} does not exist.", new object[] { statement.ProcedureName }));
 
 			Dictionary<string, string> inputs = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
 			if (statement.ProcedureInputs != null)
 			{
 				foreach (NamedParameter input in statement.ProcedureInputs)
-					inputs[input.Name] = input.H() ? ParameterHelpers.ValueOf(parameters, input.S) : input.S;
+					inputs[input.Name] = input.IsParameter() ? ParameterHelpers.ValueOf(parameters, input.Value) : input.Value;
 			}
 			else if (parameters != null)
 			{
 				foreach (QueryParameter parameter in parameters)
-					inputs[parameter.Name.TrimStart('@')] = StringHelpers.ey(parameter.S);
+					inputs[parameter.Name.TrimStart('@')] = StringHelpers.ToText(parameter.Value);
 			}
 
 			List<string> names = new List<string>();
@@ -289,22 +289,22 @@ namespace App.Collections
 			{
 				if (parameter.IsOutput)
 					names.Add(parameter.Name);
-				else if (parameter.Required && parameter.Default == null && StringHelpers.es(inputs.ContainsKey(parameter.Name) ? inputs[parameter.Name] : null))
-					throw MetadataException.r(400, MessageFormatter.j("The procedure {0} requires the input {1}.", new object[] { statement.ProcedureName, parameter.Name }));
+				else if (parameter.Required && parameter.Default == null && StringHelpers.IsNullOrEmpty(inputs.ContainsKey(parameter.Name) ? inputs[parameter.Name] : null))
+					throw MetadataException.Create(400, MessageFormatter.Format("The procedure {0} requires the input {1}.", new object[] { statement.ProcedureName, parameter.Name }));
 			}
 
 			OperationContext context = new OperationContext(provider.Properties, inputs);
 			ConnectionProvider.RunOperation(operation, context);
 
 			// GetTable's rows are positional: their columns are the table's, also when no row comes back.
-			if (names.Count == 0 && context.BO().IsPositional)
-				names = PositionalNames(context.BO());
+			if (names.Count == 0 && context.GetCurrentRow().IsPositional)
+				names = PositionalNames(context.GetCurrentRow());
 
 			for (int i = 0; i < names.Count; i++)
-				this.columns.Add(FieldTypeResolver.c(statement.ProcedureName, names[i], i, "string", false, true));
+				this.columns.Add(FieldTypeResolver.CreateColumn(statement.ProcedureName, names[i], i, "string", false, true));
 
 			foreach (ColumnDescriptor row in context.Rows)
-				this.rows.Add(names.ConvertAll(name => (object)Unpad(row.cz(name))).ToArray());
+				this.rows.Add(names.ConvertAll(name => (object)Unpad(row.GetAttribute(name))).ToArray());
 		}
 	}
 

@@ -51,13 +51,13 @@ namespace App.Collections
 		}
 
 		// Name the function module.
-		public void q(string name)
+		public void SetFunction(string name)
 		{
 			this.function = name;
 		}
 
 		// Load the interface of the function module.
-		public void k()
+		public void LoadInterface()
 		{
 			this.tables.Clear();
 			this.imports.Clear();
@@ -66,7 +66,7 @@ namespace App.Collections
 			this.exportValues.Clear();
 
 			if (!this.open)
-				this.Y();
+				this.Open();
 
 			if (this.native != null)
 			{
@@ -76,103 +76,103 @@ namespace App.Collections
 
 			TableParameter parameters = NewTable("PARAMS", "PARAMCLASS", "PARAMETER", "TABNAME", "EXID", "INTLENGTH");
 			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
-			request.U("FUNCNAME", this.function);
+			request.Set("FUNCNAME", this.function);
 			this.Call("RFC_GET_FUNCTION_INTERFACE", request, new List<TableParameter> { parameters });
 
 			foreach (KeyValueMap<string, string> parameter in Rows(parameters))
 			{
-				string name = parameter.a("PARAMETER").Trim();
-				string kind = parameter.a("PARAMCLASS").Trim();
+				string name = parameter.Get("PARAMETER").Trim();
+				string kind = parameter.Get("PARAMCLASS").Trim();
 
 				if (kind.Equals("T"))
-					this.tables.Add(this.LoadStructure(name, parameter.a("TABNAME").Trim()));
+					this.tables.Add(this.LoadStructure(name, parameter.Get("TABNAME").Trim()));
 				else if (kind.Equals("E"))
 					this.exportNames.Add(name);
 			}
 		}
 
 		// Tables.
-		public int b()
+		public int GetTableCount()
 		{
 			return this.tables.Count;
 		}
 
 		// Select a table.
-		public void Cy(int nIndex)
+		public void SelectTable(int nIndex)
 		{
 			this.table = nIndex;
 		}
 
 		// Name of the selected table.
-		public string t()
+		public string GetTableName()
 		{
 			return this.tables[this.table].GetTableName();
 		}
 
 		// Set the row count of the selected table.
-		public void P(int nRowCount)
+		public void SetRowCount(int nRowCount)
 		{
 			this.tables[this.table].EnsureRowCount(nRowCount);
 		}
 
 		// Row count of the selected table.
-		public int a()
+		public int GetRowCount()
 		{
 			return this.tables[this.table].GetRowCount();
 		}
 
 		// Select a row of the selected table.
-		public void W(int nRow)
+		public void SelectRow(int nRow)
 		{
 			this.row = nRow;
 		}
 
 		// Column count of the selected table.
-		public int P()
+		public int GetColumnCount()
 		{
 			return this.tables[this.table].GetColumnCount();
 		}
 
-		public string M(int nColumn)
+		public string GetColumnName(int nColumn)
 		{
 			return this.tables[this.table].GetColumnName(nColumn);
 		}
 
 		// Column length.
-		public int C(int nColumn)
+		public int GetColumnLength(int nColumn)
 		{
 			return this.tables[this.table].GetColumnPrecision(nColumn);
 		}
 
 		// Write a cell of the selected row; a value longer than its column is refused.
-		public void i(int nColumn, string value)
+		public void SetCellValue(int nColumn, string value)
 		{
-			if (value.Length > this.C(nColumn))
-				throw new WELRERIO.Common.jE("The value \"" + value + "\" is longer than the " + this.C(nColumn) + " characters of " + this.t() + "-" + this.M(nColumn) + ".");
+			if (value.Length > this.GetColumnLength(nColumn))
+				throw new WELRERIO.Common.EngineException("The value \"" + value + "\" is longer than the " + this.GetColumnLength(nColumn) + " characters of " + this.GetTableName() + "-" + this.GetColumnName(nColumn) + ".");
 
-			this.Cell(nColumn).x(value, 0, value.Length);
+			this.Cell(nColumn).SetText(value, 0, value.Length);
 		}
 
 		// Read a cell of the selected row.
-		public string j(int nColumn)
+		public string GetCellValue(int nColumn)
 		{
-			return this.Cell(nColumn).j();
+			return this.Cell(nColumn).GetText();
 		}
 
 		// Set an import.
-		public void j(string name, string value)
+		public void SetImport(string name, string value)
 		{
 			if (!this.imports.ContainsKey(name))
 				this.importNames.Add(name);
 
-			this.imports.U(name, value);
+			this.imports.Set(name, value);
 		}
 
 		// Run the call.
-		public void G()
+		public void Execute()
 		{
 			if (!this.open)
-				this.Y();
+				this.Open();
 
 			if (this.native != null)
 			{
@@ -183,7 +183,7 @@ namespace App.Collections
 			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
 
 			foreach (string name in this.importNames)
-				request.U(name, this.imports.a(name));
+				request.Set(name, this.imports.Get(name));
 
 			XmlReaderCursor response = this.Call(this.function, request, this.tables);
 
@@ -194,10 +194,10 @@ namespace App.Collections
 				string path = "/Envelope/Body/[1]/" + name;
 				string value = "";
 
-				if (response.P(path))
+				if (response.HasPath(path))
 				{
-					response.Y(path);
-					value = response.tV();
+					response.Select(path);
+					value = response.GetText();
 				}
 
 				this.exportValues.Add(value);
@@ -205,47 +205,47 @@ namespace App.Collections
 		}
 
 		// Exports.
-		public int s()
+		public int GetExportCount()
 		{
 			return this.exportNames.Count;
 		}
 
-		public string i(int nIndex)
+		public string GetExportName(int nIndex)
 		{
 			return this.exportNames[nIndex];
 		}
 
-		public string N(int nIndex)
+		public string GetExportValue(int nIndex)
 		{
 			return nIndex < this.exportValues.Count ? this.exportValues[nIndex] : "";
 		}
 
 		// Whether the connection is open.
-		public bool W()
+		public bool IsOpen()
 		{
 			return this.open;
 		}
 
 		// Open the connection.
-		public void Y()
+		public void Open()
 		{
-			string type = this.input.cA("ConnectionType");
+			string type = this.input.GetInput("ConnectionType");
 
-			if (!StringHelpers.es(type) && ConnectionTypes.IndexOf("|" + type.ToLower() + "|") < 0)
+			if (!StringHelpers.IsNullOrEmpty(type) && ConnectionTypes.IndexOf("|" + type.ToLower() + "|") < 0)
 				throw Messages.CreateError("Connection", "The connection type {0} is invalid. Valid values are Netweaver, Classic, Classic_Unicode, Soap, or Jco", new object[] { type });
 
-			if (StringHelpers.es(this.input.cA("RFCUrl")) && StringHelpers.es(this.input.cA("Host")) && StringHelpers.es(this.input.cA("MessageServer")))
+			if (StringHelpers.IsNullOrEmpty(this.input.GetInput("RFCUrl")) && StringHelpers.IsNullOrEmpty(this.input.GetInput("Host")) && StringHelpers.IsNullOrEmpty(this.input.GetInput("MessageServer")))
 				throw Messages.CreateError("Connection", "The Host, MessageServer, or RFCURL must be specified.", new object[0]);
 
 			// NetWeaver when the type says so, or when no type and no RFCUrl are given.
-			if (StringHelpers.es(type) ? StringHelpers.es(this.input.cA("RFCUrl")) : type.Equals("Netweaver", StringComparison.OrdinalIgnoreCase))
+			if (StringHelpers.IsNullOrEmpty(type) ? StringHelpers.IsNullOrEmpty(this.input.GetInput("RFCUrl")) : type.Equals("Netweaver", StringComparison.OrdinalIgnoreCase))
 			{
 				KeyValueMap<string, string> parameters = new KeyValueMap<string, string>();
 
 				foreach (string[] parameter in RfcParameters)
 				{
-					if (!StringHelpers.es(this.input.cA(parameter[0])))
-						parameters.U(parameter[1], this.input.cA(parameter[0]));
+					if (!StringHelpers.IsNullOrEmpty(this.input.GetInput(parameter[0])))
+						parameters.Set(parameter[1], this.input.GetInput(parameter[0]));
 				}
 
 				NativeConnection connection = new NativeConnection();
@@ -269,7 +269,7 @@ namespace App.Collections
 		}
 
 		// Release the connection.
-		public void U()
+		public void Close()
 		{
 			this.open = false;
 
@@ -322,9 +322,9 @@ namespace App.Collections
 			{
 				foreach (string name in this.importNames)
 				{
-					char[] value = this.imports.a(name).ToCharArray();
+					char[] value = this.imports.Get(name).ToCharArray();
 
-					if (this.native.O(this.function, name, function, name, value, (uint)value.Length, ref tError) != 0)
+					if (this.native.SetChars(this.function, name, function, name, value, (uint)value.Length, ref tError) != 0)
 						throw NativeError(this.function, tError);
 				}
 
@@ -354,12 +354,12 @@ namespace App.Collections
 			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
 			string buffer = new string('\0', 256);
 			uint length = 0;
-			CallContext.ReturnStatus status = this.native.A(this.function, name, function, name, buffer, (uint)buffer.Length, ref length, ref tError);
+			CallContext.ReturnStatus status = this.native.GetString(this.function, name, function, name, buffer, (uint)buffer.Length, ref length, ref tError);
 
 			if ((int)status == BufferTooSmall)
 			{
 				buffer = new string('\0', (int)length + 1);
-				status = this.native.A(this.function, name, function, name, buffer, (uint)buffer.Length, ref length, ref tError);
+				status = this.native.GetString(this.function, name, function, name, buffer, (uint)buffer.Length, ref length, ref tError);
 			}
 
 			if (status != 0)
@@ -371,21 +371,21 @@ namespace App.Collections
 		// A failure of the library: an ABAP exception as the Soap transport reports it, else the library's error text.
 		private static Exception NativeError(string name, ErrorStructs.ErrorDetail tError)
 		{
-			if (tError.f == AbapException)
+			if (tError.Code == AbapException)
 				return AbapError(name, tError.Key);
 
-			return new pK(name, tError.Message);
+			return new OperationException(name, tError.Message);
 		}
 
 		// An exception raised by the function module, as both transports report it.
 		private static Exception AbapError(string name, string exception)
 		{
-			return new WELRERIO.Common.jE(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", exception }));
+			return new WELRERIO.Common.EngineException(Messages.Format("Error returned from SAP when retrieving data from {0}. {1} = {2}", new object[] { name, "EXCEPTION", exception }));
 		}
 
 		private TableColumn Cell(int nColumn)
 		{
-			return (TableColumn)this.tables[this.table].GetRow(this.row).R().Y(nColumn);
+			return (TableColumn)this.tables[this.table].GetRow(this.row).GetCells().GetItem(nColumn);
 		}
 
 		// A table parameter whose columns come from SAP's structure definition.
@@ -393,7 +393,7 @@ namespace App.Collections
 		{
 			TableParameter fields = NewTable("FIELDS", "FIELDNAME", "OFFSET", "INTLENGTH", "EXID");
 			KeyValueMap<string, string> request = new KeyValueMap<string, string>();
-			request.U("TABNAME", structure);
+			request.Set("TABNAME", structure);
 			this.Call("RFC_GET_STRUCTURE_DEFINITION", request, new List<TableParameter> { fields });
 
 			TableParameter tableParameter = new TableParameter();
@@ -402,8 +402,8 @@ namespace App.Collections
 
 			foreach (KeyValueMap<string, string> field in Rows(fields))
 			{
-				char type = StringHelpers.es(field.a("EXID").Trim()) ? 'C' : field.a("EXID").Trim()[0];
-				tableParameter.AddColumn(field.a("FIELDNAME").Trim(), int.Parse(field.a("OFFSET").Trim()), int.Parse(field.a("INTLENGTH").Trim()), type);
+				char type = StringHelpers.IsNullOrEmpty(field.Get("EXID").Trim()) ? 'C' : field.Get("EXID").Trim()[0];
+				tableParameter.AddColumn(field.Get("FIELDNAME").Trim(), int.Parse(field.Get("OFFSET").Trim()), int.Parse(field.Get("INTLENGTH").Trim()), type);
 			}
 
 			return tableParameter;
@@ -429,7 +429,7 @@ namespace App.Collections
 				KeyValueMap<string, string> values = new KeyValueMap<string, string>(StringComparer.OrdinalIgnoreCase);
 
 				for (int c = 0; c < tableParameter.GetColumnCount(); c++)
-					values.U(tableParameter.GetColumnName(c), ((TableColumn)tableParameter.GetRow(r).R().Y(c)).j());
+					values.Set(tableParameter.GetColumnName(c), ((TableColumn)tableParameter.GetRow(r).GetCells().GetItem(c)).GetText());
 
 				rows.Add(values);
 			}
@@ -441,21 +441,21 @@ namespace App.Collections
 		private XmlReaderCursor Call(string name, KeyValueMap<string, string> request, List<TableParameter> tableParameters)
 		{
 			if (!this.open)
-				this.Y();
+				this.Open();
 
 			TextBuilder body = new TextBuilder();
-			body.a("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap-env:Envelope xmlns:soap-env=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap-env:Body>");
-			body.a("<rfc:" + name + " xmlns:rfc=\"urn:sap-com:document:sap:rfc:functions\">");
+			body.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap-env:Envelope xmlns:soap-env=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap-env:Body>");
+			body.Append("<rfc:" + name + " xmlns:rfc=\"urn:sap-com:document:sap:rfc:functions\">");
 
 			foreach (KeyValuePair<string, string> import in request)
-				body.a("<" + import.Key + ">" + SecurityElement.Escape(import.Value) + "</" + import.Key + ">");
+				body.Append("<" + import.Key + ">" + SecurityElement.Escape(import.Value) + "</" + import.Key + ">");
 
 			foreach (TableParameter tableParameter in tableParameters)
 				tableParameter.WriteXml(body, null);
 
-			body.a("</rfc:" + name + "></soap-env:Body></soap-env:Envelope>");
+			body.Append("</rfc:" + name + "></soap-env:Body></soap-env:Envelope>");
 
-			XmlReaderCursor response = new XmlReaderCursor(this.Post(name, body.R()));
+			XmlReaderCursor response = new XmlReaderCursor(this.Post(name, body.GetText()));
 
 			foreach (TableParameter tableParameter in tableParameters)
 				tableParameter.ReadSoapDocument(response);
@@ -465,10 +465,10 @@ namespace App.Collections
 
 		private string Post(string name, string body)
 		{
-			string url = this.input.cA("RFCUrl");
-			string client = this.input.cA("Client");
+			string url = this.input.GetInput("RFCUrl");
+			string client = this.input.GetInput("Client");
 
-			if (!StringHelpers.es(client))
+			if (!StringHelpers.IsNullOrEmpty(client))
 				url += (url.IndexOf('?') < 0 ? "?" : "&") + "sap-client=" + Uri.EscapeDataString(client);
 
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -478,17 +478,17 @@ namespace App.Collections
 
 			int timeout;
 
-			if (int.TryParse(this.input.cA("Timeout"), out timeout))
+			if (int.TryParse(this.input.GetInput("Timeout"), out timeout))
 				request.Timeout = timeout == 0 ? System.Threading.Timeout.Infinite : timeout * 1000;
 
-			if (!StringHelpers.es(this.input.cA("User")))
-				request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(this.input.cA("User") + ":" + this.input.cA("Password"))));
+			if (!StringHelpers.IsNullOrEmpty(this.input.GetInput("User")))
+				request.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(this.input.GetInput("User") + ":" + this.input.GetInput("Password"))));
 
 			this.SetProxy(request);
 
 			if (request.RequestUri.Scheme == Uri.UriSchemeHttps)
 			{
-				System.Net.Security.RemoteCertificateValidationCallback check = CertificateCheck(this.input.cA("SSLCert"));
+				System.Net.Security.RemoteCertificateValidationCallback check = CertificateCheck(this.input.GetInput("SSLCert"));
 
 				if (check != null)
 					request.ServerCertificateValidationCallback = check;
@@ -509,7 +509,7 @@ namespace App.Collections
 				HttpWebResponse response = e.Response as HttpWebResponse;
 
 				if (response == null)
-					throw new pK(name, e.Message);
+					throw new OperationException(name, e.Message);
 
 				using (response)
 				{
@@ -525,10 +525,10 @@ namespace App.Collections
 					}
 
 					// An exception raised by the function module.
-					if (fault != null && fault.P("/Envelope/Body/Fault/faultstring"))
+					if (fault != null && fault.HasPath("/Envelope/Body/Fault/faultstring"))
 					{
-						fault.Y("/Envelope/Body/Fault/faultstring");
-						throw AbapError(name, fault.tV());
+						fault.Select("/Envelope/Body/Fault/faultstring");
+						throw AbapError(name, fault.GetText());
 					}
 
 					// An HTTP failure is kept as its status code and text.
@@ -544,29 +544,29 @@ namespace App.Collections
 		// The request's proxy: ProxyServer, else a TUNNEL firewall, else the system's proxy or none (ProxyAutoDetect).
 		private void SetProxy(HttpWebRequest request)
 		{
-			string server = this.input.cA("ProxyServer");
-			string firewall = this.input.cA("FirewallServer");
+			string server = this.input.GetInput("ProxyServer");
+			string firewall = this.input.GetInput("FirewallServer");
 
-			if (!StringHelpers.es(server))
+			if (!StringHelpers.IsNullOrEmpty(server))
 			{
-				WebProxy proxy = new WebProxy(server, PortOf(this.input.cA("ProxyPort")));
+				WebProxy proxy = new WebProxy(server, PortOf(this.input.GetInput("ProxyPort")));
 
-				if (!StringHelpers.es(this.input.cA("ProxyUser")) && !"NONE".Equals(this.input.cA("ProxyAuthScheme"), StringComparison.OrdinalIgnoreCase))
-					proxy.Credentials = new NetworkCredential(this.input.cA("ProxyUser"), this.input.cA("ProxyPassword"));
+				if (!StringHelpers.IsNullOrEmpty(this.input.GetInput("ProxyUser")) && !"NONE".Equals(this.input.GetInput("ProxyAuthScheme"), StringComparison.OrdinalIgnoreCase))
+					proxy.Credentials = new NetworkCredential(this.input.GetInput("ProxyUser"), this.input.GetInput("ProxyPassword"));
 
 				request.Proxy = proxy;
 			}
-			else if ("TUNNEL".Equals(this.input.cA("FirewallType"), StringComparison.OrdinalIgnoreCase) && !StringHelpers.es(firewall))
+			else if ("TUNNEL".Equals(this.input.GetInput("FirewallType"), StringComparison.OrdinalIgnoreCase) && !StringHelpers.IsNullOrEmpty(firewall))
 			{
-				WebProxy proxy = new WebProxy(firewall, PortOf(this.input.cA("FirewallPort")));
+				WebProxy proxy = new WebProxy(firewall, PortOf(this.input.GetInput("FirewallPort")));
 
-				if (!StringHelpers.es(this.input.cA("FirewallUser")))
-					proxy.Credentials = new NetworkCredential(this.input.cA("FirewallUser"), this.input.cA("FirewallPassword"));
+				if (!StringHelpers.IsNullOrEmpty(this.input.GetInput("FirewallUser")))
+					proxy.Credentials = new NetworkCredential(this.input.GetInput("FirewallUser"), this.input.GetInput("FirewallPassword"));
 
 				request.Proxy = proxy;
 			}
 			else
-				request.Proxy = StringHelpers.o(this.input.cA("ProxyAutoDetect"), true) ? WebRequest.GetSystemWebProxy() : null;
+				request.Proxy = StringHelpers.ParseBool(this.input.GetInput("ProxyAutoDetect"), true) ? WebRequest.GetSystemWebProxy() : null;
 		}
 
 		// A port setting; 80 when not given.
@@ -582,7 +582,7 @@ namespace App.Collections
 		// holding it, or its thumbprint (hex, spaces ignored).
 		private static System.Net.Security.RemoteCertificateValidationCallback CertificateCheck(string sslCert)
 		{
-			string text = StringHelpers.pb(sslCert).Trim();
+			string text = StringHelpers.EmptyIfNull(sslCert).Trim();
 
 			if (text.Length == 0 || text.Equals("TRUSTED", StringComparison.OrdinalIgnoreCase))
 				return null;

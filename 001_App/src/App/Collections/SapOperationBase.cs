@@ -9,41 +9,41 @@ namespace App.Collections
 	internal class SapConnectionOperationBase
 	{
 		// Calls kept for later calls with the same ConnectionGuid.
-		protected internal static sU H = new sU();
+		protected internal static NamedValues CachedConnections = new NamedValues();
 
 		// The function module call.
-		protected internal SapConnection x = null;
+		protected internal SapConnection connection = null;
 
 		// The charset that SAP's text is read in, or null.
-		protected internal string bcq = null;
+		protected internal string charset = null;
 
 		// Whether a failure is reported as the coded error, with its code and message.
-		protected internal bool c
+		protected internal bool CodedError
 		{
-			get { return this.x != null && this.x.CodedError; }
-			set { this.x.CodedError = value; }
+			get { return this.connection != null && this.connection.CodedError; }
+			set { this.connection.CodedError = value; }
 		}
 
-		protected internal int bcp
+		protected internal int ErrorCode
 		{
-			get { return this.x.ErrorCode; }
-			set { this.x.ErrorCode = value; }
+			get { return this.connection.ErrorCode; }
+			set { this.connection.ErrorCode = value; }
 		}
 
-		protected internal string M
+		protected internal string ErrorMessage
 		{
-			get { return this.x.ErrorMessage; }
-			set { this.x.ErrorMessage = value; }
+			get { return this.connection.ErrorMessage; }
+			set { this.connection.ErrorMessage = value; }
 		}
 
 		// Starts the call on the connection properties.
-		protected internal void q(IOperationContext input)
+		protected internal void CreateConnection(IOperationContext input)
 		{
-			this.x = new SapConnection(input);
-			string charset = input.cA("Charset");
+			this.connection = new SapConnection(input);
+			string charset = input.GetInput("Charset");
 
-			if (!StringHelpers.es(charset))
-				this.bcq = charset.Equals("DEFAULT", StringComparison.OrdinalIgnoreCase) ? Encoding.Default.WebName : charset;
+			if (!StringHelpers.IsNullOrEmpty(charset))
+				this.charset = charset.Equals("DEFAULT", StringComparison.OrdinalIgnoreCase) ? Encoding.Default.WebName : charset;
 		}
 	}
 
@@ -51,32 +51,32 @@ namespace App.Collections
 	internal class SapOperationBase
 	{
 		// The query object.
-		protected internal SapQuery j = null;
+		protected internal SapQuery sapQuery = null;
 
 		// Whether a failure is reported as the coded error, with its code and message.
-		protected internal bool Y
+		protected internal bool CodedError
 		{
-			get { return this.j != null && this.j.Connection.CodedError; }
+			get { return this.sapQuery != null && this.sapQuery.Connection.CodedError; }
 		}
 
-		protected internal int i
+		protected internal int ErrorCode
 		{
-			get { return this.j.Connection.ErrorCode; }
+			get { return this.sapQuery.Connection.ErrorCode; }
 		}
 
-		protected internal string n
+		protected internal string ErrorMessage
 		{
-			get { return this.j.Connection.ErrorMessage; }
+			get { return this.sapQuery.Connection.ErrorMessage; }
 		}
 
 		// Starts the query object on the connection properties.
-		protected internal void N(IOperationContext input)
+		protected internal void CreateQuery(IOperationContext input)
 		{
-			this.j = new SapQuery(input);
+			this.sapQuery = new SapQuery(input);
 		}
 
 		// The type name of an SAP type letter.
-		protected internal string f(string type)
+		protected internal string GetTypeName(string type)
 		{
 			switch (type == null ? "" : type.Trim())
 			{

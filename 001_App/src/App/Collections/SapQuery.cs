@@ -25,52 +25,52 @@ namespace App.Collections
 		public SapConnection Connection;
 
 		// Workspace: 1 the global area, 0 the local one.
-		public void KU(int nWorkspace)
+		public void SetWorkspace(int nWorkspace)
 		{
 			this.workspace = nWorkspace == 1 ? "X" : "";
 		}
 
 		// User group.
-		public void KD(string userGroup)
+		public void SetUserGroup(string userGroup)
 		{
 			this.userGroup = userGroup;
 		}
 
 		// Query name.
-		public void D(string query)
+		public void SetQuery(string query)
 		{
 			this.query = query;
 		}
 
 		// Lists the queries.
-		public void QX()
+		public void ListQueries()
 		{
 			this.Call("RSAQ_REMOTE_QUERY_CATALOG", "GENERIC_QUERYNAME", "GENERIC_USERGROUP");
 			this.catalog = this.Connection.ReadTable("QUERYCATALOG");
 		}
 
-		public int H()
+		public int GetQueryCount()
 		{
 			return this.catalog.Count;
 		}
 
-		public string s(int nIndex)
+		public string GetQueryName(int nIndex)
 		{
-			return this.catalog[nIndex].a("QUERY").Trim();
+			return this.catalog[nIndex].Get("QUERY").Trim();
 		}
 
-		public string M(int nIndex)
+		public string GetQueryUserGroup(int nIndex)
 		{
-			return this.catalog[nIndex].a("NUM").Trim();
+			return this.catalog[nIndex].Get("NUM").Trim();
 		}
 
-		public string E(int nIndex)
+		public string GetQueryVariant(int nIndex)
 		{
-			return this.catalog[nIndex].a("VARIANT").Trim();
+			return this.catalog[nIndex].Get("VARIANT").Trim();
 		}
 
 		// Reads the fields of the query.
-		public void Z()
+		public void ReadFields()
 		{
 			this.Call("RSAQ_REMOTE_QUERY_FIELDLIST", "QUERY", "USERGROUP");
 			this.outputs = this.Connection.ReadTable("FIELDS");
@@ -78,104 +78,104 @@ namespace App.Collections
 		}
 
 		// Output fields.
-		public int o()
+		public int GetOutputCount()
 		{
 			return this.outputs.Count;
 		}
 
-		public string o(int nIndex)
+		public string GetOutputName(int nIndex)
 		{
-			return this.outputs[nIndex].a("FNAME");
+			return this.outputs[nIndex].Get("FNAME");
 		}
 
-		public string P(int nIndex)
+		public string GetOutputType(int nIndex)
 		{
-			return this.outputs[nIndex].a("FTYPE");
+			return this.outputs[nIndex].Get("FTYPE");
 		}
 
-		public string W(int nIndex)
+		public string GetOutputDescription(int nIndex)
 		{
-			return this.outputs[nIndex].a("FDESC");
+			return this.outputs[nIndex].Get("FDESC");
 		}
 
-		public int L(int nIndex)
+		public int GetOutputDecimals(int nIndex)
 		{
-			return ToInt(this.outputs[nIndex].a("FDECIMALS"));
+			return ToInt(this.outputs[nIndex].Get("FDECIMALS"));
 		}
 
-		public int a(int nIndex)
+		public int GetOutputLength(int nIndex)
 		{
-			return ToInt(this.outputs[nIndex].a("FLENGTH"));
+			return ToInt(this.outputs[nIndex].Get("FLENGTH"));
 		}
 
 		// Input (selection) fields.
-		public int P()
+		public int GetInputCount()
 		{
 			return this.inputs.Count;
 		}
 
 		// Select an input.
-		public void KM(int nIndex)
+		public void SelectInput(int nIndex)
 		{
 			this.input = this.inputs[nIndex];
 		}
 
 		// Name of the field the input selects on.
-		public string C()
+		public string GetInputFieldName()
 		{
-			return this.input.a("FNAME").Trim();
+			return this.input.Get("FNAME").Trim();
 		}
 
 		// Api name.
-		public string t()
+		public string GetInputApiName()
 		{
-			return this.input.a("SPNAME");
+			return this.input.Get("SPNAME");
 		}
 
 		// Text.
-		public string k()
+		public string GetInputText()
 		{
-			return this.input.a("SPTEXT");
+			return this.input.Get("SPTEXT");
 		}
 
 		// Type letter.
-		public string D()
+		public string GetInputType()
 		{
-			return this.input.a("FTYPE");
+			return this.input.Get("FTYPE");
 		}
 
-		public int Y()
+		public int GetInputLength()
 		{
-			return ToInt(this.input.a("FLENGTH"));
+			return ToInt(this.input.Get("FLENGTH"));
 		}
 
 		// Index.
-		public int j()
+		public int GetInputIndex()
 		{
-			return ToInt(this.input.a("SPINDEX"));
+			return ToInt(this.input.Get("SPINDEX"));
 		}
 
 		// Release the connection.
-		public void G()
+		public void Close()
 		{
-			this.Connection.U();
+			this.Connection.Close();
 		}
 
 		private void Call(string function, string queryImport, string userGroupImport)
 		{
-			this.Connection.q(function);
-			this.Connection.k();
-			this.Connection.j("WORKSPACE", this.workspace);
-			this.Connection.j(queryImport, this.query);
-			this.Connection.j(userGroupImport, this.userGroup);
-			this.Connection.G();
+			this.Connection.SetFunction(function);
+			this.Connection.LoadInterface();
+			this.Connection.SetImport("WORKSPACE", this.workspace);
+			this.Connection.SetImport(queryImport, this.query);
+			this.Connection.SetImport(userGroupImport, this.userGroup);
+			this.Connection.Execute();
 		}
 
 		private static int ToInt(string value)
 		{
 			int number;
 
-			return int.TryParse(StringHelpers.pb(value).Trim(), out number) ? number : 0;
+			return int.TryParse(StringHelpers.EmptyIfNull(value).Trim(), out number) ? number : 0;
 		}
 	}
 }

@@ -9,45 +9,45 @@ namespace App.Collections
 	{
 		public const string ColumnName = "ColumnName";
 		public const string DataType = "DataType";
-		public const string E = "ColumnOrdinal";
-		public const string m = "ColumnSize";
-		public const string c = "NumericPrecision";
-		public const string R = "NumericScale";
-		public const string g = "ProviderType";
-		public const string Q = "NonVersionedProviderType";
-		public const string n = "IsLong";
-		public const string J = "AllowDBNull";
-		public const string y = "IsReadOnly";
-		public const string D = "IsRowVersion";
-		public const string W = "IsUnique";
-		public const string v = "IsKey";
-		public const string o = "IsAutoIncrement";
-		public const string U = "BaseSchemaName";
-		public const string i = "BaseCatalogName";
-		public const string iu = "BaseTableName";
-		public const string P = "BaseColumnName";
+		public const string ColumnOrdinal = "ColumnOrdinal";
+		public const string ColumnSize = "ColumnSize";
+		public const string NumericPrecision = "NumericPrecision";
+		public const string NumericScale = "NumericScale";
+		public const string ProviderType = "ProviderType";
+		public const string NonVersionedProviderType = "NonVersionedProviderType";
+		public const string IsLong = "IsLong";
+		public const string AllowDBNull = "AllowDBNull";
+		public const string IsReadOnly = "IsReadOnly";
+		public const string IsRowVersion = "IsRowVersion";
+		public const string IsUnique = "IsUnique";
+		public const string IsKey = "IsKey";
+		public const string IsAutoIncrement = "IsAutoIncrement";
+		public const string BaseSchemaName = "BaseSchemaName";
+		public const string BaseCatalogName = "BaseCatalogName";
+		public const string BaseTableName = "BaseTableName";
+		public const string BaseColumnName = "BaseColumnName";
 
 		public SchemaTableView() : base("SchemaTable")
 		{
 			this.Columns.Add(ColumnName, typeof(string));
-			this.Columns.Add(E, typeof(int));
-			this.Columns.Add(m, typeof(int));
-			this.Columns.Add(c, typeof(int));
-			this.Columns.Add(R, typeof(int));
+			this.Columns.Add(ColumnOrdinal, typeof(int));
+			this.Columns.Add(ColumnSize, typeof(int));
+			this.Columns.Add(NumericPrecision, typeof(int));
+			this.Columns.Add(NumericScale, typeof(int));
 			this.Columns.Add(DataType, typeof(Type));
-			this.Columns.Add(g, typeof(Type));
-			this.Columns.Add(Q, typeof(Type));
-			this.Columns.Add(n, typeof(bool));
-			this.Columns.Add(J, typeof(bool));
-			this.Columns.Add(y, typeof(bool));
-			this.Columns.Add(D, typeof(bool));
-			this.Columns.Add(W, typeof(bool));
-			this.Columns.Add(v, typeof(bool));
-			this.Columns.Add(o, typeof(bool));
-			this.Columns.Add(U, typeof(string));
-			this.Columns.Add(i, typeof(string));
-			this.Columns.Add(iu, typeof(string));
-			this.Columns.Add(P, typeof(string));
+			this.Columns.Add(ProviderType, typeof(Type));
+			this.Columns.Add(NonVersionedProviderType, typeof(Type));
+			this.Columns.Add(IsLong, typeof(bool));
+			this.Columns.Add(AllowDBNull, typeof(bool));
+			this.Columns.Add(IsReadOnly, typeof(bool));
+			this.Columns.Add(IsRowVersion, typeof(bool));
+			this.Columns.Add(IsUnique, typeof(bool));
+			this.Columns.Add(IsKey, typeof(bool));
+			this.Columns.Add(IsAutoIncrement, typeof(bool));
+			this.Columns.Add(BaseSchemaName, typeof(string));
+			this.Columns.Add(BaseCatalogName, typeof(string));
+			this.Columns.Add(BaseTableName, typeof(string));
+			this.Columns.Add(BaseColumnName, typeof(string));
 		}
 
 		// The row of a column.
@@ -76,13 +76,13 @@ namespace App.Collections
 	internal static class FieldTypeResolver
 	{
 		// The data types of the columns of sys_tablecolumns, in their order.
-		public static readonly string[] aax = {
+		public static readonly string[] ColumnTypes = {
 			"string", "string", "int", "int", "string", "string", "string", "string", "string", "string",
 			"boolean", "int", "boolean", "boolean", "boolean", "string", "string", "boolean", "boolean", "boolean",
 			"boolean", "string", "boolean", "boolean", "string", "boolean", "string", "int", "int", "int" };
 
 		// A column of a result.
-		public static ColumnDescriptor c(string table, string name, int ordinal, string dataType, bool isKey, bool isReadOnly)
+		public static ColumnDescriptor CreateColumn(string table, string name, int ordinal, string dataType, bool isKey, bool isReadOnly)
 		{
 			ColumnDescriptor column = new ColumnDescriptor();
 			column.SetAttribute("Id", table + "." + name);
@@ -99,7 +99,7 @@ namespace App.Collections
 		// The .NET type of a data type name.
 		public static Type TypeOf(string dataType)
 		{
-			switch (StringHelpers.pb(dataType).Trim().ToLowerInvariant())
+			switch (StringHelpers.EmptyIfNull(dataType).Trim().ToLowerInvariant())
 			{
 				case "int":
 					return typeof(int);
@@ -141,9 +141,9 @@ namespace App.Collections
 			return Convert.ChangeType(text.Trim(), type, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
-		public static Type Q(ColumnDescriptor column)
+		public static Type GetDataType(ColumnDescriptor column)
 		{
-			return TypeOf(column.cz("DataType"));
+			return TypeOf(column.GetAttribute("DataType"));
 		}
 
 		// The type of a column of a script schema.
@@ -152,89 +152,89 @@ namespace App.Collections
 			return column["DataType"] as Type ?? typeof(string);
 		}
 
-		public static object G(ColumnDescriptor column)
+		public static object GetColumnName(ColumnDescriptor column)
 		{
-			return column.cz("ColumnName");
+			return column.GetAttribute("ColumnName");
 		}
 
-		public static object Z(ColumnDescriptor column)
+		public static object GetColumnOrdinal(ColumnDescriptor column)
 		{
 			return Number(column, "ColumnOrdinal");
 		}
 
-		public static object uw(ColumnDescriptor column)
+		public static object GetColumnSize(ColumnDescriptor column)
 		{
 			return Number(column, "ColumnSize");
 		}
 
-		public static object I(ColumnDescriptor column)
+		public static object GetNumericPrecision(ColumnDescriptor column)
 		{
 			return Number(column, "NumericPrecision");
 		}
 
-		public static object e(ColumnDescriptor column)
+		public static object GetNumericScale(ColumnDescriptor column)
 		{
 			return Number(column, "NumericScale");
 		}
 
-		public static object uu(ColumnDescriptor column)
+		public static object GetIsLong(ColumnDescriptor column)
 		{
 			return Flag(column, "IsLong", false);
 		}
 
-		public static object uX(ColumnDescriptor column)
+		public static object GetAllowDBNull(ColumnDescriptor column)
 		{
 			return Flag(column, "AllowDBNull", true);
 		}
 
-		public static object uF(ColumnDescriptor column)
+		public static object GetIsReadOnly(ColumnDescriptor column)
 		{
 			return Flag(column, "IsReadOnly", false);
 		}
 
-		public static object um(ColumnDescriptor column)
+		public static object GetIsRowVersion(ColumnDescriptor column)
 		{
 			return Flag(column, "IsRowVersion", false);
 		}
 
-		public static object uB(ColumnDescriptor column)
+		public static object GetIsUnique(ColumnDescriptor column)
 		{
 			return Flag(column, "IsUnique", false);
 		}
 
-		public static object uL(ColumnDescriptor column)
+		public static object GetIsKey(ColumnDescriptor column)
 		{
 			return Flag(column, "IsKey", false);
 		}
 
-		public static object uP(ColumnDescriptor column)
+		public static object GetIsAutoIncrement(ColumnDescriptor column)
 		{
 			return Flag(column, "IsAutoIncrement", false);
 		}
 
-		public static object s(ColumnDescriptor column)
+		public static object GetBaseSchemaName(ColumnDescriptor column)
 		{
 			return Text(column, "BaseSchemaName");
 		}
 
-		public static object uN(ColumnDescriptor column)
+		public static object GetBaseCatalogName(ColumnDescriptor column)
 		{
 			return Text(column, "BaseCatalogName");
 		}
 
-		public static object R(ColumnDescriptor column)
+		public static object GetBaseTableName(ColumnDescriptor column)
 		{
-			return Text(column, column.cz("BaseTableName") != null ? "BaseTableName" : "TableName");
+			return Text(column, column.GetAttribute("BaseTableName") != null ? "BaseTableName" : "TableName");
 		}
 
-		public static object v(ColumnDescriptor column)
+		public static object GetBaseColumnName(ColumnDescriptor column)
 		{
-			return Text(column, column.cz("BaseColumnName") != null ? "BaseColumnName" : "ColumnName");
+			return Text(column, column.GetAttribute("BaseColumnName") != null ? "BaseColumnName" : "ColumnName");
 		}
 
 		private static object Text(ColumnDescriptor column, string name)
 		{
-			string value = column.cz(name);
+			string value = column.GetAttribute(name);
 
 			return value == null ? (object)DBNull.Value : value;
 		}
@@ -243,26 +243,26 @@ namespace App.Collections
 		{
 			int value;
 
-			return int.TryParse(column.cz(name), out value) ? (object)value : DBNull.Value;
+			return int.TryParse(column.GetAttribute(name), out value) ? (object)value : DBNull.Value;
 		}
 
 		private static object Flag(ColumnDescriptor column, string name, bool defaultValue)
 		{
 			bool value;
 
-			return bool.TryParse(column.cz(name), out value) ? value : defaultValue;
+			return bool.TryParse(column.GetAttribute(name), out value) ? value : defaultValue;
 		}
 
 		// The table name of a filter; empty when the filter is a pattern or empty.
-		public static string L(string filter)
+		public static string GetFilterTableName(string filter)
 		{
-			filter = StringHelpers.pb(filter).Trim();
+			filter = StringHelpers.EmptyIfNull(filter).Trim();
 
 			return filter.IndexOf('%') >= 0 ? "" : filter;
 		}
 
 		// One item per row of a table, its columns as attributes.
-		public static ItemList<ColumnDescriptor> ue(DataTable table)
+		public static ItemList<ColumnDescriptor> ToItems(DataTable table)
 		{
 			ItemList<ColumnDescriptor> rows = new ItemList<ColumnDescriptor>();
 
@@ -283,7 +283,7 @@ namespace App.Collections
 	internal static class MetadataNames
 	{
 		// Names are compared without regard to case.
-		public static bool t(string name, string other)
+		public static bool IsSameName(string name, string other)
 		{
 			return string.Equals(name, other, StringComparison.OrdinalIgnoreCase);
 		}
@@ -334,7 +334,7 @@ namespace App.Collections
 			new string[] { "ProxySSLType", "The SSL type to use when connecting to the proxy server.", "string", "AUTO, ALWAYS, NEVER, TUNNEL", "AUTO", "Proxy" } };
 
 		// The sys_connection_props table.
-		public static DataTable Q()
+		public static DataTable GetConnectionPropsTable()
 		{
 			DataTable table = new DataTable("sys_connection_props");
 
@@ -363,7 +363,7 @@ namespace App.Collections
 			get { return this.code; }
 		}
 
-		public static MetadataException r(int code, string message)
+		public static MetadataException Create(int code, string message)
 		{
 			return new MetadataException(message, code);
 		}
@@ -378,7 +378,7 @@ namespace App.Collections
 		public const string ConvertNullToNotNullType = "A null value cannot be converted to a non-nullable type.";
 		public const string SchemaTable = "The schema table could not be built: {0}";
 
-		public static string j(string format, object[] args)
+		public static string Format(string format, object[] args)
 		{
 			return Messages.Format(format, args);
 		}
@@ -391,7 +391,7 @@ namespace App.Collections
 		// An exception of a System.Data type, by name.
 		public static Exception CreateException(string typeName, string format, object[] args)
 		{
-			string message = MessageFormatter.j(format, args);
+			string message = MessageFormatter.Format(format, args);
 
 			return typeName == "DataException" ? new DataException(message) : new Exception(message);
 		}
@@ -402,7 +402,7 @@ namespace App.Collections
 		// The error of a reader used in the wrong state, or of a null read as a value type.
 		public static Exception Get(string format, params object[] args)
 		{
-			string message = MessageFormatter.j(format, args);
+			string message = MessageFormatter.Format(format, args);
 
 			if (format == MessageFormatter.ConvertNullToNotNullType)
 				return new InvalidCastException(message);

@@ -16,28 +16,28 @@ namespace App.Collections
       {
           ColumnDescriptor op = columns[i];
           DataRow newRow = rowset.NewRow();
-          Type type = FieldTypeResolver.Q(op);
-          newRow[SchemaTableView.ColumnName] = FieldTypeResolver.G(op);
-          newRow[SchemaTableView.E] = FieldTypeResolver.Z(op);
-          newRow[SchemaTableView.m] = FieldTypeResolver.uw(op);
-          newRow[SchemaTableView.c] = FieldTypeResolver.I(op);
+          Type type = FieldTypeResolver.GetDataType(op);
+          newRow[SchemaTableView.ColumnName] = FieldTypeResolver.GetColumnName(op);
+          newRow[SchemaTableView.ColumnOrdinal] = FieldTypeResolver.GetColumnOrdinal(op);
+          newRow[SchemaTableView.ColumnSize] = FieldTypeResolver.GetColumnSize(op);
+          newRow[SchemaTableView.NumericPrecision] = FieldTypeResolver.GetNumericPrecision(op);
           // The resolved type is reused for three schema columns, so Q is called once per
           // descriptor.
           newRow[SchemaTableView.DataType] = type;
-          newRow[SchemaTableView.R] = FieldTypeResolver.e(op);
-          newRow[SchemaTableView.n] = FieldTypeResolver.uu(op);
-          newRow[SchemaTableView.J] = FieldTypeResolver.uX(op);
-          newRow[SchemaTableView.y] = FieldTypeResolver.uF(op);
-          newRow[SchemaTableView.D] = FieldTypeResolver.um(op);
-          newRow[SchemaTableView.W] = FieldTypeResolver.uB(op);
-          newRow[SchemaTableView.v] = FieldTypeResolver.uL(op);
-          newRow[SchemaTableView.g] = type;
-          newRow[SchemaTableView.Q] = type;
-          newRow[SchemaTableView.o] = FieldTypeResolver.uP(op);
-          newRow[SchemaTableView.U] = FieldTypeResolver.s(op);
-          newRow[SchemaTableView.i] = FieldTypeResolver.uN(op);
-          newRow[SchemaTableView.iu] = FieldTypeResolver.R(op);
-          newRow[SchemaTableView.P] = FieldTypeResolver.v(op);
+          newRow[SchemaTableView.NumericScale] = FieldTypeResolver.GetNumericScale(op);
+          newRow[SchemaTableView.IsLong] = FieldTypeResolver.GetIsLong(op);
+          newRow[SchemaTableView.AllowDBNull] = FieldTypeResolver.GetAllowDBNull(op);
+          newRow[SchemaTableView.IsReadOnly] = FieldTypeResolver.GetIsReadOnly(op);
+          newRow[SchemaTableView.IsRowVersion] = FieldTypeResolver.GetIsRowVersion(op);
+          newRow[SchemaTableView.IsUnique] = FieldTypeResolver.GetIsUnique(op);
+          newRow[SchemaTableView.IsKey] = FieldTypeResolver.GetIsKey(op);
+          newRow[SchemaTableView.ProviderType] = type;
+          newRow[SchemaTableView.NonVersionedProviderType] = type;
+          newRow[SchemaTableView.IsAutoIncrement] = FieldTypeResolver.GetIsAutoIncrement(op);
+          newRow[SchemaTableView.BaseSchemaName] = FieldTypeResolver.GetBaseSchemaName(op);
+          newRow[SchemaTableView.BaseCatalogName] = FieldTypeResolver.GetBaseCatalogName(op);
+          newRow[SchemaTableView.BaseTableName] = FieldTypeResolver.GetBaseTableName(op);
+          newRow[SchemaTableView.BaseColumnName] = FieldTypeResolver.GetBaseColumnName(op);
           rowset.Rows.Add(newRow);
       }
     }
@@ -65,68 +65,68 @@ namespace App.Collections
     {
       // Anything other than a SELECT has no SELECT statement and is refused with a 400 error.
       if (parser.GetSelectStatement() == null)
-        throw MetadataException.r(400, MessageFormatter.j("Only SELECT queries can be executed on metadata tables.", new object[]{}));
+        throw MetadataException.Create(400, MessageFormatter.Format("Only SELECT queries can be executed on metadata tables.", new object[]{}));
 
       StatementMetadata statement = parser.GetSelectStatement();
       ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
       // Metadata rows are skipped only when statement.abm is present and its n(...) result equals
       // false. A null abm always loads them.
-      if (!(statement.abm != null && statement.abm.n(this.connection.ub).Equals(false))) 
+      if (!(statement.Where != null && statement.Where.Matches(this.connection.EmptyRowSource).Equals(false))) 
       {
         columns = this.LoadColumns(statement, args);
       }
       ItemList<ColumnDescriptor> resultColumns = null;
       KeyValueMap<string, ItemList<ColumnDescriptor>> resultColumnMap = new KeyValueMap<string, ItemList<ColumnDescriptor>>();
 
-      if (MetadataNames.t("sys_procedures", statement.r)) 
+      if (MetadataNames.IsSameName("sys_procedures", statement.TableName)) 
       {
         resultColumns = new ItemList<ColumnDescriptor>();
         int iCol = 0;
         // Id is the only column passing true as the fifth argument; all columns pass true as the
         // sixth.
-        resultColumns.Add(FieldTypeResolver.c("sys_procedures", "Id", iCol++, "string", true, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedures", "ProcedureName", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedures", "SchemaName", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedures", "CatalogName", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedures", "Id", iCol++, "string", true, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedures", "ProcedureName", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedures", "SchemaName", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedures", "CatalogName", iCol++, "string", false, true));
       }
-      else if (MetadataNames.t("sys_procedureparameters", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_procedureparameters", statement.TableName)) 
       {
         resultColumns = new ItemList<ColumnDescriptor>();
         int iCol = 0;
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "Id", iCol++, "string", true, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "ProcedureName", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "ParameterName", iCol++, "string", false, true)); 
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "Ordinal", iCol++, "int", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "DataType", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "SystemDataType", iCol++, "Type", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "Description", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "Direction", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_procedureparameters", "Scale", iCol++, "int", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "Id", iCol++, "string", true, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "ProcedureName", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "ParameterName", iCol++, "string", false, true)); 
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "Ordinal", iCol++, "int", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "DataType", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "SystemDataType", iCol++, "Type", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "Description", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "Direction", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_procedureparameters", "Scale", iCol++, "int", false, true));
       }
-      else if (MetadataNames.t("sys_tables", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_tables", statement.TableName)) 
       {
         resultColumns = SchemaMetadataReader.GetTablesColumns();
       }
-      else if (MetadataNames.t("sys_views", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_views", statement.TableName)) 
       {
         resultColumns = SchemaMetadataReader.GetViewsColumns();
       }
-      else if (MetadataNames.t("sys_tablecolumns", statement.r) || MetadataNames.t("sys_viewcolumns", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_tablecolumns", statement.TableName) || MetadataNames.IsSameName("sys_viewcolumns", statement.TableName)) 
       {
         resultColumns = SchemaMetadataReader.GetTableColumnsSchema(); 
       }
-      else if (MetadataNames.t("sys_connection_props", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_connection_props", statement.TableName)) 
       {   
         int iCol = 0;
         resultColumns = new ItemList<ColumnDescriptor>();
-        resultColumns.Add(FieldTypeResolver.c("sys_connection_props", "Name", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_connection_props", "ShortDescription", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_connection_props", "Type", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_connection_props", "Values", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_connection_props", "Default", iCol++, "string", false, true));
-        resultColumns.Add(FieldTypeResolver.c("sys_connection_props", "Category", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_connection_props", "Name", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_connection_props", "ShortDescription", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_connection_props", "Type", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_connection_props", "Values", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_connection_props", "Default", iCol++, "string", false, true));
+        resultColumns.Add(FieldTypeResolver.CreateColumn("sys_connection_props", "Category", iCol++, "string", false, true));
       }
-      else if (MetadataNames.t("sys_keycolumns", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_keycolumns", statement.TableName)) 
       {
         // sys_keycolumns has no Id column, unlike the other fixed schemas.
         resultColumns = SchemaMetadataReader.GetKeyColumnsSchema(); 
@@ -136,12 +136,12 @@ namespace App.Collections
         // For any name that is not a known system table, the result columns are taken from a
         // sys_tablecolumns query for that name. Single quotes are doubled so the name stays inside
         // the SQL literal, e.g. O'Brien becomes 'O''Brien'.
-        Statement tableDetailsQuery = Statement.V("Select * from sys_tablecolumns WHERE TableName='" + statement.r.Replace("'", "''") + "'");
+        Statement tableDetailsQuery = Statement.Parse("Select * from sys_tablecolumns WHERE TableName='" + statement.TableName.Replace("'", "''") + "'");
         resultColumns = this.LoadColumns(tableDetailsQuery.GetSelectStatement(), null);
       }
 
       // The map key is lowercased, so lookups against it must use the lowercased table name.
-      resultColumnMap.U(statement.r.ToLowerInvariant(), resultColumns);
+      resultColumnMap.Set(statement.TableName.ToLowerInvariant(), resultColumns);
       ResultSet schema = new MetadataDataReader(columns, resultColumnMap, statement, this.connection);
 
       return schema;
@@ -151,11 +151,11 @@ namespace App.Collections
     {
       ItemList<ColumnDescriptor> columns1= new ItemList<ColumnDescriptor>();
       int iCol = 0;
-      columns1.Add(FieldTypeResolver.c("sys_tables", "Id", iCol++, "string", true, true));
-      columns1.Add(FieldTypeResolver.c("sys_tables", "SchemaName", iCol++, "string", false, true));
-      columns1.Add(FieldTypeResolver.c("sys_tables", "TableName", iCol++, "string", false, true));
-      columns1.Add(FieldTypeResolver.c("sys_tables", "CatalogName", iCol++, "string", false, true));
-      columns1.Add(FieldTypeResolver.c("sys_tables", "Type", iCol++, "string", false, true));
+      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "Id", iCol++, "string", true, true));
+      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "SchemaName", iCol++, "string", false, true));
+      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "TableName", iCol++, "string", false, true));
+      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "CatalogName", iCol++, "string", false, true));
+      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "Type", iCol++, "string", false, true));
       ItemList<ColumnDescriptor> resultColumns = columns1;
 
       return resultColumns;
@@ -169,11 +169,11 @@ namespace App.Collections
       // through the other.
       columns1= columns=new ItemList<ColumnDescriptor>();
       int iCol = 0;
-      columns.Add(FieldTypeResolver.c("sys_views", "Id", iCol++, "string", true, true));
-      columns.Add(FieldTypeResolver.c("sys_views", "SchemaName", iCol++, "string", false, true));
-      columns.Add(FieldTypeResolver.c("sys_views", "TableName", iCol++, "string", false, true));
-      columns.Add(FieldTypeResolver.c("sys_views", "CatalogName", iCol++, "string", false, true));
-      columns.Add(FieldTypeResolver.c("sys_views", "Type", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_views", "Id", iCol++, "string", true, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_views", "SchemaName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_views", "TableName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_views", "CatalogName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_views", "Type", iCol++, "string", false, true));
       ItemList<ColumnDescriptor> resultColumns = columns1;
 
       return resultColumns;
@@ -187,36 +187,36 @@ namespace App.Collections
       // The first column gets ordinal 1 with type aax[0], the second ordinal 2 with aax[1]. These
       // ordinals are 1-based, unlike the 0-based ordinals of the other tables. aax needs at least
       // 30 entries, in this column order.
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "Id", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), true, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "ColumnName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "ColumnOrdinal", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "Ordinal", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "TableName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "BaseServerName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "BaseSchemaName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "BaseCatalogName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "BaseTableName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "BaseColumnName", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsDBGenerated", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "ColumnSize", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsLong", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsKey", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsRowVersion", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "SystemDataType", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "DataType", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsNullable", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsExpression", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsHidden", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsReadOnly", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "Description", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsAutoIncrement", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "IsUnique", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "NonVersionedProviderType", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "AllowDBNull", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "ProviderType", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "NumericScale", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "NumericPrecision", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
-      columns.Add(FieldTypeResolver.c("sys_tablecolumns", "ORDINAL_POSITION", iCol+1, ParameterHelpers.p(FieldTypeResolver.aax[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "Id", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), true, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ColumnName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ColumnOrdinal", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "Ordinal", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "TableName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "BaseServerName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "BaseSchemaName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "BaseCatalogName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "BaseTableName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "BaseColumnName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsDBGenerated", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ColumnSize", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsLong", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsKey", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsRowVersion", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "SystemDataType", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "DataType", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsNullable", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsExpression", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsHidden", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsReadOnly", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "Description", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsAutoIncrement", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "IsUnique", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "NonVersionedProviderType", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "AllowDBNull", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ProviderType", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "NumericScale", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "NumericPrecision", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ORDINAL_POSITION", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
       ItemList<ColumnDescriptor> columns1= columns;
 
       return columns1;
@@ -227,12 +227,12 @@ namespace App.Collections
       ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
       int iCol = 0;
 
-      columns.Add(FieldTypeResolver.c("sys_keycolumns", "TableName", iCol++, "string", false, true));
-      columns.Add(FieldTypeResolver.c("sys_keycolumns", "ColumnName", iCol++, "string", false, true));
-      columns.Add(FieldTypeResolver.c("sys_keycolumns", "IsKey", iCol++, "boolean", false, true));
-      columns.Add(FieldTypeResolver.c("sys_keycolumns", "IsForeignKey", iCol++, "boolean", false, true));
-      columns.Add(FieldTypeResolver.c("sys_keycolumns", "ReferencedTableName", iCol++, "string", false, true));
-      columns.Add(FieldTypeResolver.c("sys_keycolumns", "ReferencedColumnName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_keycolumns", "TableName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_keycolumns", "ColumnName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_keycolumns", "IsKey", iCol++, "boolean", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_keycolumns", "IsForeignKey", iCol++, "boolean", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_keycolumns", "ReferencedTableName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_keycolumns", "ReferencedColumnName", iCol++, "string", false, true));
 
       return columns;
     }
@@ -243,7 +243,7 @@ namespace App.Collections
       ItemList<ColumnDescriptor> results = null;
 
       /* Different information schema views have different column name representations */
-      if (MetadataNames.t(statement.r, "sys_procedures") || MetadataNames.t(statement.r, "sys_procedureparameters"))
+      if (MetadataNames.IsSameName(statement.TableName, "sys_procedures") || MetadataNames.IsSameName(statement.TableName, "sys_procedureparameters"))
         filter = this.ResolveFilter(statement, "ProcedureName", parameters);
       else 
       {
@@ -257,38 +257,38 @@ namespace App.Collections
 
       // The same table name that chose the result columns in ExecuteMetadataQuery chooses the data
       // source here. The two chains must stay in step.
-      if (MetadataNames.t("sys_procedures", statement.r)) 
+      if (MetadataNames.IsSameName("sys_procedures", statement.TableName)) 
       {
-        results = this.connection.NY(filter);
+        results = this.connection.GetProcedures(filter);
       }
-      else if (MetadataNames.t("sys_procedureparameters", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_procedureparameters", statement.TableName)) 
       {
         results = this.CollectProcedureParameters(filter);
       }
-      else if (MetadataNames.t("sys_tables", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_tables", statement.TableName)) 
       {
-        results = this.connection.s(filter);
+        results = this.connection.GetTables(filter);
       }
-      else if (MetadataNames.t("sys_views", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_views", statement.TableName)) 
       {
-        results = this.connection.O(filter);
+        results = this.connection.GetViews(filter);
       }
-      else if (MetadataNames.t("sys_tablecolumns", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_tablecolumns", statement.TableName)) 
       {
         results = this.CollectTableColumns(filter);
       }
-      else if (MetadataNames.t("sys_viewcolumns", statement.r))
+      else if (MetadataNames.IsSameName("sys_viewcolumns", statement.TableName))
       {
         results = this.CollectViewColumns(filter);
       }
-      else if (MetadataNames.t("sys_keycolumns", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_keycolumns", statement.TableName)) 
       {
         results = this.CollectKeyColumns(filter);
       }
-      else if (MetadataNames.t("sys_connection_props", statement.r)) 
+      else if (MetadataNames.IsSameName("sys_connection_props", statement.TableName)) 
       {
-        System.Data.DataTable propsTable = SystemTables.Q(); 
-        results = FieldTypeResolver.ue(propsTable);
+        System.Data.DataTable propsTable = SystemTables.GetConnectionPropsTable(); 
+        results = FieldTypeResolver.ToItems(propsTable);
       }
       else 
       {
@@ -303,7 +303,7 @@ namespace App.Collections
     {
       // Returns null when the statement carries no filter under this name, which callers treat
       // like an empty filter.
-      NamedParameter named = ParameterHelpers.H(statement.abm, filterName);
+      NamedParameter named = ParameterHelpers.FindEquality(statement.Where, filterName);
 
       if (named == null) 
       {
@@ -313,20 +313,20 @@ namespace App.Collections
       // When H() is true, the filter value names an entry in the parameter collection instead of
       // being the literal value. A missing entry is reported as a 400 error, not treated as no
       // filter.
-      if (named.H()) 
+      if (named.IsParameter()) 
       {
-        QueryParameter parameter = ParameterHelpers.R(parameters, named.S);
+        QueryParameter parameter = ParameterHelpers.FindParameter(parameters, named.Value);
 
         if (parameter == null) 
         {
-          throw MetadataException.r(400, MessageFormatter.j("Parameter {0} was not found in the parameter collection.", new object[]{named.S}));
+          throw MetadataException.Create(400, MessageFormatter.Format("Parameter {0} was not found in the parameter collection.", new object[]{named.Value}));
         }
 
         // The parameter value is passed through ey before being used as the filter.
-        return StringHelpers.ey(parameter.S);
+        return StringHelpers.ToText(parameter.Value);
       }
   
-      return named.S;
+      return named.Value;
     }
  
     private ItemList<ColumnDescriptor> CollectTableColumns(string filter) 
@@ -334,21 +334,21 @@ namespace App.Collections
       // A null filter is turned into an empty string before L and s see it.
       filter = filter != null ? filter : "";
 
-      string tableName = FieldTypeResolver.L(filter);
+      string tableName = FieldTypeResolver.GetFilterTableName(filter);
 
       // With a resolvable table name, its columns are read directly. Otherwise every table
       // matching the filter is listed and each is resolved by recursion on its TableName. That
       // recursion ends only if L yields a non-empty name for those names.
       if (tableName != null && !tableName.Equals("")) 
       {
-        return connection.l(tableName, LookupMode.Default);
+        return connection.GetTableColumns(tableName, LookupMode.Default);
       }
 
-      ItemList<ColumnDescriptor> results = connection.s(filter);
+      ItemList<ColumnDescriptor> results = connection.GetTables(filter);
       ItemList<ColumnDescriptor> enrichedResults = new ItemList<ColumnDescriptor>();
 
-      for (int i = 0; i < results.s(); i++) {
-        string name = results.t(i).cz("TableName");
+      for (int i = 0; i < results.GetCount(); i++) {
+        string name = results.GetItem(i).GetAttribute("TableName");
         ItemList<ColumnDescriptor> columns = this.CollectTableColumns(name);
         CopyColumns(columns, enrichedResults);
       }
@@ -360,18 +360,18 @@ namespace App.Collections
     {
       // Unlike the table variant, a null filter is passed unchanged to O below; only the L call
       // sees an empty string.
-      string tableName = FieldTypeResolver.L(filter == null ? "" : filter);
+      string tableName = FieldTypeResolver.GetFilterTableName(filter == null ? "" : filter);
 
-      if (!StringHelpers.es(tableName)) 
+      if (!StringHelpers.IsNullOrEmpty(tableName)) 
       {
-        return connection.l(tableName, LookupMode.Default);
+        return connection.GetTableColumns(tableName, LookupMode.Default);
       }
 
-      ItemList<ColumnDescriptor> results = connection.O(filter);
+      ItemList<ColumnDescriptor> results = connection.GetViews(filter);
       ItemList<ColumnDescriptor> enrichedResults = new ItemList<ColumnDescriptor>();
 
-      for (int i = 0; i < results.s(); i++) {
-        string name = results.t(i).cz("TableName");
+      for (int i = 0; i < results.GetCount(); i++) {
+        string name = results.GetItem(i).GetAttribute("TableName");
         ItemList<ColumnDescriptor> columns = this.CollectViewColumns(name);
         CopyColumns(columns, enrichedResults);
       }
@@ -385,18 +385,18 @@ namespace App.Collections
       // listed through s, not views.
       filter = filter != null ? filter : "";
 
-      string tableName = FieldTypeResolver.L(filter);
+      string tableName = FieldTypeResolver.GetFilterTableName(filter);
 
       if (tableName != null && !tableName.Equals("")) 
       {
-        return connection.i(tableName, LookupMode.Default);
+        return connection.GetKeyColumns(tableName, LookupMode.Default);
       }
 
-      ItemList<ColumnDescriptor> results = connection.s(filter);
+      ItemList<ColumnDescriptor> results = connection.GetTables(filter);
       ItemList<ColumnDescriptor> enrichedResults = new ItemList<ColumnDescriptor>();
 
-      for (int i = 0; i < results.s(); i++) {
-        string name = results.t(i).cz("TableName");
+      for (int i = 0; i < results.GetCount(); i++) {
+        string name = results.GetItem(i).GetAttribute("TableName");
         ItemList<ColumnDescriptor> columns = this.CollectKeyColumns(name);
         CopyColumns(columns, enrichedResults);
       }
@@ -410,26 +410,26 @@ namespace App.Collections
       // fetched and concatenated in listing order.
       if (filter == null || filter.Equals(""))
       {
-        ItemList<ColumnDescriptor> results = connection.NY(filter);
+        ItemList<ColumnDescriptor> results = connection.GetProcedures(filter);
         ItemList<ColumnDescriptor> enrichedResults = new ItemList<ColumnDescriptor>();
 
-        for (int i = 0; i < results.s(); i++) {
-          ItemList<ColumnDescriptor> columns = connection.NU(results.t(i).cz("ProcedureName"));
+        for (int i = 0; i < results.GetCount(); i++) {
+          ItemList<ColumnDescriptor> columns = connection.GetProcedureParameters(results.GetItem(i).GetAttribute("ProcedureName"));
           CopyColumns(columns, enrichedResults);
         }
 
         return enrichedResults;
       }
 
-      return connection.NU(filter);
+      return connection.GetProcedureParameters(filter);
     }
     /// <summary>
     /// Appends in source order. The descriptors are shared, not copied.
     /// </summary>
     private void CopyColumns(ItemList<ColumnDescriptor> source, ItemList<ColumnDescriptor> dest) 
     {
-      for (int i = 0; i < source.s(); i++) {
-        dest.Add(source.t(i));
+      for (int i = 0; i < source.GetCount(); i++) {
+        dest.Add(source.GetItem(i));
       }
     }
   }

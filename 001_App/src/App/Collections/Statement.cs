@@ -17,7 +17,7 @@ namespace App.Collections
 		private StatementMetadata select;
 
 		// Parses one statement.
-		public static Statement V(string sql)
+		public static Statement Parse(string sql)
 		{
 			Statement[] statements = Statement.ParseAll(sql);
 
@@ -64,7 +64,7 @@ namespace App.Collections
 		{
 			this.select = select;
 			this.Verb = "SELECT";
-			this.TableName = select.r;
+			this.TableName = select.TableName;
 		}
 	}
 
@@ -77,8 +77,8 @@ namespace App.Collections
 	// A SELECT: r the table, abm the WHERE condition (or null).
 	internal class StatementMetadata : QueryBase
 	{
-		public string r;
-		public Condition abm;
+		public string TableName;
+		public Condition Where;
 		// The selected columns; null for *.
 		public List<SelectColumn> Columns;
 		// The LIMIT, or -1.
@@ -134,7 +134,7 @@ namespace App.Collections
 
 		// Evaluates the condition; a comparison whose column or parameter the source does not
 		// know may match, so it counts as true.
-		public object n(RowSource source)
+		public object Matches(RowSource source)
 		{
 			return this.Evaluate(source);
 		}
@@ -198,7 +198,7 @@ namespace App.Collections
 
 			string field = this.ColumnQuoted ? this.Column : this.Column.ToUpperInvariant();
 
-			return field + " " + this.Kind + " '" + StringHelpers.pb(value).Replace("'", "''") + "'";
+			return field + " " + this.Kind + " '" + StringHelpers.EmptyIfNull(value).Replace("'", "''") + "'";
 		}
 
 		// An OR inside an AND keeps its parentheses.
@@ -215,18 +215,18 @@ namespace App.Collections
 	{
 		public string Name;
 		// The value, or the @parameter's name when H() is true.
-		public string S;
+		public string Value;
 		private bool isParameter;
 
 		public NamedParameter(string name, string value, bool isParameter)
 		{
 			this.Name = name;
-			this.S = value;
+			this.Value = value;
 			this.isParameter = isParameter;
 		}
 
 		// The value names a parameter.
-		public bool H()
+		public bool IsParameter()
 		{
 			return this.isParameter;
 		}
@@ -236,28 +236,28 @@ namespace App.Collections
 	internal class QueryParameter
 	{
 		public string Name;
-		public object S;
+		public object Value;
 
 		public QueryParameter(string name, object value)
 		{
 			this.Name = name;
-			this.S = value;
+			this.Value = value;
 		}
 	}
 
 	internal static class ParameterHelpers
 	{
 		// The name = value condition on a column, among the conditions that must all hold.
-		public static NamedParameter H(Condition condition, string name)
+		public static NamedParameter FindEquality(Condition condition, string name)
 		{
 			if (condition == null || condition.Kind == "OR")
 				return null;
 
 			if (condition.Kind == "AND")
 			{
-				NamedParameter found = ParameterHelpers.H(condition.Left, name);
+				NamedParameter found = ParameterHelpers.FindEquality(condition.Left, name);
 
-				return found != null ? found : ParameterHelpers.H(condition.Right, name);
+				return found != null ? found : ParameterHelpers.FindEquality(condition.Right, name);
 			}
 
 			if (condition.Kind == "=" && string.Equals(condition.Column, name, StringComparison.OrdinalIgnoreCase))
@@ -267,7 +267,7 @@ namespace App.Collections
 		}
 
 		// A parameter by name; the leading @ and the case do not matter.
-		public static QueryParameter R(ItemList<QueryParameter> parameters, string name)
+		public static QueryParameter FindParameter(ItemList<QueryParameter> parameters, string name)
 		{
 			if (parameters == null)
 				return null;
@@ -284,16 +284,16 @@ namespace App.Collections
 		// A parameter's value as text; a missing parameter is a 400 error.
 		public static string ValueOf(ItemList<QueryParameter> parameters, string name)
 		{
-			QueryParameter parameter = ParameterHelpers.R(parameters, name);
+			QueryParameter parameter = ParameterHelpers.FindParameter(parameters, name);
 
 			if (parameter == null)
-				throw MetadataException.r(400, MessageFormatter.j("Parameter {0} was not found in the parameter collection.", new object[]{name}));
+				throw MetadataException.Create(400, MessageFormatter.Format("Parameter {0} was not found in the parameter collection.", new object[]{name}));
 
-			return StringHelpers.ey(parameter.S);
+			return StringHelpers.ToText(parameter.Value);
 		}
 
 		// A data type name as the schema tables show it.
-		public static string p(string typeName)
+		public static string NormalizeTypeName(string typeName)
 		{
 			return typeName.Trim().ToLowerInvariant() == "bool" ? "boolean" : typeName.Trim();
 		}
@@ -320,7 +320,7 @@ namespace App.Collections
 
 		public static Exception Error(string message, params object[] args)
 		{
-			return MetadataException.r(400, MessageFormatter.j(message, args));
+			return MetadataException.Create(400, MessageFormatter.Format(message, args));
 		}
 
 		private void Tokenize(string sql)
@@ -566,12 +566,12 @@ namespace App.Collections
 			}
 
 			this.ExpectWord("FROM");
-			select.r = this.Name("a table name", out quoted);
+			select.TableName = this.Name("a table name", out quoted);
 
 			if (this.IsWord("WHERE"))
 			{
 				this.Next();
-				select.abm = this.ParseOr();
+				select.Where = this.ParseOr();
 			}
 
 			if (this.IsWord("LIMIT"))

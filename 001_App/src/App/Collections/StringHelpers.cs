@@ -7,24 +7,24 @@ namespace App.Collections
 	internal static class StringHelpers
 	{
 		// Null or empty.
-		public static bool es(string s)
+		public static bool IsNullOrEmpty(string s)
 		{
 			return string.IsNullOrEmpty(s);
 		}
 
-		public static int et(string s)
+		public static int ParseInt(string s)
 		{
 			return int.Parse(s.Trim());
 		}
 
 		// A parameter value as text.
-		public static string ey(object value)
+		public static string ToText(object value)
 		{
 			return value == null || value is DBNull ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		// A boolean setting; empty or unreadable text gives the default.
-		public static bool o(string s, bool bDefault)
+		public static bool ParseBool(string s, bool bDefault)
 		{
 			bool value;
 
@@ -32,46 +32,46 @@ namespace App.Collections
 		}
 
 		// Never null.
-		public static string pb(string s)
+		public static string EmptyIfNull(string s)
 		{
 			return s == null ? "" : s;
 		}
 
 		// A number without its padding.
-		public static string pR(string s)
+		public static string TrimLeadingZeros(string s)
 		{
-			string value = pb(s).Trim().TrimStart('0');
+			string value = EmptyIfNull(s).Trim().TrimStart('0');
 
-			return value.Length == 0 && pb(s).Trim().Length > 0 ? "0" : value;
+			return value.Length == 0 && EmptyIfNull(s).Trim().Length > 0 ? "0" : value;
 		}
 
-		public static string[] SG(string s, string separator)
+		public static string[] Split(string s, string separator)
 		{
 			return s.Split(new string[] { separator }, StringSplitOptions.None);
 		}
 
 		// Text read as SAP sent it.
-		public static string em(string s)
+		public static string ReadText(string s)
 		{
-			return pb(s);
+			return EmptyIfNull(s);
 		}
 
 		// Text as the given charset holds it.
-		public static string SD(string s, string charset)
+		public static string ReadTextInCharset(string s, string charset)
 		{
 			Encoding encoding = Encoding.GetEncoding(charset);
 
-			return encoding.GetString(encoding.GetBytes(pb(s)));
+			return encoding.GetString(encoding.GetBytes(EmptyIfNull(s)));
 		}
 
 		// Part of a line.
-		public static string M(string s, int offset, int length)
+		public static string Slice(string s, int offset, int length)
 		{
 			return s.Substring(offset, length);
 		}
 
 		// Part of a line whose offsets count bytes in the given charset.
-		public static string R(string s, int offset, int length, string charset)
+		public static string SliceBytes(string s, int offset, int length, string charset)
 		{
 			Encoding encoding = Encoding.GetEncoding(charset);
 			byte[] bytes = encoding.GetBytes(s);

@@ -12,7 +12,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + gym.h + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/></rsb:info>";
+			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/></rsb:info>";
 			return n;
 		}
 		public void FetchTableRows(IOperationContext input)
@@ -20,57 +20,57 @@ namespace App.Collections
 			bool noData = false;
 			try
 			{
-				if (!StringHelpers.es(input.cA("ConnectionGuid")) && SapConnectionOperationBase.H.ContainsKey(input.cA("ConnectionGuid")))
+				if (!StringHelpers.IsNullOrEmpty(input.GetInput("ConnectionGuid")) && SapConnectionOperationBase.CachedConnections.ContainsKey(input.GetInput("ConnectionGuid")))
 				{
-					this.x = (SapConnection)SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"));
-					if (!this.x.W())
+					this.connection = (SapConnection)SapConnectionOperationBase.CachedConnections.Get(input.GetInput("ConnectionGuid"));
+					if (!this.connection.IsOpen())
 					{
-						this.x.Y();
+						this.connection.Open();
 					}
-					for (int i = 0; i < this.x.b(); i++)
+					for (int i = 0; i < this.connection.GetTableCount(); i++)
 					{
-						this.x.Cy(i);
-						if (this.x.t().ToLower().Equals("data"))
+						this.connection.SelectTable(i);
+						if (this.connection.GetTableName().ToLower().Equals("data"))
 						{
-							this.x.P(0);
+							this.connection.SetRowCount(0);
 							break;
 						}
 					}
 				}
 				else
 				{
-					this.q(input);
+					this.CreateConnection(input);
 					string grt = "RFC_READ_TABLE";
-					if (!StringHelpers.es(input.cA("ReadTableFunction")))
+					if (!StringHelpers.IsNullOrEmpty(input.GetInput("ReadTableFunction")))
 					{
-						grt = input.cA("ReadTableFunction");
+						grt = input.GetInput("ReadTableFunction");
 					}
-					this.x.q(grt);
-					this.c = false;
-					this.x.k();
-					this.c = false;
+					this.connection.SetFunction(grt);
+					this.CodedError = false;
+					this.connection.LoadInterface();
+					this.CodedError = false;
 					string[] validColumns = this.ParseColumnList(input, "Cols");
 					if (validColumns != null && validColumns.Length == 1 && validColumns[0].Equals("*"))
 					{
 						validColumns = null;
 					}
-					string query = input.cA("Query");
-					for (int paramIndex = 0; paramIndex < this.x.b(); paramIndex++)
+					string query = input.GetInput("Query");
+					for (int paramIndex = 0; paramIndex < this.connection.GetTableCount(); paramIndex++)
 					{
-						this.x.Cy(paramIndex);
-						if (this.x.t().ToLower().Equals("fields"))
+						this.connection.SelectTable(paramIndex);
+						if (this.connection.GetTableName().ToLower().Equals("fields"))
 						{
 							if (validColumns != null && validColumns.Length > 0)
 							{
-								this.x.P(validColumns.Length);
+								this.connection.SetRowCount(validColumns.Length);
 								for (int tableIndex = 0; tableIndex < validColumns.Length; tableIndex++)
 								{
-									this.x.W(tableIndex);
-									for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
+									this.connection.SelectRow(tableIndex);
+									for (int rowIndex = 0; rowIndex < this.connection.GetColumnCount(); rowIndex++)
 									{
-										if (this.x.M(rowIndex).ToLower().Equals("fieldname"))
+										if (this.connection.GetColumnName(rowIndex).ToLower().Equals("fieldname"))
 										{
-											this.x.i(rowIndex, validColumns[tableIndex]);
+											this.connection.SetCellValue(rowIndex, validColumns[tableIndex]);
 										}
 									}
 								}
@@ -78,20 +78,20 @@ namespace App.Collections
 						}
 						else
 						{
-							if (this.x.t().ToLower().Equals("options"))
+							if (this.connection.GetTableName().ToLower().Equals("options"))
 							{
 								if (query != null && query.Length > 0)
 								{
 									bool more = true;
-									vj conditionsList = new vj();
+									ValueList conditionsList = new ValueList();
 									while (more)
 									{
 										string condition = query.ToUpper();
 										int indexOfAND = condition.IndexOf(" ");
 										if (indexOfAND > 0)
 										{
-											conditionsList.Add(ss.J(query, 0, indexOfAND + 1));
-											query = ss.v(query, indexOfAND + 1);
+											conditionsList.Add(SubstringHelpers.SubstringBetween(query, 0, indexOfAND + 1));
+											query = SubstringHelpers.SubstringFrom(query, indexOfAND + 1);
 										}
 										else
 										{
@@ -99,28 +99,28 @@ namespace App.Collections
 										}
 									}
 									conditionsList.Add(query);
-									this.x.P(conditionsList.i());
-									for (int conditionsIndex = 0; conditionsIndex < conditionsList.i(); conditionsIndex++)
+									this.connection.SetRowCount(conditionsList.GetCount());
+									for (int conditionsIndex = 0; conditionsIndex < conditionsList.GetCount(); conditionsIndex++)
 									{
-										this.x.W(conditionsIndex);
-										for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
+										this.connection.SelectRow(conditionsIndex);
+										for (int rowIndex = 0; rowIndex < this.connection.GetColumnCount(); rowIndex++)
 										{
-											if (this.x.M(rowIndex).ToLower().Equals("text"))
+											if (this.connection.GetColumnName(rowIndex).ToLower().Equals("text"))
 											{
-												this.c = true;
-												this.M = string.Concat(new object[]
+												this.CodedError = true;
+												this.ErrorMessage = string.Concat(new object[]
 												{
 													"Failed on condition \"",
-													conditionsList.P(conditionsIndex),
+													conditionsList.GetItem(conditionsIndex),
 													"\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: ",
-													this.x.C(0),
+													this.connection.GetColumnLength(0),
 													", the entered length is: ",
-													StringHelpers.pb((string)conditionsList.P(conditionsIndex)).Length,
+													StringHelpers.EmptyIfNull((string)conditionsList.GetItem(conditionsIndex)).Length,
 													"."
 												});
-												this.bcp = 500;
-												this.x.i(rowIndex, (string)conditionsList.P(conditionsIndex));
-												this.c = false;
+												this.ErrorCode = 500;
+												this.connection.SetCellValue(rowIndex, (string)conditionsList.GetItem(conditionsIndex));
+												this.CodedError = false;
 											}
 										}
 									}
@@ -129,31 +129,31 @@ namespace App.Collections
 						}
 					}
 					// The table name is upper-cased here, unlike in the row-count operation.
-					this.x.j("QUERY_TABLE", input.cA("Table").ToUpper());
-					noData = StringHelpers.o(input.cA("NoData"), false);
+					this.connection.SetImport("QUERY_TABLE", input.GetInput("Table").ToUpper());
+					noData = StringHelpers.ParseBool(input.GetInput("NoData"), false);
 					if (noData)
 					{
-						this.x.j("NO_DATA", "X");
+						this.connection.SetImport("NO_DATA", "X");
 					}
-					if (!StringHelpers.es(input.cA("ConnectionGuid")))
+					if (!StringHelpers.IsNullOrEmpty(input.GetInput("ConnectionGuid")))
 					{
-						SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"), this.x);
+						SapConnectionOperationBase.CachedConnections.Set(input.GetInput("ConnectionGuid"), this.connection);
 					}
 				}
-				bool buffer = !StringHelpers.es(input.cA("RowCount"));
+				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("RowCount"));
 				if (buffer)
 				{
-					this.x.j("ROWCOUNT", input.cA("RowCount"));
+					this.connection.SetImport("ROWCOUNT", input.GetInput("RowCount"));
 				}
-				if (!StringHelpers.es(input.cA("RowIndex")))
+				if (!StringHelpers.IsNullOrEmpty(input.GetInput("RowIndex")))
 				{
-					this.x.j("ROWSKIPS", input.cA("RowIndex"));
+					this.connection.SetImport("ROWSKIPS", input.GetInput("RowIndex"));
 				}
 				// As in set-up, c stays false around the main call so only condition-writing
 				// failures use the coded error.
-				this.c = false;
-				this.x.G();
-				this.c = false;
+				this.CodedError = false;
+				this.connection.Execute();
+				this.CodedError = false;
 			}
 			catch (System.Exception e)
 			{
@@ -162,80 +162,80 @@ namespace App.Collections
 				{
 					message += " You may only select limited columns at a time to avoid exceeding the SAP row buffer. Please select fewer columns and try again.";
 				}
-				if (this.c && !StringHelpers.es(input.cA("RFCUrl")))
+				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
 					string q = "GetTable";
 					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
-						this.bcp,
-						this.M
+						this.ErrorCode,
+						this.ErrorMessage
 					};
 					throw Messages.CreateError(q, r, args);
 				}
-				throw new jE(message);
+				throw new EngineException(message);
 			}
 			finally
 			{
-				this.x.U();
+				this.connection.Close();
 			}
 			// Builds the column layout from the FIELDS table: name, offset and length for each
 			// row, decoded with bcq when it is set.
-			vj fields = new vj();
+			ValueList fields = new ValueList();
 			int[] fieldOffsets = new int[0];
 			int[] lengths = new int[0];
 			string fieldName = "";
-			for (int i = 0; i < this.x.b(); i++)
+			for (int i = 0; i < this.connection.GetTableCount(); i++)
 			{
-				this.x.Cy(i);
-				if (this.x.t().ToLower().Equals("fields"))
+				this.connection.SelectTable(i);
+				if (this.connection.GetTableName().ToLower().Equals("fields"))
 				{
-					fieldOffsets = new int[this.x.a()];
-					lengths = new int[this.x.a()];
-					for (int j = 0; j < this.x.a(); j++)
+					fieldOffsets = new int[this.connection.GetRowCount()];
+					lengths = new int[this.connection.GetRowCount()];
+					for (int j = 0; j < this.connection.GetRowCount(); j++)
 					{
-						this.x.W(j);
-						for (int k = 0; k < this.x.P(); k++)
+						this.connection.SelectRow(j);
+						for (int k = 0; k < this.connection.GetColumnCount(); k++)
 						{
-							fieldName = this.x.M(k).ToLower();
+							fieldName = this.connection.GetColumnName(k).ToLower();
 							if (fieldName.Equals("fieldname"))
 							{
-								if (!StringHelpers.es(this.bcq))
+								if (!StringHelpers.IsNullOrEmpty(this.charset))
 								{
-									fields.Add(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
+									fields.Add(StringHelpers.ReadTextInCharset(this.connection.GetCellValue(k), this.charset).Trim());
 								}
 								else
 								{
-									fields.Add(StringHelpers.em(this.x.j(k)).Trim());
+									fields.Add(StringHelpers.ReadText(this.connection.GetCellValue(k)).Trim());
 								}
 							}
 							else
 							{
 								if (fieldName.Equals("length"))
 								{
-									if (!StringHelpers.es(this.bcq))
+									if (!StringHelpers.IsNullOrEmpty(this.charset))
 									{
 										// int.Parse throws on a length or offset that is not
 										// numeric; this happens after the connection is released
 										// and outside the catch.
-										lengths[j] = int.Parse(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
+										lengths[j] = int.Parse(StringHelpers.ReadTextInCharset(this.connection.GetCellValue(k), this.charset).Trim());
 									}
 									else
 									{
-										lengths[j] = int.Parse(StringHelpers.em(this.x.j(k)).Trim());
+										lengths[j] = int.Parse(StringHelpers.ReadText(this.connection.GetCellValue(k)).Trim());
 									}
 								}
 								else
 								{
 									if (fieldName.Equals("offset"))
 									{
-										if (!StringHelpers.es(this.bcq))
+										if (!StringHelpers.IsNullOrEmpty(this.charset))
 										{
-											fieldOffsets[j] = int.Parse(StringHelpers.SD(this.x.j(k), this.bcq).Trim());
+											fieldOffsets[j] = int.Parse(StringHelpers.ReadTextInCharset(this.connection.GetCellValue(k), this.charset).Trim());
 										}
 										else
 										{
-											fieldOffsets[j] = int.Parse(StringHelpers.em(this.x.j(k)).Trim());
+											fieldOffsets[j] = int.Parse(StringHelpers.ReadText(this.connection.GetCellValue(k)).Trim());
 										}
 									}
 								}
@@ -244,28 +244,28 @@ namespace App.Collections
 					}
 				}
 			}
-			ColumnDescriptor actualoutput = input.BO();
-			sU fieldCache = new sU();
+			ColumnDescriptor actualoutput = input.GetCurrentRow();
+			NamedValues fieldCache = new NamedValues();
 			// The name-to-position cache is filled from the fields, so the column schema is there
 			// also with NoData or when no row comes back.
-			for (int k = 0; k < fields.i(); k++)
+			for (int k = 0; k < fields.GetCount(); k++)
 			{
-				fieldCache.a(fields.s(k), k);
+				fieldCache.Set(fields.GetString(k), k);
 			}
-			actualoutput.By(true);
-			actualoutput.Bd(fieldCache);
+			actualoutput.SetPositional(true);
+			actualoutput.SetPositions(fieldCache);
 			if (!noData)
 			{
-				for (int i = 0; i < this.x.b(); i++)
+				for (int i = 0; i < this.connection.GetTableCount(); i++)
 				{
-					this.x.Cy(i);
-					if (this.x.t().ToLower().Equals("data"))
+					this.connection.SelectTable(i);
+					if (this.connection.GetTableName().ToLower().Equals("data"))
 					{
-						for (int j = 0; j < this.x.a(); j++)
+						for (int j = 0; j < this.connection.GetRowCount(); j++)
 						{
-							vj row = new vj(fields.i());
-							this.x.W(j);
-							for (int k = 0; k < fields.i(); k++)
+							ValueList row = new ValueList(fields.GetCount());
+							this.connection.SelectRow(j);
+							for (int k = 0; k < fields.GetCount(); k++)
 							{
 								// Each value is cut from the data line at the field's offset. A
 								// line long enough for offset+length gives the full slice; a
@@ -278,35 +278,35 @@ namespace App.Collections
 								// This uses a strict greater-than, so a line exactly offset+length
 								// long falls to the second branch, which returns the same full
 								// slice.
-								if (this.x.j(0).Length > offset + currentLength)
+								if (this.connection.GetCellValue(0).Length > offset + currentLength)
 								{
-									if (!StringHelpers.es(this.bcq))
+									if (!StringHelpers.IsNullOrEmpty(this.charset))
 									{
-										value = StringHelpers.R(this.x.j(0), offset, currentLength, this.bcq);
+										value = StringHelpers.SliceBytes(this.connection.GetCellValue(0), offset, currentLength, this.charset);
 									}
 									else
 									{
-										value = StringHelpers.M(this.x.j(0), offset, currentLength);
+										value = StringHelpers.Slice(this.connection.GetCellValue(0), offset, currentLength);
 									}
 								}
 								else
 								{
-									if (this.x.j(0).Length > offset)
+									if (this.connection.GetCellValue(0).Length > offset)
 									{
-										if (!StringHelpers.es(this.bcq))
+										if (!StringHelpers.IsNullOrEmpty(this.charset))
 										{
-											value = StringHelpers.R(this.x.j(0), offset, -offset + this.x.j(0).Length, this.bcq);
+											value = StringHelpers.SliceBytes(this.connection.GetCellValue(0), offset, -offset + this.connection.GetCellValue(0).Length, this.charset);
 										}
 										else
 										{
-											value = StringHelpers.M(this.x.j(0), offset, -offset + this.x.j(0).Length);
+											value = StringHelpers.Slice(this.connection.GetCellValue(0), offset, -offset + this.connection.GetCellValue(0).Length);
 										}
 									}
 								}
 								row.Add(value);
 							}
-							actualoutput.BI(row);
-							input.BK();
+							actualoutput.SetValues(row);
+							input.EndRow();
 						}
 					}
 				}
@@ -318,7 +318,7 @@ namespace App.Collections
 		/// </summary>
 		protected internal string[] ParseColumnList(IOperationContext pInput, string pProp)
 		{
-			string s = pInput.cA(pProp);
+			string s = pInput.GetInput(pProp);
 			string[] result;
 			if (s == null)
 			{
@@ -332,7 +332,7 @@ namespace App.Collections
 				}
 				else
 				{
-					string[] cols = StringHelpers.SG(s, ",");
+					string[] cols = StringHelpers.Split(s, ",");
 					string[] newCols = new string[cols.Length];
 					for (int i = 0; i < cols.Length; i++)
 					{

@@ -103,12 +103,12 @@ namespace App.Collections
 		{
 			this.lineLength = 0;
 			this.rows.Clear();
-			this.columnNames.o();
-			this.columnOffsets.o();
-			this.columnLengths.o();
-			this.columnTypes.o();
-			this.columnPrecisions.o();
-			this.columnTableNames.o();
+			this.columnNames.Clear();
+			this.columnOffsets.Clear();
+			this.columnLengths.Clear();
+			this.columnTypes.Clear();
+			this.columnPrecisions.Clear();
+			this.columnTableNames.Clear();
 			this.precision = 0;
 			this.centerPadding = false;
 			this.bufferedRows.Clear();
@@ -218,12 +218,12 @@ namespace App.Collections
 
 			// All column lists are appended together, so index n refers to the same column in each
 			// list.
-			this.columnNames.C(ColumnName);
-			this.columnOffsets.o(nColumnLength);
-			this.columnLengths.o(Scale);
-			this.columnTypes.o(Type);
-			this.columnPrecisions.o(nPrecision);
-			this.columnTableNames.C(IntTableName);
+			this.columnNames.AddText(ColumnName);
+			this.columnOffsets.AddNumber(nColumnLength);
+			this.columnLengths.AddNumber(Scale);
+			this.columnTypes.AddNumber(Type);
+			this.columnPrecisions.AddNumber(nPrecision);
+			this.columnTableNames.AddText(IntTableName);
 
 			return iRet;
 		}
@@ -231,7 +231,7 @@ namespace App.Collections
 		// Get column name.
 		public string GetColumnName(int nIndex)
 		{
-			string sRet = this.columnNames.a(nIndex);
+			string sRet = this.columnNames.GetText(nIndex);
 
 			return sRet;
 		}
@@ -239,7 +239,7 @@ namespace App.Collections
 		// Get column offset.
 		public int GetColumnLength(int nIndex)
 		{
-			int iRet = this.columnOffsets.W(nIndex);
+			int iRet = this.columnOffsets.GetNumber(nIndex);
 
 			return iRet;
 		}
@@ -247,7 +247,7 @@ namespace App.Collections
 		// Get column length.
 		public int GetColumnPrecision(int nIndex)
 		{
-			int iRet = this.columnLengths.W(nIndex);
+			int iRet = this.columnLengths.GetNumber(nIndex);
 
 			return iRet;
 		}
@@ -255,7 +255,7 @@ namespace App.Collections
 		// Get column type.
 		public int GetColumnTypeCode(int nIndex)
 		{
-			int iRet = this.columnTypes.W(nIndex);
+			int iRet = this.columnTypes.GetNumber(nIndex);
 
 			return iRet;
 		}
@@ -263,7 +263,7 @@ namespace App.Collections
 		// Get column precision.
 		public int GetColumnFlags(int nIndex)
 		{
-			int iRet = this.columnPrecisions.W(nIndex);
+			int iRet = this.columnPrecisions.GetNumber(nIndex);
 
 			return iRet;
 		}
@@ -271,7 +271,7 @@ namespace App.Collections
 		// Get second level table name.
 		public string GetColumnDefault(int nIndex)
 		{
-			string sName = this.columnTableNames.a(nIndex);
+			string sName = this.columnTableNames.GetText(nIndex);
 
 			return sName;
 		}
@@ -279,7 +279,7 @@ namespace App.Collections
 		// Get index of second level table.
 		public int GetColumnDefaultLength(int nIndex)
 		{
-			int iRet = this.columnTableNames.M(nIndex);
+			int iRet = this.columnTableNames.GetTextLength(nIndex);
 
 			return iRet;
 		}
@@ -287,7 +287,7 @@ namespace App.Collections
 		// The length of the preset table cell.
 		public int GetColumnCount()
 		{
-			int nCount = this.columnNames.a();
+			int nCount = this.columnNames.GetCount();
 
 			return nCount;
 		}
@@ -308,17 +308,17 @@ namespace App.Collections
 
 			// Add row data.
 			TableRow Row = new TableRow();
-			Row.U(this.centerPadding);
-			Row.E(this.precision);
+			Row.SetCenterPadding(this.centerPadding);
+			Row.SetPrecision(this.precision);
 
 			// Each new row gets one cell for every defined column, so columns must be added before
 			// rows.
 			for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
 			{
-				Row.H(this.GetColumnName(nColIndex), this.GetColumnPrecision(nColIndex), this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex));
+				Row.AddCell(this.GetColumnName(nColIndex), this.GetColumnPrecision(nColIndex), this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex));
 			}
 
-			this.rows.q(Row);
+			this.rows.AddItem(Row);
 
 			return iRet;
 		}
@@ -352,11 +352,11 @@ namespace App.Collections
 
 			if ( this.isBuffered == true )
 			{
-				Count = this.bufferedRows.E();
+				Count = this.bufferedRows.GetCount();
 			}
 			else
 			{
-				Count = this.rows.E();
+				Count = this.rows.GetCount();
 			}
 
 			return Count;
@@ -371,13 +371,13 @@ namespace App.Collections
 			{
 				// Shrinks the row list to RowCount, or appends rows until it reaches RowCount. The
 				// list that changes is the one matching the current mode.
-				if ( RowCount <= this.rows.E() )
+				if ( RowCount <= this.rows.GetCount() )
 				{
-					this.rows.i(RowCount);
+					this.rows.Truncate(RowCount);
 				}
 				else
 				{
-					while ( this.rows.E() < RowCount )
+					while ( this.rows.GetCount() < RowCount )
 					{
 						this.FlushRows();
 					}
@@ -385,13 +385,13 @@ namespace App.Collections
 			}
 			else
 			{
-				if ( RowCount <= this.bufferedRows.E() )
+				if ( RowCount <= this.bufferedRows.GetCount() )
 				{
-					this.bufferedRows.i(RowCount);
+					this.bufferedRows.Truncate(RowCount);
 				}
 				else
 				{
-					while ( this.bufferedRows.E() < RowCount )
+					while ( this.bufferedRows.GetCount() < RowCount )
 					{
 						this.FlushRows();
 					}
@@ -439,26 +439,26 @@ namespace App.Collections
 			else
 			{
 				// Static buffer.
-				gdy bufTemp = new gdy();
+				Utf8Buffer bufTemp = new Utf8Buffer();
 	
 				// Move to row insert position.
 				this.ValidateRowIndex(nRowIndex);
 
 				// Set buffer.
-				bufTemp.W(vBuffer);
+				bufTemp.SetBytes(vBuffer);
 
 				// Begin row.
-				TableRow Row = (TableRow)this.rows.Y(nRowIndex);
+				TableRow Row = (TableRow)this.rows.GetItem(nRowIndex);
 
 				// An empty input buffer resets the row and leaves its columns unset.
-				if ( bufTemp.N() == 0 )
+				if ( bufTemp.GetLength() == 0 )
 				{
-					Row.U();
+					Row.ClearValues();
 
 					return 0;
 				}
 
-				Row.j();
+				Row.ClearCells();
 
 				// A non-empty buffer cannot be split without column definitions, so this throws.
 				if ( this.GetColumnCount() == 0 )
@@ -468,31 +468,31 @@ namespace App.Collections
 				for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
 				{
 					// Static buffer.
-					gdy bufCol = new gdy();
+					Utf8Buffer bufCol = new Utf8Buffer();
 
 					// Get column cell value from row total buffer.
 					int nBegin = this.GetColumnLength(nColIndex);
 					int nLen = this.GetColumnPrecision(nColIndex);
 
 					// Get column total buffer.
-					if ( bufTemp.N() >= nBegin + nLen )
+					if ( bufTemp.GetLength() >= nBegin + nLen )
 					{
-						bufCol.b(bufTemp.Y(nBegin), nLen);
+						bufCol.SetBytes(bufTemp.GetBytesFrom(nBegin), nLen);
 					}
 					else
 					{
-						if ( bufTemp.N() > nBegin )
+						if ( bufTemp.GetLength() > nBegin )
 						{
-							bufCol.b(bufTemp.Y(nBegin), bufTemp.N() - nBegin);
+							bufCol.SetBytes(bufTemp.GetBytesFrom(nBegin), bufTemp.GetLength() - nBegin);
 						}
 						else
 						{
-							bufCol.q();
+							bufCol.Clear();
 						}
 					}
 
 					// Set into row.
-					Row.K(this.GetColumnName(nColIndex), nLen, this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex), bufCol.b(), tSqlLibrary, bIncomplete);
+					Row.AddCellFromLine(this.GetColumnName(nColIndex), nLen, this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex), bufCol.GetBytes(), tSqlLibrary, bIncomplete);
 				}
 
 				iRet = 0;
@@ -504,7 +504,7 @@ namespace App.Collections
 		// Get row data line buffer.
 		public int AppendRowTo(int nRowIndex, TextBuilder strText, CallContext tSqlLibrary)
 		{
-			int iRet = strText.G(this.GetRowData(nRowIndex, tSqlLibrary));
+			int iRet = strText.AppendUtf8AndReturnZero(this.GetRowData(nRowIndex, tSqlLibrary));
 
 			return iRet;
 		}
@@ -524,50 +524,50 @@ namespace App.Collections
 			this.ValidateRowIndex(nRowIndex);
 
 			// Get row buffer for columns
-			TableRow Row = (TableRow)this.rows.Y(nRowIndex);
+			TableRow Row = (TableRow)this.rows.GetItem(nRowIndex);
 
 			if ( Row == null )
 				throw (new DbException(508, "Error indexing row in GetRowData."));
 
 			// Static buffer.
-			gdy bufTemp = new gdy();
+			Utf8Buffer bufTemp = new Utf8Buffer();
 
 			// Set row buffer.
 			for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
 			{
 				// Get column
-				TableColumn Col = (TableColumn)Row.R().Y(nColIndex);
+				TableColumn Col = (TableColumn)Row.GetCells().GetItem(nColIndex);
 
 				if ( Col == null )
 					throw (new DbException(508, "Error building row from column data."));
 
 				// Set column value.
-				bufTemp.W(Col.bwe);
+				bufTemp.SetBytes(Col.data);
 
 				// Pad the row buffer up to the column offset.
-				while ( bufRow.j() < Col.v() )
+				while ( bufRow.GetLength() < Col.GetOffset() )
 				{
-					bufRow.P(0);
+					bufRow.AppendByte(0);
 				}
 
 				// Set column data.
 				switch ( this.GetColumnTypeCode(nColIndex) )
 				{
 					case TypeInt4:		// 4 byte int
-						bufRow.t(ValueConverter.W(bufTemp.j(), this.precision, this.centerPadding));
+						bufRow.AppendBytes(ValueConverter.EncodeInt4(bufTemp.GetNumber(), this.precision, this.centerPadding));
 
 						break;
 
 					case TypeInt2:		// 2 byte int
-						bufRow.t(ValueConverter.j((short)bufTemp.j(), this.precision, this.centerPadding));
+						bufRow.AppendBytes(ValueConverter.EncodeInt2((short)bufTemp.GetNumber(), this.precision, this.centerPadding));
 
 						break;
 
 					case TypeInt1:		// 1 byte int
 						byte[] vInt1 = new byte[1];
-						vInt1[0] = (byte)(bufTemp.j());
+						vInt1[0] = (byte)(bufTemp.GetNumber());
 
-						bufRow.t(vInt1);
+						bufRow.AppendBytes(vInt1);
 
 						break;
 
@@ -577,13 +577,13 @@ namespace App.Collections
 						try
 						{
 							// Text that does not parse as a number is written as 0.0.
-							dFloat = double.Parse(bufTemp.a());
+							dFloat = double.Parse(bufTemp.GetText());
 						}
 						catch (System.Exception)
 						{
 						}
 
-						bufRow.t(ValueConverter.x(dFloat));
+						bufRow.AppendBytes(ValueConverter.EncodeFloat(dFloat));
 
 						break;
 
@@ -592,23 +592,23 @@ namespace App.Collections
 						// Convert in center padding mode.
 						if ( this.centerPadding == true )
 						{
-							bufTemp.C(NumberFormatter.q(bufTemp.b()));
-							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+							bufTemp.SetText(NumberFormatter.ToText(bufTemp.GetBytes()));
+							bufTemp.SetBytes(ValueConverter.EncodeText(bufTemp.GetText(), true));
 						}
 
 						// Trim buffer length if it is too long.
-						if ( bufTemp.N() > this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() > this.GetColumnPrecision(nColIndex) )
 						{
-							bufTemp.D(this.GetColumnPrecision(nColIndex));
+							bufTemp.Truncate(this.GetColumnPrecision(nColIndex));
 						}
 
 						// Padded with zeros.
-						while ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						while ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
 						{
-							bufTemp.a(ValueConverter.j("0", this.centerPadding));
+							bufTemp.AppendBytes(ValueConverter.EncodeText("0", this.centerPadding));
 						}
 
-						bufRow.t(bufTemp.b());
+						bufRow.AppendBytes(bufTemp.GetBytes());
 
 						break;
 				
@@ -616,19 +616,19 @@ namespace App.Collections
 						// Convert in center padding mode.
 						if ( this.centerPadding == true )
 						{
-							bufTemp.C(NumberFormatter.q(bufTemp.b()));
-							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+							bufTemp.SetText(NumberFormatter.ToText(bufTemp.GetBytes()));
+							bufTemp.SetBytes(ValueConverter.EncodeText(bufTemp.GetText(), true));
 						}
 
 						// Check data length.
-						if ( bufTemp.N() > this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() > this.GetColumnPrecision(nColIndex) )
 						{
 							// Trim if it is too longer.
-							bufTemp.D(this.GetColumnPrecision(nColIndex));
+							bufTemp.Truncate(this.GetColumnPrecision(nColIndex));
 						}
 
 						// Align to right.
-						if ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
 						{
 							// Numeric text is right-aligned. Without center padding, the gap is
 							// filled with '0'. With center padding, half the gap is filled, for
@@ -637,24 +637,24 @@ namespace App.Collections
 
 							if ( this.centerPadding == false )
 							{
-								strAlign.H(this.GetColumnPrecision(nColIndex) - bufTemp.N(), '0');
+								strAlign.AppendRepeated(this.GetColumnPrecision(nColIndex) - bufTemp.GetLength(), '0');
 							}
 							else
 							{
-								int nAlignBlankCount = (this.GetColumnPrecision(nColIndex) - bufTemp.N()) / 2;
+								int nAlignBlankCount = (this.GetColumnPrecision(nColIndex) - bufTemp.GetLength()) / 2;
 
 								for ( int i = 0; i < nAlignBlankCount; ++i )
 								{
-									strAlign.o(ValueConverter.j("0", true));
+									strAlign.AppendUtf8(ValueConverter.EncodeText("0", true));
 								}
 							}
 
-							strAlign.a(bufTemp.a());
+							strAlign.Append(bufTemp.GetText());
 
-							bufTemp.s(strAlign);
+							bufTemp.SetText(strAlign);
 						}
 									
-						bufRow.t(bufTemp.b());
+						bufRow.AppendBytes(bufTemp.GetBytes());
 
 						break;
 
@@ -664,81 +664,81 @@ namespace App.Collections
 						// Convert in center padding mode.
 						if ( this.centerPadding == true )
 						{
-							bufTemp.C(NumberFormatter.q(bufTemp.b()));
-							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+							bufTemp.SetText(NumberFormatter.ToText(bufTemp.GetBytes()));
+							bufTemp.SetBytes(ValueConverter.EncodeText(bufTemp.GetText(), true));
 						}
 
 						// Check data length.
-						if ( bufTemp.N() > this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() > this.GetColumnPrecision(nColIndex) )
 						{
 							// Trim if it is too longer.
-							bufTemp.D(this.GetColumnPrecision(nColIndex));
+							bufTemp.Truncate(this.GetColumnPrecision(nColIndex));
 						}
 
 						// Paded by space
-						while ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						while ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
 						{
-							bufTemp.a(ValueConverter.j(" ", this.centerPadding));
+							bufTemp.AppendBytes(ValueConverter.EncodeText(" ", this.centerPadding));
 						}
 
-						bufRow.t(bufTemp.b());
+						bufRow.AppendBytes(bufTemp.GetBytes());
 						
 						break;
 
 					case TypePacked:		// Packed num.
 						// Set '0' if it is empty.
-						if ( bufTemp.N() == 0 )
-							(bufTemp).C("0");
+						if ( bufTemp.GetLength() == 0 )
+							(bufTemp).SetText("0");
 						
 						// Convert in center padding mode.
 						if ( this.centerPadding == true )
 						{
-							bufTemp.W(ValueConverter.j(bufTemp.a(), true));
+							bufTemp.SetBytes(ValueConverter.EncodeText(bufTemp.GetText(), true));
 						}
 
 						// The packed output is sized from the column. tSqlLibrary.Q converts the
 						// text into exactly that many bytes.
-						byte[] bufPack = new byte[Col.o()];
-						tSqlLibrary.Q(bufTemp.b(), bufTemp.N(), ref Col.y, bufPack, bufPack.Length);
-						bufRow.t(bufPack);
+						byte[] bufPack = new byte[Col.GetLength()];
+						tSqlLibrary.Pack(bufTemp.GetBytes(), bufTemp.GetLength(), ref Col.decimals, bufPack, bufPack.Length);
+						bufRow.AppendBytes(bufPack);
 
 						break;
 
 					default:
 						// Other types are padded with NUL characters to the column length.
-						while ( bufTemp.N() < this.GetColumnPrecision(nColIndex) )
+						while ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
 						{
-							bufTemp.M((char)(0));
+							bufTemp.AppendChar((char)(0));
 						}
 
 
-						bufRow.t(bufTemp.b());
+						bufRow.AppendBytes(bufTemp.GetBytes());
 						
 						break;
 				}
 			}
 
 			// Align end boundary of row.
-			while ( bufRow.j() < this.GetLineLength() )
+			while ( bufRow.GetLength() < this.GetLineLength() )
 			{
-				bufRow.P(0x20);
+				bufRow.AppendByte(0x20);
 			}
 
-			return (bufRow.W());
+			return (bufRow.GetBytes());
 		}
 
 		// Get buffered row data.
 		public byte[] GetBufferedRowData(int nRowIndex)
 		{
 			// Check row count.
-			if ( nRowIndex >= this.bufferedRows.E() )
+			if ( nRowIndex >= this.bufferedRows.GetCount() )
 				throw (new DbException(508, "Error indexing row in GetRowData."));
 
 			// Move to insert row.
-			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.H(nRowIndex);
+			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.GetBufferedRow(nRowIndex);
 
 			// Get row buffer.
-			byte[] vBufferRow = bufRowTemp.W();
+			byte[] vBufferRow = bufRowTemp.GetBytes();
 
 			// Build buffer array.
 			return (vBufferRow);
@@ -748,14 +748,14 @@ namespace App.Collections
 		public int SetBufferedRowData(int nRowIndex, byte[] vBufferRow)
 		{
 			// Check row count.
-			if ( nRowIndex >= this.bufferedRows.E() )
+			if ( nRowIndex >= this.bufferedRows.GetCount() )
 				throw (new DbException(508, "Error indexing row in GetRowData."));
 
 			// Move to insert row.
-			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.H(nRowIndex);
+			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.GetBufferedRow(nRowIndex);
 
 			// Set row buffer.
-			bufRowTemp.C(vBufferRow);
+			bufRowTemp.SetBytes(vBufferRow);
 
 			return 0;
 		}
@@ -776,22 +776,22 @@ namespace App.Collections
 				if ( bIsInParam == true )
 				{
 					// Get table handle from specific api.
-					sqlRet = tDataAccess.t(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.GetTable(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
 
 					// A non-zero return, error detail set, or a null handle each count as failure.
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 || pTable == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't get table parameter handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't get table parameter handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 				else
 				{
 					// Get table handle from specific api.
-					sqlRet = tDataAccess.a(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.GetStructure(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
 
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 || pTable == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't get structure parameter handle, structure name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't get structure parameter handle, structure name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 
@@ -808,50 +808,50 @@ namespace App.Collections
 				this.tableName = sTableName;
 
 				// Get table parameter type.
-				IntPtr pDataType = tDataAccess.Mv(sApiName, tDataAccess.bqg, this.typeName, ref sqlErrorInfo);
+				IntPtr pDataType = tDataAccess.GetTypeDesc(sApiName, tDataAccess.ConnectionHandle, this.typeName, ref sqlErrorInfo);
 
-				if ( sqlErrorInfo.f != 0 || pDataType == System.IntPtr.Zero )
+				if ( sqlErrorInfo.Code != 0 || pDataType == System.IntPtr.Zero )
 				{
-					throw (tDataAccess.Z(808, "Can't get table parameter type, data type: " + this.typeName + ".", ref sqlErrorInfo));
+					throw (tDataAccess.CreateError(808, "Can't get table parameter type, data type: " + this.typeName + ".", ref sqlErrorInfo));
 				}
 
 				// Check bind method.
 				if ( bIsInParam == true )
 				{
 					// Create table handler.
-					this.pTableHandle = tDataAccess.pj(pDataType, ref sqlErrorInfo);
+					this.pTableHandle = tDataAccess.CreateTable(pDataType, ref sqlErrorInfo);
 
-					if ( sqlErrorInfo.f != 0 || this.pTableHandle == System.IntPtr.Zero )
+					if ( sqlErrorInfo.Code != 0 || this.pTableHandle == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't create table handler, table type: " + this.typeName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't create table handler, table type: " + this.typeName + ".", ref sqlErrorInfo));
 					}
 
 					// The new handle is attached to the parameter before rows are written into it.
 					pTable = this.pTableHandle;
-					sqlRet = tDataAccess.Q(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.SetTable(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, pTable, ref sqlErrorInfo);
 
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 					{
-						throw (tDataAccess.Z(802, "Error when setting table handler, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(802, "Error when setting table handler, table name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 				else
 				{
 					// Create structure handler.
-					this.pTableHandle = tDataAccess.pk(pDataType, ref sqlErrorInfo);
+					this.pTableHandle = tDataAccess.CreateStructure(pDataType, ref sqlErrorInfo);
 
-					if ( sqlErrorInfo.f != 0 || this.pTableHandle == System.IntPtr.Zero )
+					if ( sqlErrorInfo.Code != 0 || this.pTableHandle == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't create structure handler, data type: " + this.typeName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't create structure handler, data type: " + this.typeName + ".", ref sqlErrorInfo));
 					}
 
 					// Set structure handler.
 					pTable = this.pTableHandle;
-					sqlRet = tDataAccess.Y(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.SetStructure(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, pTable, ref sqlErrorInfo);
 
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 					{
-						throw (tDataAccess.Z(802, "Error when setting structure handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(802, "Error when setting structure handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 			}
@@ -860,25 +860,25 @@ namespace App.Collections
 			if ( bIsInParam == true )
 			{
 				// Delete all.
-				sqlRet = tDataAccess.MG(sApiName, this.tableName, pTable, ref sqlErrorInfo);
+				sqlRet = tDataAccess.DeleteAllRows(sApiName, this.tableName, pTable, ref sqlErrorInfo);
 
-				if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+				if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 				{
-					throw (tDataAccess.Z(802, "Error when deleting data in table parameter, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					throw (tDataAccess.CreateError(802, "Error when deleting data in table parameter, table name: " + this.tableName + ".", ref sqlErrorInfo));
 				}
 
 				// Exactly one native row is created for each local row, in the same order.
-				for ( int i = 0; i < this.rows.E(); ++i )
+				for ( int i = 0; i < this.rows.GetCount(); ++i )
 				{
 					// Create new row data.
-					IntPtr pRowOfTable = tDataAccess.MP(sApiName, this.tableName, pTable, ref sqlErrorInfo);
+					IntPtr pRowOfTable = tDataAccess.AppendNewRow(sApiName, this.tableName, pTable, ref sqlErrorInfo);
 
-					if ( pRowOfTable == System.IntPtr.Zero || sqlErrorInfo.f != 0 )
+					if ( pRowOfTable == System.IntPtr.Zero || sqlErrorInfo.Code != 0 )
 					{
-						throw (tDataAccess.Z(808, "Error creating row in table type parameter, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Error creating row in table type parameter, table name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 
-					TableRow tRow = (TableRow)this.rows.Y(i);
+					TableRow tRow = (TableRow)this.rows.GetItem(i);
 
 					this.SetStructureValues(sApiName, i, tDataAccess, tRow, pRowOfTable);
 				}
@@ -886,7 +886,7 @@ namespace App.Collections
 			else
 			{
 				// Move to first row.
-				TableRow tRow = (TableRow)this.rows.Y(0);
+				TableRow tRow = (TableRow)this.rows.GetItem(0);
 
 				this.SetStructureValues(sApiName, 0, tDataAccess, tRow, this.pTableHandle);
 			}
@@ -901,41 +901,41 @@ namespace App.Collections
 			// Set column parameter value.
 			string sParamName = this.tableName + "_" + iRowIndex;
 
-			for ( int j = 0; j < tRow.b(); ++j )
+			for ( int j = 0; j < tRow.GetCellCount(); ++j )
 			{
-				string sColumnName = tRow.j(j);
-				int nColumnTypeNum = tRow.R(j);
-				gdy bufCell = new gdy();
-				bufCell.W(tRow.b(j));
+				string sColumnName = tRow.GetCellName(j);
+				int nColumnTypeNum = tRow.GetCellTypeCode(j);
+				Utf8Buffer bufCell = new Utf8Buffer();
+				bufCell.SetBytes(tRow.GetCellData(j));
 
 				switch ( nColumnTypeNum )
 				{
 					case TypeInt2:
-						sqlRet = tDataAccess.F(sApiName, sParamName, pStruct, sColumnName, (short)bufCell.j(), ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetInt2(sApiName, sParamName, pStruct, sColumnName, (short)bufCell.GetNumber(), ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
 						break;
 
 					case TypeInt1:
-						sqlRet = tDataAccess.p(sApiName, sParamName, pStruct, sColumnName, (byte)bufCell.j(), ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetInt1(sApiName, sParamName, pStruct, sColumnName, (byte)bufCell.GetNumber(), ref sqlErrorInfo);
 						
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
 						break;
 
 					case TypeInt4:
-						sqlRet = tDataAccess.U(sApiName, sParamName, pStruct, sColumnName, bufCell.j(), ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetInt(sApiName, sParamName, pStruct, sColumnName, bufCell.GetNumber(), ref sqlErrorInfo);
 						
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
 						break;
@@ -948,38 +948,38 @@ namespace App.Collections
 						{
 							// Text that does not parse as a number is sent as 0.0 instead of
 							// failing the call.
-							dVal = double.Parse(bufCell.a());
+							dVal = double.Parse(bufCell.GetText());
 						}
 						catch (System.Exception)
 						{
 							dVal = 0.0;
 						}
 
-						sqlRet = tDataAccess.A(sApiName, sParamName, pStruct, sColumnName, dVal, ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetFloat(sApiName, sParamName, pStruct, sColumnName, dVal, ref sqlErrorInfo);
 						
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
 						break;
 					
 					case TypeDecF16:
-						sqlRet = tDataAccess.T(sApiName, sParamName, pStruct, sColumnName, bufCell.b(), ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetDecF16(sApiName, sParamName, pStruct, sColumnName, bufCell.GetBytes(), ref sqlErrorInfo);
 						
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Fill type ptDecF16 parameter value error, table name: " + this.tableName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Fill type ptDecF16 parameter value error, table name: " + this.tableName + ".", ref sqlErrorInfo));
 						}
 
 						break;
 
 					case TypeDecF34:
-						sqlRet = tDataAccess.D(sApiName, sParamName, pStruct, sColumnName, bufCell.b(), ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetDecF34(sApiName, sParamName, pStruct, sColumnName, bufCell.GetBytes(), ref sqlErrorInfo);
 						
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Fill type ptDecF34 parameter value error, table name: " + this.tableName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Fill type ptDecF34 parameter value error, table name: " + this.tableName + ".", ref sqlErrorInfo));
 						}
 
 						break;
@@ -987,18 +987,18 @@ namespace App.Collections
 					case TypeTable:
 						// -1 means no sub-table is registered for this cell, so the cell is
 						// skipped rather than bound.
-						if ( tRow.q(j) != -1 )
+						if ( tRow.GetSubTableIndex(j) != -1 )
 						{
-							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							TableParameter tTable = tDataAccess.GetSubTable(tRow.GetSubTableIndex(j));
 							tTable.BindTableParameter(sApiName, sParamName, tDataAccess, pStruct, true, sColumnName, true);
 						}
 
 						break;
 
 					case TypeStructure:
-						if ( tRow.q(j) != -1 )
+						if ( tRow.GetSubTableIndex(j) != -1 )
 						{
-							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							TableParameter tTable = tDataAccess.GetSubTable(tRow.GetSubTableIndex(j));
 							tTable.BindTableParameter(sApiName, sParamName, tDataAccess, pStruct, true, sColumnName, false);
 						}
 
@@ -1014,24 +1014,24 @@ namespace App.Collections
 					case TypeString:
 					case TypeXString:
 						// Set character value.
-						char[] cBuffer = bufCell.a().ToCharArray();
+						char[] cBuffer = bufCell.GetText().ToCharArray();
 
-						sqlRet = tDataAccess.O(sApiName, sParamName, pStruct, sColumnName, cBuffer, (uint)cBuffer.Length, ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetChars(sApiName, sParamName, pStruct, sColumnName, cBuffer, (uint)cBuffer.Length, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
 						break;
 
 					default:
 						// Set raw byte value.
-						sqlRet = tDataAccess.E(sApiName, sParamName, pStruct, sColumnName, bufCell.b(), (uint)bufCell.N(), ref sqlErrorInfo);
+						sqlRet = tDataAccess.SetBytes(sApiName, sParamName, pStruct, sColumnName, bufCell.GetBytes(), (uint)bufCell.GetLength(), ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Error setting row data in table type parameter, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
 						break;
@@ -1054,21 +1054,21 @@ namespace App.Collections
 				if ( bIsOutParam == true )
 				{
 					// Get table handle from specific api.
-					sqlRet = tDataAccess.t(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.GetTable(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
 
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 || pTable == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't get table parameter handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't get table parameter handle, table name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 				else
 				{
 					// Get table handle from specific api.
-					sqlRet = tDataAccess.a(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.GetStructure(sApiName, sApiParamName, this.typeName, nTableType, this.tableName, ref pTable, ref sqlErrorInfo);
 
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 || pTable == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't get structure parameter handle, structure name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't get structure parameter handle, structure name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 
@@ -1089,11 +1089,11 @@ namespace App.Collections
                 
 				// Get table rows in output table handle.
 				uint iRowCnt = 0;
-				sqlRet = tDataAccess.Z(sApiName, this.tableName, pTable, ref iRowCnt, ref sqlErrorInfo);
+				sqlRet = tDataAccess.GetRowCount(sApiName, this.tableName, pTable, ref iRowCnt, ref sqlErrorInfo);
 
-				if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+				if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 				{
-					throw (tDataAccess.Z(802, "Can't get table parameter row count, table name: " + this.tableName + ".", ref sqlErrorInfo));
+					throw (tDataAccess.CreateError(802, "Can't get table parameter row count, table name: " + this.tableName + ".", ref sqlErrorInfo));
 				}
 
 				// The table is moved to its first row only when there are rows. For an empty
@@ -1101,28 +1101,28 @@ namespace App.Collections
 				if ( iRowCnt != 0 )
 				{
 					// Move the first row.
-					sqlRet = tDataAccess.Mx(sApiName, this.tableName, pTable, ref sqlErrorInfo);
+					sqlRet = tDataAccess.MoveToFirstRow(sApiName, this.tableName, pTable, ref sqlErrorInfo);
 
-					if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+					if ( sqlRet != 0 || sqlErrorInfo.Code != 0 || pTable == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(802, "Can't move table parameter to first row, table name: " + this.tableName + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(802, "Can't move table parameter to first row, table name: " + this.tableName + ".", ref sqlErrorInfo));
 					}
 				}
 
 				for ( uint i = 0; i < iRowCnt; ++i )
 				{
-					IntPtr pRowOfTable = tDataAccess.pH(pTable, ref sqlErrorInfo);
+					IntPtr pRowOfTable = tDataAccess.GetCurrentRow(pTable, ref sqlErrorInfo);
 
-					if ( sqlErrorInfo.f != 0 || pRowOfTable == System.IntPtr.Zero )
+					if ( sqlErrorInfo.Code != 0 || pRowOfTable == System.IntPtr.Zero )
 					{
-						throw (tDataAccess.Z(808, "Can't get table parameter row handle, table name: " + this.tableName + ", row index: " + i + ".", ref sqlErrorInfo));
+						throw (tDataAccess.CreateError(808, "Can't get table parameter row handle, table name: " + this.tableName + ", row index: " + i + ".", ref sqlErrorInfo));
 					}
 
 					// Create new row.
 					this.FlushRows();
 
 					// Get row data.
-					TableRow tRow = (TableRow)this.rows.Y((int)i);
+					TableRow tRow = (TableRow)this.rows.GetItem((int)i);
 
 					// Set row data from data handle.
 					this.GetStructureValues(sApiName, (int)i, tDataAccess, tRow, pRowOfTable);
@@ -1131,11 +1131,11 @@ namespace App.Collections
 					if ( i != iRowCnt - 1 )
 					{
 						// Move to next record of outputed table.
-						sqlRet = tDataAccess.pc(pTable, ref sqlErrorInfo);
+						sqlRet = tDataAccess.MoveToNextRow(pTable, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 || pTable == System.IntPtr.Zero )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 || pTable == System.IntPtr.Zero )
 						{
-							throw (tDataAccess.Z(802, "Can't move table parameter to next row, table name: " + this.tableName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Can't move table parameter to next row, table name: " + this.tableName + ".", ref sqlErrorInfo));
 						}
 					}
 				}
@@ -1143,7 +1143,7 @@ namespace App.Collections
 			else
 			{
 				// Move to first row.
-				TableRow tRowData = (TableRow)this.rows.Y(0);
+				TableRow tRowData = (TableRow)this.rows.GetItem(0);
 
 				this.GetStructureValues(sApiName, 0, tDataAccess, tRowData, this.pTableHandle);
 			}
@@ -1158,11 +1158,11 @@ namespace App.Collections
 			// Set column parameter value.
 			string sParamName = this.tableName + "_" + iRowIndex;
 
-			for ( int j = 0; j < tRow.b(); ++j )
+			for ( int j = 0; j < tRow.GetCellCount(); ++j )
 			{
-				string sColumnName = tRow.j(j);
-				int nColumnType = tRow.R(j);
-				TableColumn tColumn = (TableColumn)tRow.R().Y(j);
+				string sColumnName = tRow.GetCellName(j);
+				int nColumnType = tRow.GetCellTypeCode(j);
+				TableColumn tColumn = (TableColumn)tRow.GetCells().GetItem(j);
 
 				switch ( nColumnType )
 				{
@@ -1170,14 +1170,14 @@ namespace App.Collections
 					{
 						short nValue = 0;
 
-						sqlRet = tDataAccess.w(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetInt2(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get type ptInt2 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get type ptInt2 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 					
-						tColumn.bwe = NumberFormatter.ff(nValue + "");
+						tColumn.data = NumberFormatter.FromIntegerText(nValue + "");
 						break;
 					}
 				
@@ -1185,14 +1185,14 @@ namespace App.Collections
 					{
 						byte nValue = 0;
 					
-						sqlRet = tDataAccess.j(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetInt1(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
 					
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get type ptInt1 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get type ptInt1 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
-						tColumn.bwe = NumberFormatter.ff(nValue + "");
+						tColumn.data = NumberFormatter.FromIntegerText(nValue + "");
 						break;
 					}
 				
@@ -1200,14 +1200,14 @@ namespace App.Collections
 					{
 						int nValue = 0;
 					
-						sqlRet = tDataAccess.r(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetInt(sApiName, sParamName, pStruct, sColumnName, ref nValue, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get type ptInt table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get type ptInt table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 					
-						tColumn.bwe = NumberFormatter.ff(nValue + "");
+						tColumn.data = NumberFormatter.FromIntegerText(nValue + "");
 						break;
 					}
 				
@@ -1216,14 +1216,14 @@ namespace App.Collections
 					{
 						double dValue = 0.0;
 					
-						sqlRet = tDataAccess.I(sApiName, sParamName, pStruct, sColumnName, ref dValue, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetFloat(sApiName, sParamName, pStruct, sColumnName, ref dValue, ref sqlErrorInfo);
 					
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
-						tColumn.bwe = NumberFormatter.fH(dValue + "");
+						tColumn.data = NumberFormatter.FromNumberText(dValue + "");
 						break;
 					}
 				
@@ -1233,14 +1233,14 @@ namespace App.Collections
 						// 16-digit type and 16 bytes for the 34-digit type.
 						byte[] vBuffer = new byte[8];
 
-						sqlRet = tDataAccess.q(sApiName, sParamName, pStruct, sColumnName, vBuffer, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetDecF16(sApiName, sParamName, pStruct, sColumnName, vBuffer, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
-						tColumn.bwe = vBuffer;
+						tColumn.data = vBuffer;
 						break;
 					}
 				
@@ -1248,63 +1248,63 @@ namespace App.Collections
 					{
 						byte[] vBuffer = new byte[16];
 
-						sqlRet = tDataAccess.x(sApiName, sParamName, pStruct, sColumnName, vBuffer, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetDecF34(sApiName, sParamName, pStruct, sColumnName, vBuffer, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
-						tColumn.bwe = vBuffer;
+						tColumn.data = vBuffer;
 						break;
 					}
 				
 					case TypeTable:
-						if ( tRow.q(j) != -1 )
+						if ( tRow.GetSubTableIndex(j) != -1 )
 						{
-							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							TableParameter tTable = tDataAccess.GetSubTable(tRow.GetSubTableIndex(j));
 							tTable.BindTableRows(sApiName, sParamName, tDataAccess, pStruct, true, true);
 						}
 						else
 						{
 							// Get second level table handle, and create this sub table.
 							IntPtr pTableOfStruct = System.IntPtr.Zero;
-							sqlRet = tDataAccess.t(sApiName, sParamName, "", pStruct, sColumnName, ref pTableOfStruct, ref sqlErrorInfo);
+							sqlRet = tDataAccess.GetTable(sApiName, sParamName, "", pStruct, sColumnName, ref pTableOfStruct, ref sqlErrorInfo);
 
-							if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+							if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 							{
-								throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+								throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 							}
 							
 							if ( pTableOfStruct != System.IntPtr.Zero )
 							{
-								IntPtr pRowType = tDataAccess.ME(sApiName, sParamName, pTableOfStruct, ref sqlErrorInfo);
+								IntPtr pRowType = tDataAccess.DescribeType(sApiName, sParamName, pTableOfStruct, ref sqlErrorInfo);
 
-								if ( sqlErrorInfo.f != 0 || pRowType == System.IntPtr.Zero )
+								if ( sqlErrorInfo.Code != 0 || pRowType == System.IntPtr.Zero )
 								{
-									throw (tDataAccess.Z(808, "Can't get table type column failed, column name: " + sColumnName + ".", ref sqlErrorInfo));
+									throw (tDataAccess.CreateError(808, "Can't get table type column failed, column name: " + sColumnName + ".", ref sqlErrorInfo));
 								}
 
 								uint iRowLineLength = 0;
 								uint iDataLineLength = 0;
 
-								sqlRet = tDataAccess.y(sApiName, sParamName, pRowType, ref iRowLineLength, ref iDataLineLength, ref sqlErrorInfo);
+								sqlRet = tDataAccess.GetTypeLength(sApiName, sParamName, pRowType, ref iRowLineLength, ref iDataLineLength, ref sqlErrorInfo);
 
-								if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+								if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 								{
-									throw (tDataAccess.Z(802, "Error getting table line length.", ref sqlErrorInfo));
+									throw (tDataAccess.CreateError(802, "Error getting table line length.", ref sqlErrorInfo));
 								}
 
-								tDataAccess.g(sColumnName, (int)iRowLineLength, pRowType, true);
+								tDataAccess.AddSubTable(sColumnName, (int)iRowLineLength, pRowType, true);
 								// The sub-table just registered by g() is taken to be the last
 								// entry, at index q() - 1. That index is then stored in the row,
 								// so later passes reuse this sub-table instead of looking it up
 								// again.
-								int iSubCount = tDataAccess.q() - 1;
+								int iSubCount = tDataAccess.GetSubTableCount() - 1;
 
-								tRow.G(j, iSubCount);
+								tRow.SetSubTableIndex(j, iSubCount);
 
-								TableParameter tTable = tDataAccess.q(iSubCount);
+								TableParameter tTable = tDataAccess.GetSubTable(iSubCount);
 								tTable.SetTableHandle(pTableOfStruct);
 								// The nested table reads its own rows through the handle set just
 								// above. Because the default bind is used, no new native lookup is
@@ -1315,47 +1315,47 @@ namespace App.Collections
 						break;
 
 					case TypeStructure:
-						if ( tRow.q(j) != -1 )
+						if ( tRow.GetSubTableIndex(j) != -1 )
 						{
-							TableParameter tTable = tDataAccess.q(tRow.q(j));
+							TableParameter tTable = tDataAccess.GetSubTable(tRow.GetSubTableIndex(j));
 							tTable.BindTableRows(sApiName, sParamName, tDataAccess, pStruct, true, false);
 						}
 						else
 						{
 							// Get second level sub table handle.
 							IntPtr pStructOfStruct = System.IntPtr.Zero;
-							sqlRet = tDataAccess.a(sApiName, sParamName, "", pStruct, sColumnName, ref pStructOfStruct, ref sqlErrorInfo);
+							sqlRet = tDataAccess.GetStructure(sApiName, sParamName, "", pStruct, sColumnName, ref pStructOfStruct, ref sqlErrorInfo);
 
-							if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+							if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 							{
-								throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
+								throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 							}
 							
 							if ( pStructOfStruct != System.IntPtr.Zero )
 							{
-								IntPtr pStructType = tDataAccess.ME(sApiName, sParamName, pStructOfStruct, ref sqlErrorInfo);
+								IntPtr pStructType = tDataAccess.DescribeType(sApiName, sParamName, pStructOfStruct, ref sqlErrorInfo);
 
-								if ( sqlErrorInfo.f != 0 || pStructType == System.IntPtr.Zero )
+								if ( sqlErrorInfo.Code != 0 || pStructType == System.IntPtr.Zero )
 								{
-									throw (tDataAccess.Z(808, "Can't get structure type column failed, column name: " + sColumnName + ".", ref sqlErrorInfo));
+									throw (tDataAccess.CreateError(808, "Can't get structure type column failed, column name: " + sColumnName + ".", ref sqlErrorInfo));
 								}
 
 								uint iRowLineLength = 0;
 								uint iDataLineLength = 0;
 
-								sqlRet = tDataAccess.y(sApiName, sParamName, pStructType, ref iRowLineLength, ref iDataLineLength, ref sqlErrorInfo);
+								sqlRet = tDataAccess.GetTypeLength(sApiName, sParamName, pStructType, ref iRowLineLength, ref iDataLineLength, ref sqlErrorInfo);
 
-								if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+								if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 								{
-									throw (tDataAccess.Z(802, "Error getting structure line length.", ref sqlErrorInfo));
+									throw (tDataAccess.CreateError(802, "Error getting structure line length.", ref sqlErrorInfo));
 								}
 
-								tDataAccess.g(sColumnName, (int)iRowLineLength, pStructType, false);
-								int iSubStructCount = tDataAccess.q() - 1;
+								tDataAccess.AddSubTable(sColumnName, (int)iRowLineLength, pStructType, false);
+								int iSubStructCount = tDataAccess.GetSubTableCount() - 1;
 
-								tRow.G(j, iSubStructCount);
+								tRow.SetSubTableIndex(j, iSubStructCount);
 
-								TableParameter tTable = tDataAccess.q(iSubStructCount);
+								TableParameter tTable = tDataAccess.GetSubTable(iSubStructCount);
 								tTable.SetTableHandle(pStructOfStruct);
 								tTable.BindTableRows(sApiName, sParamName, tDataAccess, pStruct, true, false);
 							}
@@ -1375,14 +1375,14 @@ namespace App.Collections
 						// The buffer holds twice the column's w value plus one character, so the
 						// native call has room for wide text and a terminator. Only the first
 						// nOutDataLength characters are kept afterwards.
-						string strBuffer = new string(new char[tColumn.w * 2 + 1]);
+						string strBuffer = new string(new char[tColumn.length * 2 + 1]);
 						uint nOutDataLength = 0;
 						
-						sqlRet = tDataAccess.A(sApiName, sParamName, pStruct, sColumnName, strBuffer, (uint)strBuffer.Length, ref nOutDataLength, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetString(sApiName, sParamName, pStruct, sColumnName, strBuffer, (uint)strBuffer.Length, ref nOutDataLength, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 						
 						string strVal = strBuffer.Substring(0, (int)nOutDataLength);
@@ -1400,27 +1400,27 @@ namespace App.Collections
 						}
 
 						// Build output.
-						tColumn.bwe = NumberFormatter.fH(strVal);
+						tColumn.data = NumberFormatter.FromNumberText(strVal);
 
 						break;
 					}
 
 					default:
 					{
-						byte[] vBufferRow = new byte[tColumn.w];
+						byte[] vBufferRow = new byte[tColumn.length];
 						uint nOutDataLength = 0;
 						
-						sqlRet = tDataAccess.K(sApiName, sParamName, pStruct, sColumnName, vBufferRow, (uint)tColumn.w, ref nOutDataLength, ref sqlErrorInfo);
+						sqlRet = tDataAccess.GetXString(sApiName, sParamName, pStruct, sColumnName, vBufferRow, (uint)tColumn.length, ref nOutDataLength, ref sqlErrorInfo);
 
-						if ( sqlRet != 0 || sqlErrorInfo.f != 0 )
+						if ( sqlRet != 0 || sqlErrorInfo.Code != 0 )
 						{
-							throw (tDataAccess.Z(802, "Get table column value error, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
+							throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", row name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 						
 						// Only the bytes the native call reports are copied, so the stored value
 						// can be shorter than the column's w value.
-						tColumn.bwe = new byte[nOutDataLength];
-						System.Array.Copy(vBufferRow, 0, tColumn.bwe, 0, (int)nOutDataLength);
+						tColumn.data = new byte[nOutDataLength];
+						System.Array.Copy(vBufferRow, 0, tColumn.data, 0, (int)nOutDataLength);
 
 						break;
 					}
@@ -1436,7 +1436,7 @@ namespace App.Collections
 	
 		public TableRow GetRow(int nIndex)
 		{
-			TableRow tRow = (TableRow)this.rows.Y(nIndex);
+			TableRow tRow = (TableRow)this.rows.GetItem(nIndex);
 
 			return tRow;
 		}
@@ -1446,15 +1446,15 @@ namespace App.Collections
 		{
 			int iRet = 0;
 			
-			strText.b('<');
-			strText.a(this.GetTableName());
-			strText.b('>');
+			strText.AppendChar('<');
+			strText.Append(this.GetTableName());
+			strText.AppendChar('>');
 
 			this.WriteXmlRows(strText, tSqlLib);
 	
-			strText.a("</");
-			strText.a(this.GetTableName());
-			strText.b('>');
+			strText.Append("</");
+			strText.Append(this.GetTableName());
+			strText.AppendChar('>');
 
 			return iRet;
 		}
@@ -1474,18 +1474,18 @@ namespace App.Collections
 
 			if ( bOneRow == false )
 			{
-				for ( int iRowIndex = 0; iRowIndex < this.rows.E(); ++iRowIndex )
+				for ( int iRowIndex = 0; iRowIndex < this.rows.GetCount(); ++iRowIndex )
 				{
-					TableRow iRow = (TableRow)this.rows.Y(iRowIndex);
-					strXmlText.a("<item>");
+					TableRow iRow = (TableRow)this.rows.GetItem(iRowIndex);
+					strXmlText.Append("<item>");
 					WriteRow(strXmlText, iRow, tSqlLib);
-					strXmlText.a("</item>");
+					strXmlText.Append("</item>");
 				}
 			}
 			else
 			{
 				// One-row mode writes row 0 only, without an item tag.
-				TableRow iRow = (TableRow)this.rows.Y(0);
+				TableRow iRow = (TableRow)this.rows.GetItem(0);
 				WriteRow(strXmlText, iRow, tSqlLib);
 			}
 
@@ -1503,84 +1503,84 @@ namespace App.Collections
 
 			for ( int nColumnIndex = 0; nColumnIndex < this.GetColumnCount(); ++nColumnIndex )
 			{
-				TableColumn tColumn = (TableColumn)(tRow.R()).Y(nColumnIndex);
+				TableColumn tColumn = (TableColumn)(tRow.GetCells()).GetItem(nColumnIndex);
 
 				// Set xml tag for a new table.
-				if ( !(strTableTag.s(this.GetColumnDefault(nColumnIndex))) )
+				if ( !(strTableTag.TextEquals(this.GetColumnDefault(nColumnIndex))) )
 				{
 					// End of previous second level table tag
-					if ( strTableTag.s() > 0 )
+					if ( strTableTag.GetLength() > 0 )
 					{
-						strXmlText.a("</");
-						strXmlText.a(strTableTag.R());
-						strXmlText.b('>');
+						strXmlText.Append("</");
+						strXmlText.Append(strTableTag.GetText());
+						strXmlText.AppendChar('>');
 					}
 
 					// Set new Table tag.
-					strTableTag.E(this.GetColumnDefault(nColumnIndex));
+					strTableTag.SetText(this.GetColumnDefault(nColumnIndex));
 
 					// Set XML tag of second level table.
-					if ( strTableTag.s() > 0 )
+					if ( strTableTag.GetLength() > 0 )
 					{
-						strXmlText.b('<');
-						strXmlText.a(strTableTag.R());
-						strXmlText.b('>');
+						strXmlText.AppendChar('<');
+						strXmlText.Append(strTableTag.GetText());
+						strXmlText.AppendChar('>');
 					}
 				}
     
-				if ( tColumn.i() == TypeByte )
+				if ( tColumn.GetTypeCode() == TypeByte )
 				{
 					// Set byte buffer.
-					strRowBuffer.i(tColumn.R(), tColumn.R().Length);
+					strRowBuffer.SetBase64(tColumn.GetData(), tColumn.GetData().Length);
 				}
-				else if ( tColumn.i() == TypeTable )
+				else if ( tColumn.GetTypeCode() == TypeTable )
 				{
 					// Set output row data.
-					strRowBuffer.E(tColumn.j());
+					strRowBuffer.SetText(tColumn.GetText());
 
 					// The sub-table is written only when the cell text is empty and a registered
 					// index exists.
-					if ( tSqlLib != null && strRowBuffer.s() <= 0 && tColumn.E() >= 0 )
+					if ( tSqlLib != null && strRowBuffer.GetLength() <= 0 && tColumn.GetSubTableIndex() >= 0 )
 					{
-						this.WriteSubTable(strRowBuffer, tColumn.E(), tSqlLib);
+						this.WriteSubTable(strRowBuffer, tColumn.GetSubTableIndex(), tSqlLib);
 					}
 				}
 				else
 				{
 					// Set output row data.
-					strRowBuffer.E(tColumn.j());
+					strRowBuffer.SetText(tColumn.GetText());
 					
 					NormalizeText(strRowBuffer);
 				}
 
 				// Set begin xml tag for second level table,
-				if ( tColumn.N() > 0 )
+				if ( tColumn.GetNameLength() > 0 )
 				{
 					// Add xml tag for sub table.
-					strXmlText.b('<');
-					strXmlText.a(tColumn.U());
-					strXmlText.b('>');
+					strXmlText.AppendChar('<');
+					strXmlText.Append(tColumn.GetName());
+					strXmlText.AppendChar('>');
 				}
 
 				// Overwrite external buffer.
-				strXmlText.a(strRowBuffer.R());
+				strXmlText.Append(strRowBuffer.GetText());
 
 				// Set end xml tag for second level table.
-				if ( tColumn.N() > 0 )
+				if ( tColumn.GetNameLength() > 0 )
 				{
 					// Add xml tag for sub table.
-					strXmlText.a("</");
-					strXmlText.a(tColumn.U());
-					strXmlText.b('>');
+					strXmlText.Append("</");
+					strXmlText.Append(tColumn.GetName());
+					strXmlText.AppendChar('>');
 				}
 			}
 
 			// End of the last second level table tag.
-			if ( strTableTag.s() > 0 )
+			if ( strTableTag.GetLength() > 0 )
 			{
-				strXmlText.a("</");
-				strXmlText.a(strTableTag.R());
-				strXmlText.b('>');
+				strXmlText.Append("</");
+				strXmlText.Append(strTableTag.GetText());
+				strXmlText.AppendChar('>');
 			}
 
 			return iRet;
@@ -1597,7 +1597,7 @@ namespace App.Collections
 			else
 			{
 				// Get sub-table value.
-				TableParameter tTable = tSqlLib.q(nHandleIndex);
+				TableParameter tTable = tSqlLib.GetSubTable(nHandleIndex);
 
 				// Set table value.
 				tTable.WriteXmlRows(tBuffer, tSqlLib);
@@ -1610,9 +1610,9 @@ namespace App.Collections
 			int iRet = 0;
 
 			ParamNavigator tXmlReader = new ParamNavigator(null, new Object());
-			tXmlReader.i(true);
+			tXmlReader.SetUseLocalNames(true);
 
-			tXmlReader.M(strPath.R());
+			tXmlReader.LoadXml(strPath.GetText());
 
 			this.ReadXmlDocument(tXmlReader);
 
@@ -1635,17 +1635,17 @@ namespace App.Collections
 			// XML tag buffer
 			TextBuilder strTag = new TextBuilder();
 			// The table is looked up at the top level as "/" followed by the table name.
-			strTag.E("/");
-			strTag.a(this.GetTableName());
+			strTag.SetText("/");
+			strTag.Append(this.GetTableName());
 
-			if ( tXmlReader.to(strTag.R()) == false )
+			if ( tXmlReader.PathExists(strTag.GetText()) == false )
 			{
 				// Bad input XML: Can't find the output table.
 				return iRet;
 			}
 
 			// Get value item of this table.
-			tXmlReader.th(strTag.R());
+			tXmlReader.SelectPath(strTag.GetText());
 
 			// Set table column value from XML Input
 
@@ -1655,10 +1655,10 @@ namespace App.Collections
 				this.EnsureRowCount(1);
 
 				// Set table row value.
-				TableRow iRow = (TableRow)this.rows.Y(0);
+				TableRow iRow = (TableRow)this.rows.GetItem(0);
 
 				// Set xml tag
-				strTag.a("/");
+				strTag.Append("/");
 
 				// Set table line
 				this.ReadXmlRow(strTag, tXmlReader, iRow);
@@ -1666,22 +1666,22 @@ namespace App.Collections
 			else
 			{
 				// One row for every item.
-                this.EnsureRowCount(tXmlReader.rA());
+                this.EnsureRowCount(tXmlReader.GetChildCount());
 
 				// Save previous XML tag.
-				int iPos = strTag.s();
+				int iPos = strTag.GetLength();
 
 				for ( int iRowIndex = 0; iRowIndex < this.GetRowCount(); iRowIndex++ )
 				{
 					// Set table row value.
-					TableRow iRow = (TableRow)this.rows.Y(iRowIndex);
+					TableRow iRow = (TableRow)this.rows.GetItem(iRowIndex);
 
 					// Set XML tag for every row.
-					strTag.oo(iPos);
+					strTag.Truncate(iPos);
 					// Row paths use 1-based indices, for example the first row is "/T/[1]/".
-					strTag.a("/[");
-					strTag.C((iRowIndex + 1));
-					strTag.a("]/");
+					strTag.Append("/[");
+					strTag.AppendNumber((iRowIndex + 1));
+					strTag.Append("]/");
 
 					// Set row data from XML Input.
 					this.ReadXmlRow(strTag, tXmlReader, iRow);
@@ -1696,60 +1696,60 @@ namespace App.Collections
 		{
 			int iRet = 0;
 
-			int nOriPos = strXmlNodePath.s();
+			int nOriPos = strXmlNodePath.GetLength();
 			TextBuilder strNodeText = new TextBuilder();
 
 			// Move the first element.
-			tRow.U();
+			tRow.ClearValues();
 
 			// Read the columns value from XML Input.
 			for ( int j = 0; j < this.GetColumnCount(); ++j )
 			{
 				// Get column info.
-				TableColumn tColumn = (TableColumn)tRow.R().Y(j);
+				TableColumn tColumn = (TableColumn)tRow.GetCells().GetItem(j);
 
 				// Build column tag.
-				strXmlNodePath.oo(nOriPos);
+				strXmlNodePath.Truncate(nOriPos);
 
 				// Columns that belong to a group are read from a path nested under the group name.
 				if ( this.GetColumnDefaultLength(j) > 0 )
 				{
-					strXmlNodePath.a(this.GetColumnDefault(j));
-					strXmlNodePath.b('/');
+					strXmlNodePath.Append(this.GetColumnDefault(j));
+					strXmlNodePath.AppendChar('/');
 				}
 
-				strXmlNodePath.a(tColumn.U());
+				strXmlNodePath.Append(tColumn.GetName());
 
-				if ( tXmlReader.to(strXmlNodePath.R()) == true )
+				if ( tXmlReader.PathExists(strXmlNodePath.GetText()) == true )
 				{
 					// Get column value buffer.
-					tXmlReader.th(strXmlNodePath.R());
-					strNodeText.E(tXmlReader.rw());
+					tXmlReader.SelectPath(strXmlNodePath.GetText());
+					strNodeText.SetText(tXmlReader.GetSelectedText());
 
 					// Set into table column.
-					if ( tColumn.i() == TypeByte )
+					if ( tColumn.GetTypeCode() == TypeByte )
 					{
 						// Normalize the byte value.
-						strNodeText.i();
+						strNodeText.ConvertBase64ToHex();
 					}
-					else if ( tColumn.i() == TypeDate )
+					else if ( tColumn.GetTypeCode() == TypeDate )
 					{
 						// Normalize the date format.
 						StripDashes(strNodeText);
 					}
-					else if ( tColumn.i() == TypeTime )
+					else if ( tColumn.GetTypeCode() == TypeTime )
 					{
 						// Normalize the time format.
 						StripColons(strNodeText);
 					}
-					else if ( tColumn.i() == TypeTable )
+					else if ( tColumn.GetTypeCode() == TypeTable )
 					{
 						// Get the table content.
-						strNodeText.E(tXmlReader.rX());
+						strNodeText.SetText(tXmlReader.GetInnerXml());
 					}
 
 					// Set the column value.
-					tColumn.x(strNodeText.N(), 0, strNodeText.s());
+					tColumn.SetText(strNodeText.GetString(), 0, strNodeText.GetLength());
 				}
 			}
 
@@ -1772,17 +1772,17 @@ namespace App.Collections
 			// XML tag buffer
 			TextBuilder strTag = new TextBuilder();
 			// The table is looked up in the first element of the SOAP Body.
-			strTag.E("/Envelope/Body/[1]/");
-			strTag.a(this.GetTableName());
+			strTag.SetText("/Envelope/Body/[1]/");
+			strTag.Append(this.GetTableName());
 
-			if ( tSoapReader.P(strTag.R()) == false )
+			if ( tSoapReader.HasPath(strTag.GetText()) == false )
 			{
 				// Bad input XML: Can't find the output table.
 				return iRet;
 			}
 
 			// Get value item of this table.
-			tSoapReader.Y(strTag.R());
+			tSoapReader.Select(strTag.GetText());
 
 			// Set table column value from XML Input
 
@@ -1792,10 +1792,10 @@ namespace App.Collections
 				this.EnsureRowCount(1);
 
 				// Set table row value.
-				TableRow iRow = (TableRow)this.rows.Y(0);
+				TableRow iRow = (TableRow)this.rows.GetItem(0);
 
 				// Set xml tag
-				strTag.a("/");
+				strTag.Append("/");
 
 				// Set table line
 				this.ReadSoapRow(strTag, tSoapReader, iRow);
@@ -1803,21 +1803,21 @@ namespace App.Collections
 			else
 			{
 				// One row for every item.
-                this.EnsureRowCount(tSoapReader.tt());
+                this.EnsureRowCount(tSoapReader.CountChildElements());
 
 				// Save previous XML tag.
-				int iPos = strTag.s();
+				int iPos = strTag.GetLength();
 
 				for ( int iRowIndex = 0; iRowIndex < this.GetRowCount(); iRowIndex++ )
 				{
 					// Set table row value.
-					TableRow iRow = (TableRow)this.rows.Y(iRowIndex);
+					TableRow iRow = (TableRow)this.rows.GetItem(iRowIndex);
 
 					// Set XML tag for every row.
-					strTag.oo(iPos);
-					strTag.a("/[");
-					strTag.C((iRowIndex + 1));
-					strTag.a("]/");
+					strTag.Truncate(iPos);
+					strTag.Append("/[");
+					strTag.AppendNumber((iRowIndex + 1));
+					strTag.Append("]/");
 
 					// Set row data from XML Input.
 					this.ReadSoapRow(strTag, tSoapReader, iRow);
@@ -1832,54 +1832,54 @@ namespace App.Collections
 		{
 			int iRet = 0;
 
-			int nOriPos = strXmlNodePath.s();
+			int nOriPos = strXmlNodePath.GetLength();
 			TextBuilder strNodeText = new TextBuilder();
 
 			// Move the first element.
-			tRow.U();
+			tRow.ClearValues();
 
 			// Read the columns value from XML Input.
 			for ( int j = 0; j < this.GetColumnCount(); ++j )
 			{
 				// Get column info.
-				TableColumn tColumn = (TableColumn)tRow.R().Y(j);
+				TableColumn tColumn = (TableColumn)tRow.GetCells().GetItem(j);
 
 				// Build column tag.
-				strXmlNodePath.oo(nOriPos);
+				strXmlNodePath.Truncate(nOriPos);
 
 				if ( this.GetColumnDefaultLength(j) > 0 )
 				{
-					strXmlNodePath.a(this.GetColumnDefault(j));
-					strXmlNodePath.b('/');
+					strXmlNodePath.Append(this.GetColumnDefault(j));
+					strXmlNodePath.AppendChar('/');
 				}
 
-				strXmlNodePath.a(tColumn.U());
+				strXmlNodePath.Append(tColumn.GetName());
 
-				if ( tSoapReader.P(strXmlNodePath.R()) == true )
+				if ( tSoapReader.HasPath(strXmlNodePath.GetText()) == true )
 				{
 					// Get column value buffer.
-					tSoapReader.Y(strXmlNodePath.R());
-					strNodeText.E(tSoapReader.tV());
+					tSoapReader.Select(strXmlNodePath.GetText());
+					strNodeText.SetText(tSoapReader.GetText());
 
 					// Set into table column.
-					if ( tColumn.i() == TypeByte )
+					if ( tColumn.GetTypeCode() == TypeByte )
 					{
 						// Normalize the byte value.
-						strNodeText.i();
+						strNodeText.ConvertBase64ToHex();
 					}
-					else if ( tColumn.i() == TypeDate )
+					else if ( tColumn.GetTypeCode() == TypeDate )
 					{
 						// Normalize the date format.
 						StripDashes(strNodeText);
 					}
-					else if ( tColumn.i() == TypeTime )
+					else if ( tColumn.GetTypeCode() == TypeTime )
 					{
 						// Normalize the time format.
 						StripColons(strNodeText);
 					}
 
 					// Set the column value.
-					tColumn.x(strNodeText.N(), 0, strNodeText.s());
+					tColumn.SetText(strNodeText.GetString(), 0, strNodeText.GetLength());
 				}
 			}
 
@@ -1891,14 +1891,14 @@ namespace App.Collections
 		{
 			TextBuilder strTemp = new TextBuilder();
 
-			for ( int i = 0; i < strNodeValue.s(); ++i )
+			for ( int i = 0; i < strNodeValue.GetLength(); ++i )
 			{
 		        // Removes every dash, for example "12-34" becomes "1234".
-		        if ( strNodeValue.oa(i) != '-' )
-					strTemp.b(strNodeValue.oa(i));
+		        if ( strNodeValue.GetChar(i) != '-' )
+					strTemp.AppendChar(strNodeValue.GetChar(i));
 			}
 
-			strNodeValue.E(strTemp.R());
+			strNodeValue.SetText(strTemp.GetText());
 		}
 
 		// Normalize the time format
@@ -1906,14 +1906,14 @@ namespace App.Collections
 		{
 			TextBuilder strTemp = new TextBuilder();
 
-			for ( int i = 0; i < strNodeValue.s(); ++i )
+			for ( int i = 0; i < strNodeValue.GetLength(); ++i )
 			{
 				// Removes every colon, for example "12:34" becomes "1234".
-				if ( strNodeValue.oa(i) != ':' )
-					strTemp.b(strNodeValue.oa(i));
+				if ( strNodeValue.GetChar(i) != ':' )
+					strTemp.AppendChar(strNodeValue.GetChar(i));
 			}
 
-			strNodeValue.E(strTemp.R());
+			strNodeValue.SetText(strTemp.GetText());
 		}
 
 		// Normalize the node text
@@ -1921,9 +1921,9 @@ namespace App.Collections
 		{
 			TextBuilder strOutput = new TextBuilder();
 
-			strOutput.oC(strNodeValue.R());
+			strOutput.AppendXmlEscaped(strNodeValue.GetText());
 			// The normalized text replaces the original value.
-			strNodeValue.D(strOutput);
+			strNodeValue.CopyFrom(strOutput);
 		}
 
 		/*--------------------------------------------------------------------------------

@@ -14,92 +14,92 @@ namespace App.Collections
 		private bool centerPadding = false;
 
 		// Set center padding mode.
-		public void U(bool bMode)
+		public void SetCenterPadding(bool bMode)
 		{
 			this.centerPadding = bMode;
 		}
 
 		// Set the integer byte order (see ValueConverter).
-		public void E(int nPrecision)
+		public void SetPrecision(int nPrecision)
 		{
 			this.precision = nPrecision;
 		}
 
 		// Add an empty cell.
-		public void H(string sName, int nLength, int nType, int nDecimals, int nOffset)
+		public void AddCell(string sName, int nLength, int nType, int nDecimals, int nOffset)
 		{
-			this.columns.q(new TableColumn(sName, nLength, nType, nDecimals, nOffset));
+			this.columns.AddItem(new TableColumn(sName, nLength, nType, nDecimals, nOffset));
 		}
 
 		// Add a cell whose value comes from its part of a row line.
-		public void K(string sName, int nLength, int nType, int nDecimals, int nOffset, byte[] vLine, CallContext tContext, bool bIncomplete)
+		public void AddCellFromLine(string sName, int nLength, int nType, int nDecimals, int nOffset, byte[] vLine, CallContext tContext, bool bIncomplete)
 		{
 			TableColumn tColumn = new TableColumn(sName, nLength, nType, nDecimals, nOffset);
-			tColumn.bwe = ValueConverter.FromLine(vLine, nType, nDecimals, this.precision, this.centerPadding, tContext);
+			tColumn.data = ValueConverter.FromLine(vLine, nType, nDecimals, this.precision, this.centerPadding, tContext);
 
-			this.columns.q(tColumn);
+			this.columns.AddItem(tColumn);
 		}
 
 		// Unset the value of every cell.
-		public void U()
+		public void ClearValues()
 		{
-			for ( int i = 0; i < this.columns.E(); ++i )
+			for ( int i = 0; i < this.columns.GetCount(); ++i )
 			{
-				((TableColumn)this.columns.Y(i)).bwe = new byte[0];
+				((TableColumn)this.columns.GetItem(i)).data = new byte[0];
 			}
 		}
 
 		// Remove all cells.
-		public void j()
+		public void ClearCells()
 		{
 			this.columns.Clear();
 		}
 
 		// Get the cells.
-		public RowList R()
+		public RowList GetCells()
 		{
 			return this.columns;
 		}
 
 		// Get the cell count.
-		public int b()
+		public int GetCellCount()
 		{
-			return this.columns.E();
+			return this.columns.GetCount();
 		}
 
 		// Get a cell's column name.
-		public string j(int nIndex)
+		public string GetCellName(int nIndex)
 		{
-			return this.Cell(nIndex).U();
+			return this.Cell(nIndex).GetName();
 		}
 
 		// Get a cell's type code.
-		public int R(int nIndex)
+		public int GetCellTypeCode(int nIndex)
 		{
-			return this.Cell(nIndex).i();
+			return this.Cell(nIndex).GetTypeCode();
 		}
 
 		// Get a cell's value.
-		public byte[] b(int nIndex)
+		public byte[] GetCellData(int nIndex)
 		{
-			return this.Cell(nIndex).bwe;
+			return this.Cell(nIndex).data;
 		}
 
 		// Get the index of a cell's sub-table (-1: none).
-		public int q(int nIndex)
+		public int GetSubTableIndex(int nIndex)
 		{
-			return this.Cell(nIndex).E();
+			return this.Cell(nIndex).GetSubTableIndex();
 		}
 
 		// Set the index of a cell's sub-table.
-		public void G(int nIndex, int nSubTable)
+		public void SetSubTableIndex(int nIndex, int nSubTable)
 		{
 			this.Cell(nIndex).SubTableIndex = nSubTable;
 		}
 
 		private TableColumn Cell(int nIndex)
 		{
-			return (TableColumn)this.columns.Y(nIndex);
+			return (TableColumn)this.columns.GetItem(nIndex);
 		}
 	}
 
@@ -107,13 +107,13 @@ namespace App.Collections
 	internal class TableColumn
 	{
 		// Value.
-		public byte[] bwe = new byte[0];
+		public byte[] data = new byte[0];
 
 		// Length in bytes.
-		public int w;
+		public int length;
 
 		// Decimals.
-		public int y;
+		public int decimals;
 
 		private string name;
 		private int type;
@@ -127,79 +127,79 @@ namespace App.Collections
 		public TableColumn(string sName, int nLength, int nType, int nDecimals, int nOffset)
 		{
 			this.name = sName;
-			this.w = nLength;
+			this.length = nLength;
 			this.type = nType;
-			this.y = nDecimals;
+			this.decimals = nDecimals;
 			this.offset = nOffset;
 		}
 
 		// Get the column name.
-		public string U()
+		public string GetName()
 		{
 			return this.name;
 		}
 
 		// Get the length of the column name.
-		public int N()
+		public int GetNameLength()
 		{
 			return this.name == null ? 0 : this.name.Length;
 		}
 
 		// Get the type code.
-		public int i()
+		public int GetTypeCode()
 		{
 			return this.type;
 		}
 
 		// Get the offset in the row line.
-		public int v()
+		public int GetOffset()
 		{
 			return this.offset;
 		}
 
 		// Get the length in bytes.
-		public int o()
+		public int GetLength()
 		{
-			return this.w;
+			return this.length;
 		}
 
 		// Get the sub-table index.
-		public int E()
+		public int GetSubTableIndex()
 		{
 			return this.SubTableIndex;
 		}
 
 		// Get the value.
-		public byte[] R()
+		public byte[] GetData()
 		{
-			return this.bwe;
+			return this.data;
 		}
 
 		// Get the value as text (hex text for a byte column).
-		public string j()
+		public string GetText()
 		{
 			if ( this.type == TypeByte )
-				return BitConverter.ToString(this.bwe).Replace("-", "");
+				return BitConverter.ToString(this.data).Replace("-", "");
 
-			return Encoding.UTF8.GetString(this.bwe);
+			return Encoding.UTF8.GetString(this.data);
 		}
 
 		// Set the value from nLength characters of sText at nStart (hex text for a byte column).
-		public void x(string sText, int nStart, int nLength)
+		public void SetText(string sText, int nStart, int nLength)
 		{
 			string sValue = sText.Substring(nStart, nLength);
 
 			if ( this.type != TypeByte )
 			{
-				this.bwe = Encoding.UTF8.GetBytes(sValue);
+				this.data = Encoding.UTF8.GetBytes(sValue);
 
 				return;
 			}
 
-			this.bwe = new byte[sValue.Length / 2];
-			for ( int i = 0; i < this.bwe.Length; ++i )
+			this.data = new byte[sValue.Length / 2];
+			for ( int i = 0; i < this.data.Length; ++i )
 			{
-				this.bwe[i] = Convert.ToByte(sValue.Substring(i * 2, 2), 16);
+				this.data[i] = Convert.ToByte(sValue.Substring(i * 2, 2), 16);
 			}
 		}
 	}

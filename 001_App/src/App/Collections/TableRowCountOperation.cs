@@ -11,7 +11,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + gym.h + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/><output name='Count' desc='The number of rows.'/></rsb:info>";
+			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/><output name='Count' desc='The number of rows.'/></rsb:info>";
 			return n;
 		}
 		public void ExecuteRowCount(IOperationContext input)
@@ -21,39 +21,39 @@ namespace App.Collections
 			{
 				// A known ConnectionGuid reuses the cached connection with its parameters already
 				// set; only its "data" table is cleared before the call runs again.
-				bool reuseConnection = !StringHelpers.es(input.cA("ConnectionGuid")) && SapConnectionOperationBase.H.ContainsKey(input.cA("ConnectionGuid"));
+				bool reuseConnection = !StringHelpers.IsNullOrEmpty(input.GetInput("ConnectionGuid")) && SapConnectionOperationBase.CachedConnections.ContainsKey(input.GetInput("ConnectionGuid"));
 				if (reuseConnection)
 				{
-					this.x = (SapConnection)SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"));
-					if (!this.x.W())
+					this.connection = (SapConnection)SapConnectionOperationBase.CachedConnections.Get(input.GetInput("ConnectionGuid"));
+					if (!this.connection.IsOpen())
 					{
-						this.x.Y();
+						this.connection.Open();
 					}
-					for (int i = 0; i < this.x.b(); i++)
+					for (int i = 0; i < this.connection.GetTableCount(); i++)
 					{
-						this.x.Cy(i);
-						if (this.x.t().ToLower().Equals("data"))
+						this.connection.SelectTable(i);
+						if (this.connection.GetTableName().ToLower().Equals("data"))
 						{
-							this.x.P(0);
+							this.connection.SetRowCount(0);
 							break;
 						}
 					}
 				}
 				else
 				{
-					this.q(input);
+					this.CreateConnection(input);
 					string grt = "RFC_READ_TABLE";
-					bool targetMethodDefinedInRegistry = !StringHelpers.es(input.cA("ReadTableFunction"));
+					bool targetMethodDefinedInRegistry = !StringHelpers.IsNullOrEmpty(input.GetInput("ReadTableFunction"));
 					if (targetMethodDefinedInRegistry)
 					{
-						grt = input.cA("ReadTableFunction");
+						grt = input.GetInput("ReadTableFunction");
 					}
-					this.x.q(grt);
+					this.connection.SetFunction(grt);
 					// c is false around the set-up call so a failure here does not take the
 					// coded-error path.
-					this.c = false;
-					this.x.k();
-					this.c = false;
+					this.CodedError = false;
+					this.connection.LoadInterface();
+					this.CodedError = false;
 					// The lower-case "cols" key differs from "Cols" in the row-reading operation;
 					// whether this matters depends on how cA matches keys.
 					string[] validColumns = this.ParseColumnList(input, "cols");
@@ -63,25 +63,25 @@ namespace App.Collections
 					{
 						validColumns = null;
 					}
-					string query = input.cA("Query");
-					for (int paramIndex = 0; paramIndex < this.x.b(); paramIndex++)
+					string query = input.GetInput("Query");
+					for (int paramIndex = 0; paramIndex < this.connection.GetTableCount(); paramIndex++)
 					{
-						this.x.Cy(paramIndex);
-						if (this.x.t().ToLower().Equals("fields"))
+						this.connection.SelectTable(paramIndex);
+						if (this.connection.GetTableName().ToLower().Equals("fields"))
 						{
 							// Adds one FIELDS row per requested column and writes the name into
 							// its "fieldname" column.
 							if (validColumns != null && validColumns.Length > 0)
 							{
-								this.x.P(validColumns.Length);
+								this.connection.SetRowCount(validColumns.Length);
 								for (int tableIndex = 0; tableIndex < validColumns.Length; tableIndex++)
 								{
-									this.x.W(tableIndex);
-									for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
+									this.connection.SelectRow(tableIndex);
+									for (int rowIndex = 0; rowIndex < this.connection.GetColumnCount(); rowIndex++)
 									{
-										if (this.x.M(rowIndex).ToLower().Equals("fieldname"))
+										if (this.connection.GetColumnName(rowIndex).ToLower().Equals("fieldname"))
 										{
-											this.x.i(rowIndex, validColumns[tableIndex]);
+											this.connection.SetCellValue(rowIndex, validColumns[tableIndex]);
 										}
 									}
 								}
@@ -89,7 +89,7 @@ namespace App.Collections
 						}
 						else
 						{
-							if (this.x.t().ToLower().Equals("options"))
+							if (this.connection.GetTableName().ToLower().Equals("options"))
 							{
 								if (query != null && query.Length > 0)
 								{
@@ -97,15 +97,15 @@ namespace App.Collections
 									// trailing space: "A = 1" becomes "A ", "= ", "1". Each piece
 									// fills one OPTIONS row.
 									bool more = true;
-									vj conditionsList = new vj();
+									ValueList conditionsList = new ValueList();
 									while (more)
 									{
 										string condition = query.ToUpper();
 										int indexOfAND = condition.IndexOf(" ");
 										if (indexOfAND > 0)
 										{
-											conditionsList.Add(ss.J(query, 0, indexOfAND + 1));
-											query = ss.v(query, indexOfAND + 1);
+											conditionsList.Add(SubstringHelpers.SubstringBetween(query, 0, indexOfAND + 1));
+											query = SubstringHelpers.SubstringFrom(query, indexOfAND + 1);
 										}
 										else
 										{
@@ -113,32 +113,32 @@ namespace App.Collections
 										}
 									}
 									conditionsList.Add(query);
-									this.x.P(conditionsList.i());
-									for (int conditionsIndex = 0; conditionsIndex < conditionsList.i(); conditionsIndex++)
+									this.connection.SetRowCount(conditionsList.GetCount());
+									for (int conditionsIndex = 0; conditionsIndex < conditionsList.GetCount(); conditionsIndex++)
 									{
-										this.x.W(conditionsIndex);
-										for (int rowIndex = 0; rowIndex < this.x.P(); rowIndex++)
+										this.connection.SelectRow(conditionsIndex);
+										for (int rowIndex = 0; rowIndex < this.connection.GetColumnCount(); rowIndex++)
 										{
-											if (this.x.M(rowIndex).ToLower().Equals("text"))
+											if (this.connection.GetColumnName(rowIndex).ToLower().Equals("text"))
 											{
 												// c is true only while a condition is written, so a
 												// failure on an over-long condition is reported
 												// through the coded error that holds this message
 												// and 500.
-												this.c = true;
-												this.M = string.Concat(new object[]
+												this.CodedError = true;
+												this.ErrorMessage = string.Concat(new object[]
 												{
 													"Failed on condition \"",
-													conditionsList.P(conditionsIndex),
+													conditionsList.GetItem(conditionsIndex),
 													"\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: ",
-													this.x.C(0),
+													this.connection.GetColumnLength(0),
 													", the entered length is: ",
-													StringHelpers.pb((string)conditionsList.P(conditionsIndex)).Length,
+													StringHelpers.EmptyIfNull((string)conditionsList.GetItem(conditionsIndex)).Length,
 													"."
 												});
-												this.bcp = 500;
-												this.x.i(rowIndex, (string)conditionsList.P(conditionsIndex));
-												this.c = false;
+												this.ErrorCode = 500;
+												this.connection.SetCellValue(rowIndex, (string)conditionsList.GetItem(conditionsIndex));
+												this.CodedError = false;
 											}
 										}
 									}
@@ -146,32 +146,32 @@ namespace App.Collections
 							}
 						}
 					}
-					this.x.j("QUERY_TABLE", input.cA("Table"));
-					noData = StringHelpers.o(input.cA("NoData"), false);
+					this.connection.SetImport("QUERY_TABLE", input.GetInput("Table"));
+					noData = StringHelpers.ParseBool(input.GetInput("NoData"), false);
 					if (noData)
 					{
-						this.x.j("NO_DATA", "X");
+						this.connection.SetImport("NO_DATA", "X");
 					}
-					if (!StringHelpers.es(input.cA("ConnectionGuid")))
+					if (!StringHelpers.IsNullOrEmpty(input.GetInput("ConnectionGuid")))
 					{
 						// Caches the fully prepared connection under the guid so later calls skip
 						// the set-up above.
-						SapConnectionOperationBase.H.a(input.cA("ConnectionGuid"), this.x);
+						SapConnectionOperationBase.CachedConnections.Set(input.GetInput("ConnectionGuid"), this.connection);
 					}
 				}
 				// Row count and row skip are applied on every call, including reused connections.
-				bool buffer = !StringHelpers.es(input.cA("RowCount"));
+				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("RowCount"));
 				if (buffer)
 				{
-					this.x.j("ROWCOUNT", input.cA("RowCount"));
+					this.connection.SetImport("ROWCOUNT", input.GetInput("RowCount"));
 				}
-				if (!StringHelpers.es(input.cA("RowIndex")))
+				if (!StringHelpers.IsNullOrEmpty(input.GetInput("RowIndex")))
 				{
-					this.x.j("ROWSKIPS", input.cA("RowIndex"));
+					this.connection.SetImport("ROWSKIPS", input.GetInput("RowIndex"));
 				}
-				this.c = false;
-				this.x.G();
-				this.c = false;
+				this.CodedError = false;
+				this.connection.Execute();
+				this.CodedError = false;
 			}
 			catch (System.Exception e)
 			{
@@ -181,33 +181,33 @@ namespace App.Collections
 				{
 					message += Messages.Format("{0} SAP row buffer exceeded. Fewer columns must be selected.", new object[0]);
 				}
-				if (this.c && !StringHelpers.es(input.cA("RFCUrl")))
+				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
 					string q = "Get Row Count";
 					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
-						this.bcp,
-						this.M
+						this.ErrorCode,
+						this.ErrorMessage
 					};
 					throw Messages.CreateError(q, r, args);
 				}
-				throw new jE(message);
+				throw new EngineException(message);
 			}
 			finally
 			{
-				this.x.U();
+				this.connection.Close();
 			}
 			bool availableRows = false;
 			// Only the first TABLE_ROWS result is output; if none is found, the call fails with an
 			// error.
-			for (int i = 0; i < this.x.s(); i++)
+			for (int i = 0; i < this.connection.GetExportCount(); i++)
 			{
-				string field = this.x.i(i).ToUpper();
+				string field = this.connection.GetExportName(i).ToUpper();
 				if (field.Equals("TABLE_ROWS"))
 				{
-					input.cT("Count", StringHelpers.pR(this.x.N(i)));
-					input.BK();
+					input.SetRowValue("Count", StringHelpers.TrimLeadingZeros(this.connection.GetExportValue(i)));
+					input.EndRow();
 					availableRows = true;
 					break;
 				}
@@ -223,7 +223,7 @@ namespace App.Collections
 		/// </summary>
 		protected internal string[] ParseColumnList(IOperationContext pInput, string pProp)
 		{
-			string s = pInput.cA(pProp);
+			string s = pInput.GetInput(pProp);
 			string[] result;
 			if (s == null)
 			{
@@ -237,7 +237,7 @@ namespace App.Collections
 				}
 				else
 				{
-					string[] cols = StringHelpers.SG(s, ",");
+					string[] cols = StringHelpers.Split(s, ",");
 					string[] newCols = new string[cols.Length];
 					for (int i = 0; i < cols.Length; i++)
 					{

@@ -5,7 +5,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Tests the connection.'>" + gym.h + "<input name='timeout'           desc='Timeout, in seconds, for the operation to complete. Zero (0) means no timeout.' default='60' /><input name=internalconfig#     desc='Sets a configuration setting on component.'/></rsb:info>";
+			string n = "<rsb:info desc='Tests the connection.'>" + InfoText.NewLine + "<input name='timeout'           desc='Timeout, in seconds, for the operation to complete. Zero (0) means no timeout.' default='60' /><input name=internalconfig#     desc='Sets a configuration setting on component.'/></rsb:info>";
 			return n;
 		}
 		/// <summary>
@@ -16,25 +16,25 @@ namespace App.Collections
 		{
 			try
 			{
-				this.q(input);
-				bool buffer = !this.x.W();
+				this.CreateConnection(input);
+				bool buffer = !this.connection.IsOpen();
 				if (buffer)
 				{
-					this.x.Y();
+					this.connection.Open();
 				}
 			}
-			catch (pK ex)
+			catch (OperationException ex)
 			{
 				// Only pK errors are caught; the coded error is used when c is set and an RFCUrl
 				// was given, and the original exception is rethrown otherwise.
-				if (this.c && !StringHelpers.es(input.cA("RFCUrl")))
+				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
 					string q = "Test Connection";
 					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
-						this.bcp,
-						this.M
+						this.ErrorCode,
+						this.ErrorMessage
 					};
 					throw Messages.CreateError(q, r, args);
 				}
@@ -42,7 +42,7 @@ namespace App.Collections
 			}
 			finally
 			{
-				this.x.U();
+				this.connection.Close();
 			}
 		}
 	}

@@ -23,25 +23,25 @@ namespace App.Collections
 	internal static class ValueConverter
 	{
 		// A 4 byte integer.
-		public static byte[] W(int nValue, int nByteOrder, bool bCenterPadding)
+		public static byte[] EncodeInt4(int nValue, int nByteOrder, bool bCenterPadding)
 		{
 			return ToBytes(nValue, 4, nByteOrder);
 		}
 
 		// A 2 byte integer.
-		public static byte[] j(short nValue, int nByteOrder, bool bCenterPadding)
+		public static byte[] EncodeInt2(short nValue, int nByteOrder, bool bCenterPadding)
 		{
 			return ToBytes(nValue, 2, nByteOrder);
 		}
 
 		// A float (IEEE double).
-		public static byte[] x(double dValue)
+		public static byte[] EncodeFloat(double dValue)
 		{
 			return BitConverter.GetBytes(dValue);
 		}
 
 		// Text as UTF-16LE (center padding: Unicode line) or as plain UTF-8 bytes.
-		public static byte[] j(string sText, bool bCenterPadding)
+		public static byte[] EncodeText(string sText, bool bCenterPadding)
 		{
 			return bCenterPadding ? Encoding.Unicode.GetBytes(sText) : Encoding.UTF8.GetBytes(sText);
 		}
@@ -56,22 +56,22 @@ namespace App.Collections
 			switch ( nType )
 			{
 				case 8:		// 4 byte int
-					return NumberFormatter.ff(FromBytes(vLine, 4, nByteOrder).ToString(CultureInfo.InvariantCulture));
+					return NumberFormatter.FromIntegerText(FromBytes(vLine, 4, nByteOrder).ToString(CultureInfo.InvariantCulture));
 
 				case 9:		// 2 byte int
-					return NumberFormatter.ff(((short)FromBytes(vLine, 2, nByteOrder)).ToString(CultureInfo.InvariantCulture));
+					return NumberFormatter.FromIntegerText(((short)FromBytes(vLine, 2, nByteOrder)).ToString(CultureInfo.InvariantCulture));
 
 				case 10:	// 1 byte int
-					return NumberFormatter.ff(vLine[0].ToString(CultureInfo.InvariantCulture));
+					return NumberFormatter.FromIntegerText(vLine[0].ToString(CultureInfo.InvariantCulture));
 
 				case 7:		// float
 					byte[] vFloat = new byte[8];
 					Array.Copy(vLine, vFloat, Math.Min(8, vLine.Length));
 
-					return NumberFormatter.fH(BitConverter.ToDouble(vFloat, 0).ToString("R"));
+					return NumberFormatter.FromNumberText(BitConverter.ToDouble(vFloat, 0).ToString("R"));
 
 				case 2:		// packed number
-					return NumberFormatter.fH(tContext.Unpack(vLine, nDecimals));
+					return NumberFormatter.FromNumberText(tContext.Unpack(vLine, nDecimals));
 
 				case 0:		// char
 				case 1:		// date
@@ -115,19 +115,19 @@ namespace App.Collections
 	internal static class NumberFormatter
 	{
 		// The text of a cell value.
-		public static string q(byte[] vValue)
+		public static string ToText(byte[] vValue)
 		{
 			return Encoding.UTF8.GetString(vValue);
 		}
 
 		// The cell value of an integer's text.
-		public static byte[] ff(string sText)
+		public static byte[] FromIntegerText(string sText)
 		{
 			return Encoding.UTF8.GetBytes(sText);
 		}
 
 		// The cell value of a number's text.
-		public static byte[] fH(string sText)
+		public static byte[] FromNumberText(string sText)
 		{
 			return Encoding.UTF8.GetBytes(sText);
 		}
@@ -144,7 +144,7 @@ namespace App.Collections
 
 		// Pack decimal text (UTF-8 or UTF-16LE bytes) with nDecimals decimals into the packed
 		// (BCD) field vPacked: one digit a nibble, the last nibble the sign (C plus, D minus).
-		public void Q(byte[] vText, int nTextLength, ref int nDecimals, byte[] vPacked, int nPackedLength)
+		public void Pack(byte[] vText, int nTextLength, ref int nDecimals, byte[] vPacked, int nPackedLength)
 		{
 			StringBuilder strText = new StringBuilder();
 
@@ -208,7 +208,7 @@ namespace App.Collections
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		internal struct ErrorDetail
 		{
-			public int f;
+			public int Code;
 			public int Group;
 			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
 			public string Key;

@@ -33,19 +33,19 @@ namespace App.Collections
 		}
 
 		// Tell whether a path exists.
-		public bool P(string sPath)
+		public bool HasPath(string sPath)
 		{
 			return this.Find(sPath) != null;
 		}
 
 		// Select the element of a path.
-		public void Y(string sPath)
+		public void Select(string sPath)
 		{
 			this.current = this.Find(sPath);
 		}
 
 		// Get the child element count of the selected element.
-		public int tt()
+		public int CountChildElements()
 		{
 			int nCount = 0;
 
@@ -62,7 +62,7 @@ namespace App.Collections
 		}
 
 		// Get the text of the selected element.
-		public string tV()
+		public string GetText()
 		{
 			return this.current == null ? "" : this.current.InnerText;
 		}
@@ -122,43 +122,43 @@ namespace App.Collections
 		}
 
 		// Match element names by local name (true) or by qualified name.
-		public void i(bool bLocalNames)
+		public void SetUseLocalNames(bool bLocalNames)
 		{
 			this.useLocalNames = bLocalNames;
 		}
 
 		// Load the XML text.
-		public void M(string sXml)
+		public void LoadXml(string sXml)
 		{
 			this.Load(sXml);
 		}
 
 		// Tell whether a path exists.
-		public bool to(string sPath)
+		public bool PathExists(string sPath)
 		{
-			return this.P(sPath);
+			return this.HasPath(sPath);
 		}
 
 		// Select the element of a path.
-		public void th(string sPath)
+		public void SelectPath(string sPath)
 		{
-			this.Y(sPath);
+			this.Select(sPath);
 		}
 
 		// Get the child element count of the selected element.
-		public int rA()
+		public int GetChildCount()
 		{
-			return this.tt();
+			return this.CountChildElements();
 		}
 
 		// Get the text of the selected element.
-		public string rw()
+		public string GetSelectedText()
 		{
-			return this.tV();
+			return this.GetText();
 		}
 
 		// Get the inner XML of the selected element.
-		public string rX()
+		public string GetInnerXml()
 		{
 			return this.InnerXml();
 		}

@@ -7,18 +7,18 @@ namespace WELRERIO.Common
 	/// <summary>
 	/// A translator of message texts.
 	/// </summary>
-	internal interface yT
+	internal interface ITranslator
 	{
 		string Translate(string language, string text);
 	}
 	/// <summary>
 	/// Formats messages through a translator for the current UI language.
 	/// </summary>
-	internal static class js
+	internal static class LocalizedMessages
 	{
 		// The language that Messages translates into.
-		public static readonly string R = "ja";
-		public static string N(yT translator, string format, object[] args)
+		public static readonly string TranslatedLanguage = "ja";
+		public static string Format(ITranslator translator, string format, object[] args)
 		{
 			string text = translator.Translate(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, format);
 			if (args == null || args.Length == 0)
@@ -27,27 +27,27 @@ namespace WELRERIO.Common
 			}
 			return string.Format(text, args);
 		}
-		public static pK P(yT translator, string operation, string format, object[] args)
+		public static OperationException CreateError(ITranslator translator, string operation, string format, object[] args)
 		{
-			return new pK(operation, js.N(translator, format, args));
+			return new OperationException(operation, LocalizedMessages.Format(translator, format, args));
 		}
 	}
 	/// <summary>
 	/// An error of the engine, carrying the message of what failed.
 	/// </summary>
-	internal class jE: Exception
+	internal class EngineException: Exception
 	{
-		public jE(string message): base(message)
+		public EngineException(string message): base(message)
 		{
 		}
 	}
-	internal class vc<T>: List<T>
+	internal class ItemVector<T>: List<T>
 	{
-		public T x(int index)
+		public T GetItem(int index)
 		{
 			return this[index];
 		}
-		public int j()
+		public int GetCount()
 		{
 			return this.Count;
 		}
@@ -55,47 +55,47 @@ namespace WELRERIO.Common
 	/// <summary>
 	/// Values by name.
 	/// </summary>
-	internal class sU: Dictionary<string, object>
+	internal class NamedValues: Dictionary<string, object>
 	{
-		public void a(string key, object value)
+		public void Set(string key, object value)
 		{
 			this[key] = value;
 		}
-		public object a(string key)
+		public object Get(string key)
 		{
 			object value;
 			return this.TryGetValue(key, out value) ? value : null;
 		}
 	}
-	internal class vj: List<object>
+	internal class ValueList: List<object>
 	{
-		public vj()
+		public ValueList()
 		{
 		}
-		public vj(int capacity): base(capacity)
+		public ValueList(int capacity): base(capacity)
 		{
 		}
-		public object P(int index)
+		public object GetItem(int index)
 		{
 			return this[index];
 		}
-		public int i()
+		public int GetCount()
 		{
 			return this.Count;
 		}
-		public string s(int index)
+		public string GetString(int index)
 		{
 			return (string)this[index];
 		}
 	}
-	internal static class ss
+	internal static class SubstringHelpers
 	{
 		// The text from begin up to, not including, end.
-		public static string J(string s, int begin, int end)
+		public static string SubstringBetween(string s, int begin, int end)
 		{
 			return s.Substring(begin, end - begin);
 		}
-		public static string v(string s, int begin)
+		public static string SubstringFrom(string s, int begin)
 		{
 			return s.Substring(begin);
 		}
