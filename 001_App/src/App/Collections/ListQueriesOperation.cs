@@ -54,7 +54,7 @@ namespace App.Collections
 				}
 				this.sapQuery.SetUserGroup(userGroup);
 				this.sapQuery.SetQuery(query);
-				// The filters must be set before QX() runs; the loop then emits one row per result
+				// The filters must be set before ListQueries() runs; the loop then emits one row per result
 				// with name, group and variant.
 				this.sapQuery.ListQueries();
 				for (int i = 0; i < this.sapQuery.GetQueryCount(); i++)

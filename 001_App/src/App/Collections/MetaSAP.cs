@@ -34,7 +34,7 @@ namespace App.Collections
 		public string Translate(string language, string text)
 		{
 			string b2 = text;
-			// Translates only when language equals js.R; every other language gets the original
+			// Translates only when language equals LocalizedMessages.TranslatedLanguage; every other language gets the original
 			// text.
 			if (language.Equals(LocalizedMessages.TranslatedLanguage))
 			{

@@ -80,7 +80,7 @@ namespace App.Collections
 		//
 		//--------------------------------------------------------------------------------
 
-		// Open the connection with the RFC parameters (ASHOST, SYSNR, USER, ...); its handle is kept in bqg.
+		// Open the connection with the RFC parameters (ASHOST, SYSNR, USER, ...); its handle is kept in ConnectionHandle.
 		public void Open(KeyValueMap<string, string> tParameters)
 		{
 			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();

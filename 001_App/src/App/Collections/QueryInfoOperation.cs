@@ -47,7 +47,7 @@ namespace App.Collections
 						}
 					}
 				}
-				// Query and user group must be set before Z() runs, since the field lists read
+				// Query and user group must be set before ReadFields() runs, since the field lists read
 				// below come from that call.
 				this.sapQuery.SetQuery(input.GetInput("Query"));
 				this.sapQuery.SetUserGroup(userGroup);
@@ -156,8 +156,8 @@ namespace App.Collections
 			catch (System.Exception e)
 			{
 				string message = e.Message;
-				// The coded error is used only when Y is set and an RFCUrl was given; otherwise
-				// the original message is rethrown as jE.
+				// The coded error is used only when CodedError is set and an RFCUrl was given; otherwise
+				// the original message is rethrown as EngineException.
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
 					string q = "Get Query Info";

@@ -291,7 +291,7 @@ namespace App.Collections
 			return new List<KeyValueMap<string, string>>();
 		}
 
-		// The NetWeaver transport's k(): the function's tables, their columns in characters, and its exports.
+		// The NetWeaver transport's LoadInterface(): the function's tables, their columns in characters, and its exports.
 		private void LoadDescription()
 		{
 			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();
@@ -309,7 +309,7 @@ namespace App.Collections
 			}
 		}
 
-		// The NetWeaver transport's G(): the imports and tables set, the call run, the exports and tables read.
+		// The NetWeaver transport's Execute(): the imports and tables set, the call run, the exports and tables read.
 		private void Invoke()
 		{
 			ErrorStructs.ErrorDetail tError = new ErrorStructs.ErrorDetail();

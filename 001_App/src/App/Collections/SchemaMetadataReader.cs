@@ -21,7 +21,7 @@ namespace App.Collections
           newRow[SchemaTableView.ColumnOrdinal] = FieldTypeResolver.GetColumnOrdinal(op);
           newRow[SchemaTableView.ColumnSize] = FieldTypeResolver.GetColumnSize(op);
           newRow[SchemaTableView.NumericPrecision] = FieldTypeResolver.GetNumericPrecision(op);
-          // The resolved type is reused for three schema columns, so Q is called once per
+          // The resolved type is reused for three schema columns, so GetDataType is called once per
           // descriptor.
           newRow[SchemaTableView.DataType] = type;
           newRow[SchemaTableView.NumericScale] = FieldTypeResolver.GetNumericScale(op);
@@ -69,8 +69,8 @@ namespace App.Collections
 
       StatementMetadata statement = parser.GetSelectStatement();
       ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
-      // Metadata rows are skipped only when statement.abm is present and its n(...) result equals
-      // false. A null abm always loads them.
+      // Metadata rows are skipped only when statement.Where is present and its Matches(...) result equals
+      // false. A null Where always loads them.
       if (!(statement.Where != null && statement.Where.Matches(this.connection.EmptyRowSource).Equals(false))) 
       {
         columns = this.LoadColumns(statement, args);
@@ -183,9 +183,9 @@ namespace App.Collections
     {
       ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
       int iCol = 0;
-      // C# evaluates arguments left to right, so iCol+1 is read before aax[iCol++] increments it.
-      // The first column gets ordinal 1 with type aax[0], the second ordinal 2 with aax[1]. These
-      // ordinals are 1-based, unlike the 0-based ordinals of the other tables. aax needs at least
+      // C# evaluates arguments left to right, so iCol+1 is read before ColumnTypes[iCol++] increments it.
+      // The first column gets ordinal 1 with type ColumnTypes[0], the second ordinal 2 with ColumnTypes[1]. These
+      // ordinals are 1-based, unlike the 0-based ordinals of the other tables. ColumnTypes needs at least
       // 30 entries, in this column order.
       columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "Id", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), true, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ColumnName", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
@@ -310,7 +310,7 @@ namespace App.Collections
         return null;
       }
 
-      // When H() is true, the filter value names an entry in the parameter collection instead of
+      // When IsParameter() is true, the filter value names an entry in the parameter collection instead of
       // being the literal value. A missing entry is reported as a 400 error, not treated as no
       // filter.
       if (named.IsParameter()) 
@@ -322,7 +322,7 @@ namespace App.Collections
           throw MetadataException.Create(400, MessageFormatter.Format("Parameter {0} was not found in the parameter collection.", new object[]{named.Value}));
         }
 
-        // The parameter value is passed through ey before being used as the filter.
+        // The parameter value is passed through ToText before being used as the filter.
         return StringHelpers.ToText(parameter.Value);
       }
   
@@ -338,7 +338,7 @@ namespace App.Collections
 
       // With a resolvable table name, its columns are read directly. Otherwise every table
       // matching the filter is listed and each is resolved by recursion on its TableName. That
-      // recursion ends only if L yields a non-empty name for those names.
+      // recursion ends only if GetFilterTableName yields a non-empty name for those names.
       if (tableName != null && !tableName.Equals("")) 
       {
         return connection.GetTableColumns(tableName, LookupMode.Default);
@@ -358,7 +358,7 @@ namespace App.Collections
 
     private ItemList<ColumnDescriptor> CollectViewColumns(string filter) 
     {
-      // Unlike the table variant, a null filter is passed unchanged to O below; only the L call
+      // Unlike the table variant, a null filter is passed unchanged to GetViews below; only the GetFilterTableName call
       // sees an empty string.
       string tableName = FieldTypeResolver.GetFilterTableName(filter == null ? "" : filter);
 

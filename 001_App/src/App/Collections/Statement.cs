@@ -74,7 +74,7 @@ namespace App.Collections
 		public ItemList<QueryParameter> Parameters;
 	}
 
-	// A SELECT: r the table, abm the WHERE condition (or null).
+	// A SELECT: TableName the table, Where the WHERE condition (or null).
 	internal class StatementMetadata : QueryBase
 	{
 		public string TableName;
@@ -214,7 +214,7 @@ namespace App.Collections
 	internal class NamedParameter
 	{
 		public string Name;
-		// The value, or the @parameter's name when H() is true.
+		// The value, or the @parameter's name when IsParameter() is true.
 		public string Value;
 		private bool isParameter;
 

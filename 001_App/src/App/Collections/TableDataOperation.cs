@@ -149,7 +149,7 @@ namespace App.Collections
 				{
 					this.connection.SetImport("ROWSKIPS", input.GetInput("RowIndex"));
 				}
-				// As in set-up, c stays false around the main call so only condition-writing
+				// As in set-up, CodedError stays false around the main call so only condition-writing
 				// failures use the coded error.
 				this.CodedError = false;
 				this.connection.Execute();
@@ -180,7 +180,7 @@ namespace App.Collections
 				this.connection.Close();
 			}
 			// Builds the column layout from the FIELDS table: name, offset and length for each
-			// row, decoded with bcq when it is set.
+			// row, decoded with charset when it is set.
 			ValueList fields = new ValueList();
 			int[] fieldOffsets = new int[0];
 			int[] lengths = new int[0];

@@ -696,7 +696,7 @@ namespace App.Collections
 							bufTemp.SetBytes(ValueConverter.EncodeText(bufTemp.GetText(), true));
 						}
 
-						// The packed output is sized from the column. tSqlLibrary.Q converts the
+						// The packed output is sized from the column. tSqlLibrary.Pack converts the
 						// text into exactly that many bytes.
 						byte[] bufPack = new byte[Col.GetLength()];
 						tSqlLibrary.Pack(bufTemp.GetBytes(), bufTemp.GetLength(), ref Col.decimals, bufPack, bufPack.Length);
@@ -1296,8 +1296,8 @@ namespace App.Collections
 								}
 
 								tDataAccess.AddSubTable(sColumnName, (int)iRowLineLength, pRowType, true);
-								// The sub-table just registered by g() is taken to be the last
-								// entry, at index q() - 1. That index is then stored in the row,
+								// The sub-table just registered by AddSubTable() is taken to be the last
+								// entry, at index GetSubTableCount() - 1. That index is then stored in the row,
 								// so later passes reuse this sub-table instead of looking it up
 								// again.
 								int iSubCount = tDataAccess.GetSubTableCount() - 1;

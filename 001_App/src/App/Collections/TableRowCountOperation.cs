@@ -49,13 +49,13 @@ namespace App.Collections
 						grt = input.GetInput("ReadTableFunction");
 					}
 					this.connection.SetFunction(grt);
-					// c is false around the set-up call so a failure here does not take the
+					// CodedError is false around the set-up call so a failure here does not take the
 					// coded-error path.
 					this.CodedError = false;
 					this.connection.LoadInterface();
 					this.CodedError = false;
 					// The lower-case "cols" key differs from "Cols" in the row-reading operation;
-					// whether this matters depends on how cA matches keys.
+					// whether this matters depends on how GetInput matches keys.
 					string[] validColumns = this.ParseColumnList(input, "cols");
 					// A single "*" means all columns, so no FIELDS rows are sent.
 					bool colsAllSelected = validColumns != null && validColumns.Length == 1 && validColumns[0].Equals("*");
@@ -121,7 +121,7 @@ namespace App.Collections
 										{
 											if (this.connection.GetColumnName(rowIndex).ToLower().Equals("text"))
 											{
-												// c is true only while a condition is written, so a
+												// CodedError is true only while a condition is written, so a
 												// failure on an over-long condition is reported
 												// through the coded error that holds this message
 												// and 500.

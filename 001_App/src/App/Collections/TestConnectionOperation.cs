@@ -9,7 +9,7 @@ namespace App.Collections
 			return n;
 		}
 		/// <summary>
-		/// Opens the connection only if W() reports it is not already open, and always releases it
+		/// Opens the connection only if IsOpen() reports it is not already open, and always releases it
 		/// afterwards.
 		/// </summary>
 		public void TestConnection(IOperationContext input)
@@ -25,7 +25,7 @@ namespace App.Collections
 			}
 			catch (OperationException ex)
 			{
-				// Only pK errors are caught; the coded error is used when c is set and an RFCUrl
+				// Only OperationException errors are caught; the coded error is used when CodedError is set and an RFCUrl
 				// was given, and the original exception is rethrown otherwise.
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
