@@ -98,7 +98,7 @@ namespace App.Tests
 			try
 			{
 				TableParameter written = Fields(1);
-				written.GetRow(0).GetCells().Cast<TableColumn>().Zip(new[] { "CARRID", "42", "0007", "2.5" }, (cell, value) => cell.data = NumberFormatter.FromNumberText(value)).ToList();
+				written.GetRow(0).GetCells().Cast<TableColumn>().Zip(new[] { "CARRID", "42", "0007", "2.5" }, (cell, value) => cell.data = NumberFormatter.FromText(value)).ToList();
 				written.BindTableParameter("RFC_READ_TABLE", "FIELDS", native, function, false, null, true);
 				TableParameter read = Fields(0);
 				read.BindTableRows("RFC_READ_TABLE", "FIELDS", native, function, false, true);

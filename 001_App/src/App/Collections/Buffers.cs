@@ -31,12 +31,6 @@ namespace App.Collections
 		{
 			return this[nIndex];
 		}
-
-		// Get an item.
-		public object GetBufferedRow(int nIndex)
-		{
-			return this[nIndex];
-		}
 	}
 
 	// A list of column values: texts or numbers.
@@ -245,16 +239,10 @@ namespace App.Collections
 			this.text.Append(cValue, nCount);
 		}
 
-		// Append (UTF-8) bytes as text.
-		public void AppendUtf8(byte[] vBuffer)
+		// Append (UTF-8) bytes as text, and give 0.
+		public int AppendUtf8(byte[] vBuffer)
 		{
 			this.text.Append(Encoding.UTF8.GetString(vBuffer));
-		}
-
-		// Append (UTF-8) bytes as text, and give 0.
-		public int AppendUtf8AndReturnZero(byte[] vBuffer)
-		{
-			this.AppendUtf8(vBuffer);
 
 			return 0;
 		}
@@ -316,12 +304,6 @@ namespace App.Collections
 
 		// Get the text.
 		public string GetText()
-		{
-			return this.text.ToString();
-		}
-
-		// Get the text.
-		public string GetString()
 		{
 			return this.text.ToString();
 		}

@@ -504,7 +504,7 @@ namespace App.Collections
 		// Get row data line buffer.
 		public int AppendRowTo(int nRowIndex, TextBuilder strText, CallContext tSqlLibrary)
 		{
-			int iRet = strText.AppendUtf8AndReturnZero(this.GetRowData(nRowIndex, tSqlLibrary));
+			int iRet = strText.AppendUtf8(this.GetRowData(nRowIndex, tSqlLibrary));
 
 			return iRet;
 		}
@@ -735,7 +735,7 @@ namespace App.Collections
 				throw (new DbException(508, "Error indexing row in GetRowData."));
 
 			// Move to insert row.
-			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.GetBufferedRow(nRowIndex);
+			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.GetItem(nRowIndex);
 
 			// Get row buffer.
 			byte[] vBufferRow = bufRowTemp.GetBytes();
@@ -752,7 +752,7 @@ namespace App.Collections
 				throw (new DbException(508, "Error indexing row in GetRowData."));
 
 			// Move to insert row.
-			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.GetBufferedRow(nRowIndex);
+			ByteBuffer bufRowTemp = (ByteBuffer)this.bufferedRows.GetItem(nRowIndex);
 
 			// Set row buffer.
 			bufRowTemp.SetBytes(vBufferRow);
@@ -1177,7 +1177,7 @@ namespace App.Collections
 							throw (tDataAccess.CreateError(802, "Get type ptInt2 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 					
-						tColumn.data = NumberFormatter.FromIntegerText(nValue + "");
+						tColumn.data = NumberFormatter.FromText(nValue + "");
 						break;
 					}
 				
@@ -1192,7 +1192,7 @@ namespace App.Collections
 							throw (tDataAccess.CreateError(802, "Get type ptInt1 table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
-						tColumn.data = NumberFormatter.FromIntegerText(nValue + "");
+						tColumn.data = NumberFormatter.FromText(nValue + "");
 						break;
 					}
 				
@@ -1207,7 +1207,7 @@ namespace App.Collections
 							throw (tDataAccess.CreateError(802, "Get type ptInt table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 					
-						tColumn.data = NumberFormatter.FromIntegerText(nValue + "");
+						tColumn.data = NumberFormatter.FromText(nValue + "");
 						break;
 					}
 				
@@ -1223,7 +1223,7 @@ namespace App.Collections
 							throw (tDataAccess.CreateError(802, "Get table column value error, table name: " + this.tableName + ", column name: " + sColumnName + ".", ref sqlErrorInfo));
 						}
 
-						tColumn.data = NumberFormatter.FromNumberText(dValue + "");
+						tColumn.data = NumberFormatter.FromText(dValue + "");
 						break;
 					}
 				
@@ -1400,7 +1400,7 @@ namespace App.Collections
 						}
 
 						// Build output.
-						tColumn.data = NumberFormatter.FromNumberText(strVal);
+						tColumn.data = NumberFormatter.FromText(strVal);
 
 						break;
 					}
@@ -1749,7 +1749,7 @@ namespace App.Collections
 					}
 
 					// Set the column value.
-					tColumn.SetText(strNodeText.GetString(), 0, strNodeText.GetLength());
+					tColumn.SetText(strNodeText.GetText(), 0, strNodeText.GetLength());
 				}
 			}
 
@@ -1879,7 +1879,7 @@ namespace App.Collections
 					}
 
 					// Set the column value.
-					tColumn.SetText(strNodeText.GetString(), 0, strNodeText.GetLength());
+					tColumn.SetText(strNodeText.GetText(), 0, strNodeText.GetLength());
 				}
 			}
 

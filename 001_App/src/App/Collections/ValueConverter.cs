@@ -56,22 +56,22 @@ namespace App.Collections
 			switch ( nType )
 			{
 				case 8:		// 4 byte int
-					return NumberFormatter.FromIntegerText(FromBytes(vLine, 4, nByteOrder).ToString(CultureInfo.InvariantCulture));
+					return NumberFormatter.FromText(FromBytes(vLine, 4, nByteOrder).ToString(CultureInfo.InvariantCulture));
 
 				case 9:		// 2 byte int
-					return NumberFormatter.FromIntegerText(((short)FromBytes(vLine, 2, nByteOrder)).ToString(CultureInfo.InvariantCulture));
+					return NumberFormatter.FromText(((short)FromBytes(vLine, 2, nByteOrder)).ToString(CultureInfo.InvariantCulture));
 
 				case 10:	// 1 byte int
-					return NumberFormatter.FromIntegerText(vLine[0].ToString(CultureInfo.InvariantCulture));
+					return NumberFormatter.FromText(vLine[0].ToString(CultureInfo.InvariantCulture));
 
 				case 7:		// float
 					byte[] vFloat = new byte[8];
 					Array.Copy(vLine, vFloat, Math.Min(8, vLine.Length));
 
-					return NumberFormatter.FromNumberText(BitConverter.ToDouble(vFloat, 0).ToString("R"));
+					return NumberFormatter.FromText(BitConverter.ToDouble(vFloat, 0).ToString("R"));
 
 				case 2:		// packed number
-					return NumberFormatter.FromNumberText(tContext.Unpack(vLine, nDecimals));
+					return NumberFormatter.FromText(tContext.Unpack(vLine, nDecimals));
 
 				case 0:		// char
 				case 1:		// date
@@ -120,14 +120,8 @@ namespace App.Collections
 			return Encoding.UTF8.GetString(vValue);
 		}
 
-		// The cell value of an integer's text.
-		public static byte[] FromIntegerText(string sText)
-		{
-			return Encoding.UTF8.GetBytes(sText);
-		}
-
 		// The cell value of a number's text.
-		public static byte[] FromNumberText(string sText)
+		public static byte[] FromText(string sText)
 		{
 			return Encoding.UTF8.GetBytes(sText);
 		}
