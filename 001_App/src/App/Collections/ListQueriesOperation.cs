@@ -10,8 +10,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Query' desc='The name of the query to return results for. The wildcard * character may be used.' default='*' /><input name='UserGroup' desc='The user group to return queries for. The wildcard * character may be used.' default='*' /><input name='Workspace' desc='The workspace to use when executing the query.' values='Global,Local' default='Global'/><output name='QueryName' desc='The name of the query.'/><output name='UserGroup' desc='The user group the query is associated with.'/><output name='Variant' desc='The variant associated with the query.'/></rsb:info>";
-			return n;
+			return "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Query' desc='The name of the query to return results for. The wildcard * character may be used.' default='*' /><input name='UserGroup' desc='The user group to return queries for. The wildcard * character may be used.' default='*' /><input name='Workspace' desc='The workspace to use when executing the query.' values='Global,Local' default='Global'/><output name='QueryName' desc='The name of the query.'/><output name='UserGroup' desc='The user group the query is associated with.'/><output name='Variant' desc='The variant associated with the query.'/></rsb:info>";
 		}
 		public void ExecuteListQueries(IOperationContext input)
 		{
@@ -28,8 +27,7 @@ namespace App.Collections
 				{
 					query = input.GetInput("Query");
 				}
-				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("Workspace"));
-				if (!buffer)
+				if (StringHelpers.IsNullOrEmpty(input.GetInput("Workspace")))
 				{
 					this.sapQuery.SetWorkspace(1);
 				}
@@ -38,15 +36,13 @@ namespace App.Collections
 					// The lower-case "workspace" key is used here after the check on "Workspace";
 					// empty or "global" selects 1, "local" selects 0, and anything else leaves the
 					// setting unchanged.
-					buffer = !input.GetInput("workspace").ToLower().Equals("global");
-					if (!buffer)
+					if (input.GetInput("workspace").ToLower().Equals("global"))
 					{
 						this.sapQuery.SetWorkspace(1);
 					}
 					else
 					{
-						buffer = !input.GetInput("workspace").ToLower().Equals("local");
-						if (!buffer)
+						if (input.GetInput("workspace").ToLower().Equals("local"))
 						{
 							this.sapQuery.SetWorkspace(0);
 						}
@@ -70,14 +66,12 @@ namespace App.Collections
 				string message = e.Message;
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
-					string q = "ListQueries";
-					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
 						this.ErrorCode,
 						this.ErrorMessage
 					};
-					throw Messages.CreateError(q, r, args);
+					throw Messages.CreateError("ListQueries", "ERROR: {0}. Message: {1}", args);
 				}
 				throw new EngineException(message);
 			}

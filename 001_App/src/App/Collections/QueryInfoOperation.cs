@@ -11,8 +11,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='UserGroup' desc='The user group to return queries for.' required='true' /><input name='Query' desc='The name of the query.' required='true'/><input name='Workspace' desc='The workspace to use when executing the query.' values='Global,Local' default='Global'/><output name='FieldClass' desc='The class of the query field.'/><output name='FieldName' desc='The name of the query field.'/><output name='FieldApiName' desc='The api name of the query field.'/><output name='FieldDescription' desc='The description of the query field.'/><output name='FieldType' desc='The type of the query field.'/><output name='FieldInputIndex' desc='The index of the input for the query. When executing a query, the field index, not name, is used to specify an input.'/><output name='FieldDecimals' desc='The decimals response value of the query field.'/><output name='FieldLength' desc='The length of the query field.'/></rsb:info>";
-			return n;
+			return "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='UserGroup' desc='The user group to return queries for.' required='true' /><input name='Query' desc='The name of the query.' required='true'/><input name='Workspace' desc='The workspace to use when executing the query.' values='Global,Local' default='Global'/><output name='FieldClass' desc='The class of the query field.'/><output name='FieldName' desc='The name of the query field.'/><output name='FieldApiName' desc='The api name of the query field.'/><output name='FieldDescription' desc='The description of the query field.'/><output name='FieldType' desc='The type of the query field.'/><output name='FieldInputIndex' desc='The index of the input for the query. When executing a query, the field index, not name, is used to specify an input.'/><output name='FieldDecimals' desc='The decimals response value of the query field.'/><output name='FieldLength' desc='The length of the query field.'/></rsb:info>";
 		}
 		/// <summary>
 		/// Emits one row per field with a non-empty name; the connection is released in the finally
@@ -26,22 +25,19 @@ namespace App.Collections
 				string userGroup = input.GetInput("UserGroup");
 				// An empty Workspace or "global" selects 1 and "local" selects 0; any other value
 				// leaves the workspace as it was.
-				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("Workspace"));
-				if (!buffer)
+				if (StringHelpers.IsNullOrEmpty(input.GetInput("Workspace")))
 				{
 					this.sapQuery.SetWorkspace(1);
 				}
 				else
 				{
-					buffer = !input.GetInput("Workspace").ToLower().Equals("global");
-					if (!buffer)
+					if (input.GetInput("Workspace").ToLower().Equals("global"))
 					{
 						this.sapQuery.SetWorkspace(1);
 					}
 					else
 					{
-						buffer = !input.GetInput("Workspace").ToLower().Equals("local");
-						if (!buffer)
+						if (input.GetInput("Workspace").ToLower().Equals("local"))
 						{
 							this.sapQuery.SetWorkspace(0);
 						}
@@ -160,14 +156,12 @@ namespace App.Collections
 				// the original message is rethrown as EngineException.
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
-					string q = "Get Query Info";
-					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
 						this.ErrorCode,
 						this.ErrorMessage
 					};
-					throw Messages.CreateError(q, r, args);
+					throw Messages.CreateError("Get Query Info", "ERROR: {0}. Message: {1}", args);
 				}
 				throw new EngineException(message);
 			}

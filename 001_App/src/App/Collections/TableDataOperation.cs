@@ -12,8 +12,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/></rsb:info>";
-			return n;
+			return "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/></rsb:info>";
 		}
 		public void FetchTableRows(IOperationContext input)
 		{
@@ -40,12 +39,12 @@ namespace App.Collections
 				else
 				{
 					this.CreateConnection(input);
-					string grt = "RFC_READ_TABLE";
+					string readTableFunction = "RFC_READ_TABLE";
 					if (!StringHelpers.IsNullOrEmpty(input.GetInput("ReadTableFunction")))
 					{
-						grt = input.GetInput("ReadTableFunction");
+						readTableFunction = input.GetInput("ReadTableFunction");
 					}
-					this.connection.SetFunction(grt);
+					this.connection.SetFunction(readTableFunction);
 					this.CodedError = false;
 					this.connection.LoadInterface();
 					this.CodedError = false;
@@ -140,8 +139,7 @@ namespace App.Collections
 						SapConnectionOperationBase.CachedConnections.Set(input.GetInput("ConnectionGuid"), this.connection);
 					}
 				}
-				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("RowCount"));
-				if (buffer)
+				if (!StringHelpers.IsNullOrEmpty(input.GetInput("RowCount")))
 				{
 					this.connection.SetImport("ROWCOUNT", input.GetInput("RowCount"));
 				}
@@ -164,14 +162,12 @@ namespace App.Collections
 				}
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
-					string q = "GetTable";
-					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
 						this.ErrorCode,
 						this.ErrorMessage
 					};
-					throw Messages.CreateError(q, r, args);
+					throw Messages.CreateError("GetTable", "ERROR: {0}. Message: {1}", args);
 				}
 				throw new EngineException(message);
 			}

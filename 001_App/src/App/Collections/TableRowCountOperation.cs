@@ -11,8 +11,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/><output name='Count' desc='The number of rows.'/></rsb:info>";
-			return n;
+			return "<rsb:info desc='Get columns and data from a table.'>" + InfoText.NewLine + "<input name=internalconfig#     desc='Sets a configuration setting on component.'/><input name='Table' desc='The table to retrieve from SAP.' required='true'/><input name='RowCount' desc='The number of rows to return.'/><input name='RowIndex' desc='The index of the row to start returning data.'/><input name='NoData' desc='Return only the column schema of the table.' values='true, false' default='false'/><input name='Cols' desc='The columns that will constitute the result. These can be comma separated. Default (*) includes all columns.' default='*' required=true/><input name='Query' desc='The query string used to filter rows.'/><input name='ReadTableFunction' desc='The get table function to use in case the user wants to replace RFC_READ_TABLE.' default='RFC_READ_TABLE'/><input name='ConnectionGuid' desc='Optional guid that can be passed in to preserve the connection.'/><output name='Count' desc='The number of rows.'/></rsb:info>";
 		}
 		public void ExecuteRowCount(IOperationContext input)
 		{
@@ -42,13 +41,13 @@ namespace App.Collections
 				else
 				{
 					this.CreateConnection(input);
-					string grt = "RFC_READ_TABLE";
+					string readTableFunction = "RFC_READ_TABLE";
 					bool targetMethodDefinedInRegistry = !StringHelpers.IsNullOrEmpty(input.GetInput("ReadTableFunction"));
 					if (targetMethodDefinedInRegistry)
 					{
-						grt = input.GetInput("ReadTableFunction");
+						readTableFunction = input.GetInput("ReadTableFunction");
 					}
-					this.connection.SetFunction(grt);
+					this.connection.SetFunction(readTableFunction);
 					// CodedError is false around the set-up call so a failure here does not take the
 					// coded-error path.
 					this.CodedError = false;
@@ -160,8 +159,7 @@ namespace App.Collections
 					}
 				}
 				// Row count and row skip are applied on every call, including reused connections.
-				bool buffer = !StringHelpers.IsNullOrEmpty(input.GetInput("RowCount"));
-				if (buffer)
+				if (!StringHelpers.IsNullOrEmpty(input.GetInput("RowCount")))
 				{
 					this.connection.SetImport("ROWCOUNT", input.GetInput("RowCount"));
 				}
@@ -183,14 +181,12 @@ namespace App.Collections
 				}
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
-					string q = "Get Row Count";
-					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
 						this.ErrorCode,
 						this.ErrorMessage
 					};
-					throw Messages.CreateError(q, r, args);
+					throw Messages.CreateError("Get Row Count", "ERROR: {0}. Message: {1}", args);
 				}
 				throw new EngineException(message);
 			}

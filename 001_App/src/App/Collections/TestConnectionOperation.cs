@@ -5,8 +5,7 @@ namespace App.Collections
 	{
 		public string GetDescription()
 		{
-			string n = "<rsb:info desc='Tests the connection.'>" + InfoText.NewLine + "<input name='timeout'           desc='Timeout, in seconds, for the operation to complete. Zero (0) means no timeout.' default='60' /><input name=internalconfig#     desc='Sets a configuration setting on component.'/></rsb:info>";
-			return n;
+			return "<rsb:info desc='Tests the connection.'>" + InfoText.NewLine + "<input name='timeout'           desc='Timeout, in seconds, for the operation to complete. Zero (0) means no timeout.' default='60' /><input name=internalconfig#     desc='Sets a configuration setting on component.'/></rsb:info>";
 		}
 		/// <summary>
 		/// Opens the connection only if IsOpen() reports it is not already open, and always releases it
@@ -17,8 +16,7 @@ namespace App.Collections
 			try
 			{
 				this.CreateConnection(input);
-				bool buffer = !this.connection.IsOpen();
-				if (buffer)
+				if (!this.connection.IsOpen())
 				{
 					this.connection.Open();
 				}
@@ -29,14 +27,12 @@ namespace App.Collections
 				// was given, and the original exception is rethrown otherwise.
 				if (this.CodedError && !StringHelpers.IsNullOrEmpty(input.GetInput("RFCUrl")))
 				{
-					string q = "Test Connection";
-					string r = "ERROR: {0}. Message: {1}";
 					object[] args = new object[]
 					{
 						this.ErrorCode,
 						this.ErrorMessage
 					};
-					throw Messages.CreateError(q, r, args);
+					throw Messages.CreateError("Test Connection", "ERROR: {0}. Message: {1}", args);
 				}
 				throw ex;
 			}
