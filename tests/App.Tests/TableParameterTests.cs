@@ -36,11 +36,11 @@ namespace App.Tests
 		public void RowsGetACellForEveryColumnAndFollowTheRowCount()
 		{
 			TableParameter t = Table("T", "A", 0, 3, 'C', 0, "B", 3, 4, 'N', 0);
-			t.FlushRows();
+			t.AddRow();
 			Assert.Equal(1, t.GetRowCount());
 			Assert.Equal(2, t.GetRow(0).GetCellCount());
-			Assert.Equal(3, t.GetColumnLength(1));
-			Assert.Equal(4, t.GetColumnPrecision(1));
+			Assert.Equal(3, t.GetColumnOffset(1));
+			Assert.Equal(4, t.GetColumnLength(1));
 
 			t.EnsureRowCount(3);
 			Assert.Equal(3, t.GetRowCount());
@@ -140,8 +140,8 @@ namespace App.Tests
 			t.Reset();
 			t.AddColumn("NEW", 0, 3, 'C');
 			Assert.Equal(1, t.GetColumnCount());
-			Assert.Equal(0, t.GetColumnFlags(0));
-			Assert.Equal("", t.GetColumnDefault(0));
+			Assert.Equal(0, t.GetColumnPrecision(0));
+			Assert.Equal("", t.GetColumnTableName(0));
 		}
 
 		[Fact]
@@ -187,7 +187,7 @@ namespace App.Tests
 			TableParameter fromXml = Table("DATA", columns);
 			TextBuilder plain = new TextBuilder();
 			plain.Append(data);
-			fromXml.ToXmlDocument(plain);
+			fromXml.ReadXmlText(plain);
 			Assert.Equal(expected, Cells(fromXml));
 		}
 	}

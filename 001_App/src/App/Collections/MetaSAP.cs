@@ -33,7 +33,7 @@ namespace App.Collections
 		}
 		public string Translate(string language, string text)
 		{
-			string b2 = text;
+			string translation = text;
 			// Translates only when language equals LocalizedMessages.TranslatedLanguage; every other language gets the original
 			// text.
 			if (language.Equals(LocalizedMessages.TranslatedLanguage))
@@ -41,21 +41,18 @@ namespace App.Collections
 				string translated = this.translations.Get(text);
 				if (translated != null)
 				{
-					b2 = translated;
+					translation = translated;
 				}
 			}
-			string resource = b2;
-			return resource;
+			return translation;
 		}
 		public static string Format(string format, params object[] args)
 		{
-			string d = LocalizedMessages.Format(Messages.Instance, format, args);
-			return d;
+			return LocalizedMessages.Format(Messages.Instance, format, args);
 		}
 		public static OperationException CreateError(string operation, string format, params object[] args)
 		{
-			OperationException pK = LocalizedMessages.CreateError(Messages.Instance, operation, format, args);
-			return pK;
+			return LocalizedMessages.CreateError(Messages.Instance, operation, format, args);
 		}
 		/// <summary>
 		/// Shared instance used by the static helpers; it is built when the class is first used.

@@ -141,7 +141,7 @@ namespace App.Collections
 		// Column length.
 		public int GetColumnLength(int nColumn)
 		{
-			return this.tables[this.table].GetColumnPrecision(nColumn);
+			return this.tables[this.table].GetColumnLength(nColumn);
 		}
 
 		// Write a cell of the selected row; a value longer than its column is refused.

@@ -142,41 +142,33 @@ namespace App.Collections
 
       // The map key is lowercased, so lookups against it must use the lowercased table name.
       resultColumnMap.Set(statement.TableName.ToLowerInvariant(), resultColumns);
-      ResultSet schema = new MetadataDataReader(columns, resultColumnMap, statement, this.connection);
-
-      return schema;
+      return new MetadataDataReader(columns, resultColumnMap, statement, this.connection);
     }
 
     public static ItemList<ColumnDescriptor> GetTablesColumns()  
     {
-      ItemList<ColumnDescriptor> columns1= new ItemList<ColumnDescriptor>();
+      ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
       int iCol = 0;
-      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "Id", iCol++, "string", true, true));
-      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "SchemaName", iCol++, "string", false, true));
-      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "TableName", iCol++, "string", false, true));
-      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "CatalogName", iCol++, "string", false, true));
-      columns1.Add(FieldTypeResolver.CreateColumn("sys_tables", "Type", iCol++, "string", false, true));
-      ItemList<ColumnDescriptor> resultColumns = columns1;
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tables", "Id", iCol++, "string", true, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tables", "SchemaName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tables", "TableName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tables", "CatalogName", iCol++, "string", false, true));
+      columns.Add(FieldTypeResolver.CreateColumn("sys_tables", "Type", iCol++, "string", false, true));
 
-      return resultColumns;
+      return columns;
     }
 
     public static ItemList<ColumnDescriptor> GetViewsColumns()  
     {
-      ItemList<ColumnDescriptor> columns;
-      ItemList<ColumnDescriptor> columns1;
-      // Both variables refer to the same list, so the columns added through one are returned
-      // through the other.
-      columns1= columns=new ItemList<ColumnDescriptor>();
+      ItemList<ColumnDescriptor> columns = new ItemList<ColumnDescriptor>();
       int iCol = 0;
       columns.Add(FieldTypeResolver.CreateColumn("sys_views", "Id", iCol++, "string", true, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_views", "SchemaName", iCol++, "string", false, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_views", "TableName", iCol++, "string", false, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_views", "CatalogName", iCol++, "string", false, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_views", "Type", iCol++, "string", false, true));
-      ItemList<ColumnDescriptor> resultColumns = columns1;
 
-      return resultColumns;
+      return columns;
     }
 
     public static ItemList<ColumnDescriptor> GetTableColumnsSchema()  
@@ -217,9 +209,8 @@ namespace App.Collections
       columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "NumericScale", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "NumericPrecision", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
       columns.Add(FieldTypeResolver.CreateColumn("sys_tablecolumns", "ORDINAL_POSITION", iCol+1, ParameterHelpers.NormalizeTypeName(FieldTypeResolver.ColumnTypes[iCol++]), false, true));
-      ItemList<ColumnDescriptor> columns1= columns;
 
-      return columns1;
+      return columns;
     }
 
     public static ItemList<ColumnDescriptor> GetKeyColumnsSchema()  

@@ -149,25 +149,19 @@ namespace App.Collections
 		// Get the table line length.
 		public int GetLineLength()
 		{
-			int LineLength = this.lineLength;
-
-			return LineLength;
+			return this.lineLength;
 		}
 
 		// Get the table name.
 		public string GetTableName()
 		{
-			string TableName = this.tableName;
-
-			return TableName;
+			return this.tableName;
 		}
 
 		// Get the table type name.
 		public string GetTypeName()
 		{
-			string TableTypeName = this.typeName;
-
-			return TableTypeName;
+			return this.typeName;
 		}
 
 		// Set the table type name.
@@ -181,9 +175,7 @@ namespace App.Collections
 		// Get the table handler.
 		public IntPtr GetTableHandle()
 		{
-			IntPtr TableHandle = this.pTableHandle;
-
-			return TableHandle;
+			return this.pTableHandle;
 		}
 
 		// Set the table handler.
@@ -198,17 +190,13 @@ namespace App.Collections
 		public int AddColumn(string ColumnName, int nColumnLength, int Scale, char Type)
 		{
 			// Plain columns have precision 0 and no internal table name.
-			int iRet = this.AddColumnWithType(ColumnName, nColumnLength, Scale, 0, Type, "");
-
-			return iRet;
+			return this.AddColumnWithType(ColumnName, nColumnLength, Scale, 0, Type, "");
 		}
 
 		// Preset table column information.
 		public int AddColumnWithType(string ColumnName, int nColumnLength, int Scale, int nPrecision, char Type, string IntTableName)
 		{
-			int iRet = this.AddColumnDefinition(ColumnName, nColumnLength, Scale, nPrecision, ToTypeCode(Type), IntTableName);
-
-			return iRet;
+			return this.AddColumnDefinition(ColumnName, nColumnLength, Scale, nPrecision, ToTypeCode(Type), IntTableName);
 		}
 
 		// Preset table column information.
@@ -231,69 +219,53 @@ namespace App.Collections
 		// Get column name.
 		public string GetColumnName(int nIndex)
 		{
-			string sRet = this.columnNames.GetText(nIndex);
-
-			return sRet;
+			return this.columnNames.GetText(nIndex);
 		}
 
 		// Get column offset.
-		public int GetColumnLength(int nIndex)
+		public int GetColumnOffset(int nIndex)
 		{
-			int iRet = this.columnOffsets.GetNumber(nIndex);
-
-			return iRet;
+			return this.columnOffsets.GetNumber(nIndex);
 		}
 
 		// Get column length.
-		public int GetColumnPrecision(int nIndex)
+		public int GetColumnLength(int nIndex)
 		{
-			int iRet = this.columnLengths.GetNumber(nIndex);
-
-			return iRet;
+			return this.columnLengths.GetNumber(nIndex);
 		}
 
 		// Get column type.
 		public int GetColumnTypeCode(int nIndex)
 		{
-			int iRet = this.columnTypes.GetNumber(nIndex);
-
-			return iRet;
+			return this.columnTypes.GetNumber(nIndex);
 		}
 
 		// Get column precision.
-		public int GetColumnFlags(int nIndex)
+		public int GetColumnPrecision(int nIndex)
 		{
-			int iRet = this.columnPrecisions.GetNumber(nIndex);
-
-			return iRet;
+			return this.columnPrecisions.GetNumber(nIndex);
 		}
 
 		// Get second level table name.
-		public string GetColumnDefault(int nIndex)
+		public string GetColumnTableName(int nIndex)
 		{
-			string sName = this.columnTableNames.GetText(nIndex);
-
-			return sName;
+			return this.columnTableNames.GetText(nIndex);
 		}
 
-		// Get index of second level table.
-		public int GetColumnDefaultLength(int nIndex)
+		// Get the length of the second level table name.
+		public int GetColumnTableNameLength(int nIndex)
 		{
-			int iRet = this.columnTableNames.GetTextLength(nIndex);
-
-			return iRet;
+			return this.columnTableNames.GetTextLength(nIndex);
 		}
 
-		// The length of the preset table cell.
+		// Get the column count.
 		public int GetColumnCount()
 		{
-			int nCount = this.columnNames.GetCount();
-
-			return nCount;
+			return this.columnNames.GetCount();
 		}
 
-		// Start row of record.
-		public int FlushRows()
+		// Start a new row.
+		public int AddRow()
 		{
 			int iRet = 0;
 
@@ -315,7 +287,7 @@ namespace App.Collections
 			// rows.
 			for ( int nColIndex = 0; nColIndex < this.GetColumnCount(); ++nColIndex )
 			{
-				Row.AddCell(this.GetColumnName(nColIndex), this.GetColumnPrecision(nColIndex), this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex));
+				Row.AddCell(this.GetColumnName(nColIndex), this.GetColumnLength(nColIndex), this.GetColumnTypeCode(nColIndex), this.GetColumnPrecision(nColIndex), this.GetColumnOffset(nColIndex));
 			}
 
 			this.rows.AddItem(Row);
@@ -326,9 +298,7 @@ namespace App.Collections
 		// Set row data for parameter from input row buffer.
 		public int ReadRows(byte[] vBuffer, CallContext tSqlLibrary)
 		{
-			int iRet = this.ReadRowsInternal(vBuffer, tSqlLibrary, true);
-
-			return iRet;
+			return this.ReadRowsInternal(vBuffer, tSqlLibrary, true);
 		}
 
 		// Set row data for parameter from input row buffer.
@@ -337,7 +307,7 @@ namespace App.Collections
 			int iRet = 0;
 
 			// Start new row.
-			this.FlushRows();
+			this.AddRow();
 
 			// Set data.
 			this.SetRowData(this.GetRowCount() - 1, vBuffer, tSqlLibrary, bIncomplete);
@@ -379,7 +349,7 @@ namespace App.Collections
 				{
 					while ( this.rows.GetCount() < RowCount )
 					{
-						this.FlushRows();
+						this.AddRow();
 					}
 				}
 			}
@@ -393,7 +363,7 @@ namespace App.Collections
 				{
 					while ( this.bufferedRows.GetCount() < RowCount )
 					{
-						this.FlushRows();
+						this.AddRow();
 					}
 				}
 			}
@@ -471,8 +441,8 @@ namespace App.Collections
 					Utf8Buffer bufCol = new Utf8Buffer();
 
 					// Get column cell value from row total buffer.
-					int nBegin = this.GetColumnLength(nColIndex);
-					int nLen = this.GetColumnPrecision(nColIndex);
+					int nBegin = this.GetColumnOffset(nColIndex);
+					int nLen = this.GetColumnLength(nColIndex);
 
 					// Get column total buffer.
 					if ( bufTemp.GetLength() >= nBegin + nLen )
@@ -492,7 +462,7 @@ namespace App.Collections
 					}
 
 					// Set into row.
-					Row.AddCellFromLine(this.GetColumnName(nColIndex), nLen, this.GetColumnTypeCode(nColIndex), this.GetColumnFlags(nColIndex), this.GetColumnLength(nColIndex), bufCol.GetBytes(), tSqlLibrary, bIncomplete);
+					Row.AddCellFromLine(this.GetColumnName(nColIndex), nLen, this.GetColumnTypeCode(nColIndex), this.GetColumnPrecision(nColIndex), this.GetColumnOffset(nColIndex), bufCol.GetBytes(), tSqlLibrary, bIncomplete);
 				}
 
 				iRet = 0;
@@ -504,9 +474,7 @@ namespace App.Collections
 		// Get row data line buffer.
 		public int AppendRowTo(int nRowIndex, TextBuilder strText, CallContext tSqlLibrary)
 		{
-			int iRet = strText.AppendUtf8(this.GetRowData(nRowIndex, tSqlLibrary));
-
-			return iRet;
+			return strText.AppendUtf8(this.GetRowData(nRowIndex, tSqlLibrary));
 		}
 
 		// Get row data from record.
@@ -597,13 +565,13 @@ namespace App.Collections
 						}
 
 						// Trim buffer length if it is too long.
-						if ( bufTemp.GetLength() > this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() > this.GetColumnLength(nColIndex) )
 						{
-							bufTemp.Truncate(this.GetColumnPrecision(nColIndex));
+							bufTemp.Truncate(this.GetColumnLength(nColIndex));
 						}
 
 						// Padded with zeros.
-						while ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
+						while ( bufTemp.GetLength() < this.GetColumnLength(nColIndex) )
 						{
 							bufTemp.AppendBytes(ValueConverter.EncodeText("0", this.centerPadding));
 						}
@@ -621,14 +589,14 @@ namespace App.Collections
 						}
 
 						// Check data length.
-						if ( bufTemp.GetLength() > this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() > this.GetColumnLength(nColIndex) )
 						{
 							// Trim if it is too longer.
-							bufTemp.Truncate(this.GetColumnPrecision(nColIndex));
+							bufTemp.Truncate(this.GetColumnLength(nColIndex));
 						}
 
 						// Align to right.
-						if ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() < this.GetColumnLength(nColIndex) )
 						{
 							// Numeric text is right-aligned. Without center padding, the gap is
 							// filled with '0'. With center padding, half the gap is filled, for
@@ -637,11 +605,11 @@ namespace App.Collections
 
 							if ( this.centerPadding == false )
 							{
-								strAlign.AppendRepeated(this.GetColumnPrecision(nColIndex) - bufTemp.GetLength(), '0');
+								strAlign.AppendRepeated(this.GetColumnLength(nColIndex) - bufTemp.GetLength(), '0');
 							}
 							else
 							{
-								int nAlignBlankCount = (this.GetColumnPrecision(nColIndex) - bufTemp.GetLength()) / 2;
+								int nAlignBlankCount = (this.GetColumnLength(nColIndex) - bufTemp.GetLength()) / 2;
 
 								for ( int i = 0; i < nAlignBlankCount; ++i )
 								{
@@ -669,14 +637,14 @@ namespace App.Collections
 						}
 
 						// Check data length.
-						if ( bufTemp.GetLength() > this.GetColumnPrecision(nColIndex) )
+						if ( bufTemp.GetLength() > this.GetColumnLength(nColIndex) )
 						{
 							// Trim if it is too longer.
-							bufTemp.Truncate(this.GetColumnPrecision(nColIndex));
+							bufTemp.Truncate(this.GetColumnLength(nColIndex));
 						}
 
 						// Paded by space
-						while ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
+						while ( bufTemp.GetLength() < this.GetColumnLength(nColIndex) )
 						{
 							bufTemp.AppendBytes(ValueConverter.EncodeText(" ", this.centerPadding));
 						}
@@ -706,7 +674,7 @@ namespace App.Collections
 
 					default:
 						// Other types are padded with NUL characters to the column length.
-						while ( bufTemp.GetLength() < this.GetColumnPrecision(nColIndex) )
+						while ( bufTemp.GetLength() < this.GetColumnLength(nColIndex) )
 						{
 							bufTemp.AppendChar((char)(0));
 						}
@@ -1119,7 +1087,7 @@ namespace App.Collections
 					}
 
 					// Create new row.
-					this.FlushRows();
+					this.AddRow();
 
 					// Get row data.
 					TableRow tRow = (TableRow)this.rows.GetItem((int)i);
@@ -1436,9 +1404,7 @@ namespace App.Collections
 	
 		public TableRow GetRow(int nIndex)
 		{
-			TableRow tRow = (TableRow)this.rows.GetItem(nIndex);
-
-			return tRow;
+			return (TableRow)this.rows.GetItem(nIndex);
 		}
 		
 		// Output as XML
@@ -1462,9 +1428,7 @@ namespace App.Collections
 		// Output the table content
 		public int WriteXmlRows(TextBuilder strXmlText, NativeConnection tSqlLib)
 		{
-			int iRet = this.WriteRows(strXmlText, false, tSqlLib);
-
-			return iRet;
+			return this.WriteRows(strXmlText, false, tSqlLib);
 		}
 
 		// Output the table content
@@ -1506,7 +1470,7 @@ namespace App.Collections
 				TableColumn tColumn = (TableColumn)(tRow.GetCells()).GetItem(nColumnIndex);
 
 				// Set xml tag for a new table.
-				if ( !(strTableTag.TextEquals(this.GetColumnDefault(nColumnIndex))) )
+				if ( !(strTableTag.TextEquals(this.GetColumnTableName(nColumnIndex))) )
 				{
 					// End of previous second level table tag
 					if ( strTableTag.GetLength() > 0 )
@@ -1517,7 +1481,7 @@ namespace App.Collections
 					}
 
 					// Set new Table tag.
-					strTableTag.SetText(this.GetColumnDefault(nColumnIndex));
+					strTableTag.SetText(this.GetColumnTableName(nColumnIndex));
 
 					// Set XML tag of second level table.
 					if ( strTableTag.GetLength() > 0 )
@@ -1605,7 +1569,7 @@ namespace App.Collections
 		}
 
 		// Set cell values from XML text
-		public int ToXmlDocument(TextBuilder strPath)
+		public int ReadXmlText(TextBuilder strPath)
 		{
 			int iRet = 0;
 
@@ -1622,9 +1586,7 @@ namespace App.Collections
 		// Set specific cell path value from XML Input
 		public int ReadXmlDocument(ParamNavigator tXmlReader)
 		{
-			int iRet = this.ReadXmlPath(tXmlReader, false);
-
-			return iRet;
+			return this.ReadXmlPath(tXmlReader, false);
 		}
 
 		// Set row content from XML input
@@ -1712,9 +1674,9 @@ namespace App.Collections
 				strXmlNodePath.Truncate(nOriPos);
 
 				// Columns that belong to a group are read from a path nested under the group name.
-				if ( this.GetColumnDefaultLength(j) > 0 )
+				if ( this.GetColumnTableNameLength(j) > 0 )
 				{
-					strXmlNodePath.Append(this.GetColumnDefault(j));
+					strXmlNodePath.Append(this.GetColumnTableName(j));
 					strXmlNodePath.AppendChar('/');
 				}
 
@@ -1759,9 +1721,7 @@ namespace App.Collections
 		// Set specific cell path value from SOAP Input
 		public int ReadSoapDocument(XmlReaderCursor tSoapReader)
 		{
-			int iRet = this.ReadSoapPath(tSoapReader, false);
-
-			return iRet;
+			return this.ReadSoapPath(tSoapReader, false);
 		}
 
 		// Set row content from SOAP input
@@ -1847,9 +1807,9 @@ namespace App.Collections
 				// Build column tag.
 				strXmlNodePath.Truncate(nOriPos);
 
-				if ( this.GetColumnDefaultLength(j) > 0 )
+				if ( this.GetColumnTableNameLength(j) > 0 )
 				{
-					strXmlNodePath.Append(this.GetColumnDefault(j));
+					strXmlNodePath.Append(this.GetColumnTableName(j));
 					strXmlNodePath.AppendChar('/');
 				}
 
