@@ -1893,24 +1893,24 @@ namespace App.Collections
 		--------------------------------------------------------------------------------*/
 
 		// Column type codes.
-		private const int TypeChar = 0;
-		private const int TypeDate = 1;
-		private const int TypePacked = 2;
-		private const int TypeTime = 3;
-		private const int TypeByte = 4;
-		private const int TypeTable = 5;
-		private const int TypeNumChar = 6;
-		private const int TypeFloat = 7;
-		private const int TypeInt4 = 8;
-		private const int TypeInt2 = 9;
-		private const int TypeInt1 = 10;
-		private const int TypeNull = 14;
-		private const int TypeStructure = 17;
-		private const int TypeDecF16 = 23;
-		private const int TypeDecF34 = 24;
-		private const int TypeXml = 28;
-		private const int TypeString = 29;
-		private const int TypeXString = 30;
+		internal const int TypeChar = 0;
+		internal const int TypeDate = 1;
+		internal const int TypePacked = 2;
+		internal const int TypeTime = 3;
+		internal const int TypeByte = 4;
+		internal const int TypeTable = 5;
+		internal const int TypeNumChar = 6;
+		internal const int TypeFloat = 7;
+		internal const int TypeInt4 = 8;
+		internal const int TypeInt2 = 9;
+		internal const int TypeInt1 = 10;
+		internal const int TypeNull = 14;
+		internal const int TypeStructure = 17;
+		internal const int TypeDecF16 = 23;
+		internal const int TypeDecF34 = 24;
+		internal const int TypeXml = 28;
+		internal const int TypeString = 29;
+		internal const int TypeXString = 30;
 	
 		// Table name.
 		private string tableName = "";

@@ -122,8 +122,6 @@ namespace App.Collections
 		// Index of the sub-table (TypeTable, TypeStructure) at the native connection, -1: none.
 		internal int SubTableIndex = -1;
 
-		private const int TypeByte = 4;
-
 		public TableColumn(string sName, int nLength, int nType, int nDecimals, int nOffset)
 		{
 			this.name = sName;
@@ -178,7 +176,7 @@ namespace App.Collections
 		// Get the value as text (hex text for a byte column).
 		public string GetText()
 		{
-			if ( this.type == TypeByte )
+			if ( this.type == TableParameter.TypeByte )
 				return BitConverter.ToString(this.data).Replace("-", "");
 
 			return Encoding.UTF8.GetString(this.data);
@@ -189,7 +187,7 @@ namespace App.Collections
 		{
 			string sValue = sText.Substring(nStart, nLength);
 
-			if ( this.type != TypeByte )
+			if ( this.type != TableParameter.TypeByte )
 			{
 				this.data = Encoding.UTF8.GetBytes(sValue);
 

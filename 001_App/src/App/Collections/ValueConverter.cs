@@ -55,30 +55,30 @@ namespace App.Collections
 
 			switch ( nType )
 			{
-				case 8:		// 4 byte int
+				case TableParameter.TypeInt4:
 					return NumberFormatter.FromText(FromBytes(vLine, 4, nByteOrder).ToString(CultureInfo.InvariantCulture));
 
-				case 9:		// 2 byte int
+				case TableParameter.TypeInt2:
 					return NumberFormatter.FromText(((short)FromBytes(vLine, 2, nByteOrder)).ToString(CultureInfo.InvariantCulture));
 
-				case 10:	// 1 byte int
+				case TableParameter.TypeInt1:
 					return NumberFormatter.FromText(vLine[0].ToString(CultureInfo.InvariantCulture));
 
-				case 7:		// float
+				case TableParameter.TypeFloat:
 					byte[] vFloat = new byte[8];
 					Array.Copy(vLine, vFloat, Math.Min(8, vLine.Length));
 
 					return NumberFormatter.FromText(BitConverter.ToDouble(vFloat, 0).ToString("R"));
 
-				case 2:		// packed number
+				case TableParameter.TypePacked:
 					return NumberFormatter.FromText(tContext.Unpack(vLine, nDecimals));
 
-				case 0:		// char
-				case 1:		// date
-				case 3:		// time
-				case 6:		// num char
-				case 28:	// xml
-				case 29:	// string
+				case TableParameter.TypeChar:
+				case TableParameter.TypeDate:
+				case TableParameter.TypeTime:
+				case TableParameter.TypeNumChar:
+				case TableParameter.TypeXml:
+				case TableParameter.TypeString:
 					return bCenterPadding ? Encoding.UTF8.GetBytes(Encoding.Unicode.GetString(vLine)) : vLine;
 
 				default:
