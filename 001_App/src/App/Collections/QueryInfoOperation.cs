@@ -80,20 +80,12 @@ namespace App.Collections
 					if (fieldLookups.ContainsKey(this.sapQuery.GetInputFieldName()))
 					{
 						// The stored index goes through a string round trip to become an int.
-						int index = StringHelpers.ParseInt(string.Concat(new object[]
-						{
-							fieldLookups.Get(this.sapQuery.GetInputFieldName()),
-							""
-						}));
+						int index = StringHelpers.ParseInt(fieldLookups.Get(this.sapQuery.GetInputFieldName()) + "");
 						// An input that matches an output field keeps class "output" and only
 						// gains its input index, plus the input text when the output description
 						// is empty.
 						fi = fields.GetItem(index);
-						fi.FieldInputIndex = string.Concat(new object[]
-						{
-							this.sapQuery.GetInputIndex(),
-							""
-						});
+						fi.FieldInputIndex = this.sapQuery.GetInputIndex() + "";
 						if (!StringHelpers.IsNullOrEmpty(this.sapQuery.GetInputText()))
 						{
 							if (StringHelpers.IsNullOrEmpty(fi.FieldDescription))
@@ -111,11 +103,7 @@ namespace App.Collections
 						fi.FieldApiName = this.sapQuery.GetInputApiName().Trim();
 						fi.FieldDescription = this.sapQuery.GetInputText().Trim();
 						fi.FieldType = nameType2;
-						fi.FieldInputIndex = string.Concat(new object[]
-						{
-							this.sapQuery.GetInputIndex(),
-							""
-						});
+						fi.FieldInputIndex = this.sapQuery.GetInputIndex() + "";
 						fi.FieldLength = this.sapQuery.GetInputLength();
 						fi.FieldClass = "input";
 						fields.Add(fi);
@@ -135,16 +123,8 @@ namespace App.Collections
 						input.SetRowValue("FieldDescription", fi.FieldDescription);
 						input.SetRowValue("FieldType", fi.FieldType);
 						input.SetRowValue("FieldInputIndex", fi.FieldInputIndex);
-						input.SetRowValue("FieldDecimals", string.Concat(new object[]
-						{
-							fi.FieldDecimals,
-							""
-						}));
-						input.SetRowValue("FieldLength", string.Concat(new object[]
-						{
-							fi.FieldLength,
-							""
-						}));
+						input.SetRowValue("FieldDecimals", fi.FieldDecimals + "");
+						input.SetRowValue("FieldLength", fi.FieldLength + "");
 						input.EndRow();
 					}
 				}

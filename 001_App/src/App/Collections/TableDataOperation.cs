@@ -107,18 +107,9 @@ namespace App.Collections
 											if (this.connection.GetColumnName(rowIndex).ToLower().Equals("text"))
 											{
 												this.CodedError = true;
-												this.ErrorMessage = string.Concat(new object[]
-												{
-													"Failed on condition \"",
-													conditionsList.GetItem(conditionsIndex),
-													"\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: ",
-													this.connection.GetColumnLength(0),
-													", the entered length is: ",
-													StringHelpers.EmptyIfNull((string)conditionsList.GetItem(conditionsIndex)).Length,
-													"."
-												});
+												this.ErrorMessage = "Failed on condition \"" + conditionsList.GetItem(conditionsIndex) + "\". The entered condition exceeds the maximum length allowed by SAP. Please enter a shorter condition. The allowed length is: " + this.connection.GetColumnLength(0) + ", the entered length is: " + StringHelpers.EmptyIfNull(conditionsList.GetString(conditionsIndex)).Length + ".";
 												this.ErrorCode = 500;
-												this.connection.SetCellValue(rowIndex, (string)conditionsList.GetItem(conditionsIndex));
+												this.connection.SetCellValue(rowIndex, conditionsList.GetString(conditionsIndex));
 												this.CodedError = false;
 											}
 										}
