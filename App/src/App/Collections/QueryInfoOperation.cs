@@ -98,11 +98,11 @@ namespace App.Collections
 					{
 						// An input with no matching output field becomes its own "input" entry
 						// appended after all output fields.
-						string nameType2 = this.GetTypeName(this.sapQuery.GetInputType());
+						string nameType = this.GetTypeName(this.sapQuery.GetInputType());
 						fi.FieldName = this.sapQuery.GetInputFieldName().Trim();
 						fi.FieldApiName = this.sapQuery.GetInputApiName().Trim();
 						fi.FieldDescription = this.sapQuery.GetInputText().Trim();
-						fi.FieldType = nameType2;
+						fi.FieldType = nameType;
 						fi.FieldInputIndex = this.sapQuery.GetInputIndex() + "";
 						fi.FieldLength = this.sapQuery.GetInputLength();
 						fi.FieldClass = "input";
