@@ -50,12 +50,6 @@ namespace App.Collections
 			return s.Split(new string[] { separator }, StringSplitOptions.None);
 		}
 
-		// Text read as SAP sent it.
-		public static string ReadText(string s)
-		{
-			return EmptyIfNull(s);
-		}
-
 		// Text as the given charset holds it.
 		public static string ReadTextInCharset(string s, string charset)
 		{

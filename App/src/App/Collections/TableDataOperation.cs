@@ -193,7 +193,7 @@ namespace App.Collections
 								}
 								else
 								{
-									fields.Add(StringHelpers.ReadText(this.connection.GetCellValue(k)).Trim());
+									fields.Add(StringHelpers.EmptyIfNull(this.connection.GetCellValue(k)).Trim());
 								}
 							}
 							else
@@ -209,7 +209,7 @@ namespace App.Collections
 									}
 									else
 									{
-										lengths[j] = int.Parse(StringHelpers.ReadText(this.connection.GetCellValue(k)).Trim());
+										lengths[j] = int.Parse(StringHelpers.EmptyIfNull(this.connection.GetCellValue(k)).Trim());
 									}
 								}
 								else
@@ -222,7 +222,7 @@ namespace App.Collections
 										}
 										else
 										{
-											fieldOffsets[j] = int.Parse(StringHelpers.ReadText(this.connection.GetCellValue(k)).Trim());
+											fieldOffsets[j] = int.Parse(StringHelpers.EmptyIfNull(this.connection.GetCellValue(k)).Trim());
 										}
 									}
 								}
